@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Lorvevo.Models.Rest
+{
+    public class EditCaptionRequest
+    {
+        [JsonProperty("caption")]
+        public string Caption { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+namespace Lorvevo.Models.Rest
+{
+    public class Resources
+    {
+        [JsonProperty("icons")]
+        public Icons Icons { get; set; }
+
+        [JsonProperty("photos")]
+        public Photos Photos { get; set; }
+    }
+}

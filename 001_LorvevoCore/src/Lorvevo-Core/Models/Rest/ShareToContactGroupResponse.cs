@@ -1,0 +1,25 @@
+using Newtonsoft.Json;
+
+namespace Lorvevo.Models.Rest
+{
+    public class ShareToContactGroupResponse
+    {
+        [JsonProperty("albumid")]
+        public string AlbumId { get; set; }
+
+        [JsonProperty("groupid")]
+        public string GroupId { get; set; }
+
+        [JsonProperty("allowDownload")]
+        public bool AllowDownload { get; set; }
+
+        [JsonProperty("allowUpload")]
+        public bool AllowUpload { get; set; }
+
+        [JsonProperty("allowPrintOrder")]
+        public bool AllowPrintOrder { get; set; }
+
+        [JsonProperty("allowComments")]
+        public bool AllowComments { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace Lorvevo.Models.Auth
+{
+
+    public class SessionIdResponse
+    {
+        [JsonProperty("sessionid")]
+        public string? SessionId { get; set; }
+    }
+}

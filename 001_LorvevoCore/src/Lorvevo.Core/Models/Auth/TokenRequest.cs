@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace Lorvevo.Models.Auth
+{
+
+    public class TokenRequest
+    {
+        [JsonProperty("sessionid")]
+        public string? SessionId { get; set; }
+    }
+}

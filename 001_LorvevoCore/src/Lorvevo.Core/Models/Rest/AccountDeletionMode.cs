@@ -1,0 +1,8 @@
+namespace Lorvevo.Models.Rest
+{
+    public enum AccountDeletionMode
+    {
+        Manual,
+        Automatic = 2
+    }
+}

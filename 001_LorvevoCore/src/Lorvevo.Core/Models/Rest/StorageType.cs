@@ -1,0 +1,9 @@
+namespace Lorvevo.Models.Rest
+{
+    public enum StorageType
+    {
+        MonthlyPublication,
+        Unlimited,
+        FixedSpace
+    }
+}

@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace Lorvevo.Models.Rest;
+
+public class UpdateNetworkRequest
+{
+
+    [JsonProperty("status")]
+    public int Status { get; set; }
+
+}

@@ -1,0 +1,7 @@
+using Lorvevo.Models.Rest;
+using Lorvevo.Services;
+
+namespace Lorvevo
+{
+    public delegate bool HasInternetConnection();
+}

@@ -1,0 +1,9 @@
+namespace Lorvevo.Services
+{
+    public enum LorvevoEnv
+    {
+        Prod,
+        Dev,
+        Test
+    }
+}

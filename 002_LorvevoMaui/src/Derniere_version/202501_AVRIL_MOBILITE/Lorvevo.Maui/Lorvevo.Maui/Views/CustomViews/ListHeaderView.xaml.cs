@@ -1,0 +1,9 @@
+namespace Lorvevo.Views.CustomViews;
+
+public partial class ListHeaderView : Frame
+{
+    public ListHeaderView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,16 @@
+using System.Runtime.CompilerServices;
+using Lorvevo.Manager;
+using Lorvevo.Mobile.DB.Model;
+using Lorvevo.Views.Base;
+
+namespace Lorvevo.Views;
+
+public partial class FullPhotoPage : NoStatusBarPage
+{
+    private sealed partial class df
+    {
+        public df()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lorvevo.Views.CustomViews
+{
+    public class BorderlessEntry : Microsoft.Maui.Controls.Entry
+    { 
+        
+    }
+}

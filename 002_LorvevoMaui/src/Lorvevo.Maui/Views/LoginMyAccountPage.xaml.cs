@@ -1,0 +1,14 @@
+namespace Lorvevo.Views
+{
+    using Lorvevo.Views.Base;
+    
+    
+    public partial class LoginMyAccountPage : BaseContentPage
+    {
+        
+        public LoginMyAccountPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Lorvevo.Views.NavBars
+{
+    public partial class GuestSpaceNavBar
+    {
+        public GuestSpaceNavBar()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Lorvevo.Views.Popups;
+
+public partial class EditMultilineTextPopup : BasePopupPage
+{
+    public EditMultilineTextPopup() => InitializeComponent();
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        Padding = new Thickness(33, 0, 33, 0);
+    }
+}

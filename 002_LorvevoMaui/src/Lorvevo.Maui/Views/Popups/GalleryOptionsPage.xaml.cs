@@ -1,0 +1,9 @@
+namespace Lorvevo.Views.Popups;
+
+public partial class GalleryOptionsPage : BasePopupPage
+{
+    public GalleryOptionsPage()
+    {
+        InitializeComponent();
+    }
+}

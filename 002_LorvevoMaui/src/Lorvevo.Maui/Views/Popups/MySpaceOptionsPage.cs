@@ -1,0 +1,10 @@
+namespace Lorvevo.Views.Popups
+{
+    public partial class MySpaceOptionsPage : Lorvevo.Views.Popups.BasePopupPage
+    {
+        public MySpaceOptionsPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

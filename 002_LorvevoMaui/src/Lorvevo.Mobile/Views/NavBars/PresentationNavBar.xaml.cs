@@ -1,0 +1,9 @@
+namespace Lorvevo.Views.NavBars;
+
+public partial class PresentationNavBar : Grid
+{
+    public PresentationNavBar()
+    {
+        this.InitializeComponent();
+    }
+}

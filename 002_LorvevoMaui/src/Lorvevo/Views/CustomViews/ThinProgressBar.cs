@@ -1,0 +1,7 @@
+using Microsoft.Maui.Graphics;
+
+namespace Lorvevo.Views.CustomViews;
+
+public class ThinProgressBar : ProgressBar
+{
+}

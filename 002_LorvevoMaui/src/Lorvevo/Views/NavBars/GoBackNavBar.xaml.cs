@@ -1,0 +1,9 @@
+namespace Lorvevo.Views.NavBars;
+
+public partial class GoBackNavBar : Grid
+{
+    public GoBackNavBar()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Lorvevo.Views.Popups
+{
+  public partial class MySpaceAlbumOptionsPage : BasePopupPage
+  {
+    public MySpaceAlbumOptionsPage()
+    {
+      InitializeComponent();
+    }
+  }
+}

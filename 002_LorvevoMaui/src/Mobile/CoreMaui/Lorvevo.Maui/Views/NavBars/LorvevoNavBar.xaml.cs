@@ -1,0 +1,9 @@
+namespace Lorvevo.Views.NavBars;
+
+public partial class LorvevoNavBar : Grid
+{
+    public LorvevoNavBar()
+    {
+        InitializeComponent();
+    }
+}

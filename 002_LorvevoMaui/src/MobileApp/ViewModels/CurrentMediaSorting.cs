@@ -1,0 +1,8 @@
+using Lorvevo.Services;
+
+namespace Lorvevo.ViewModels;
+public class CurrentMediaSorting
+{
+	public MediaSorting SortingType { get; set; }
+    public SortDirection SortingDirection { get; set; }
+}

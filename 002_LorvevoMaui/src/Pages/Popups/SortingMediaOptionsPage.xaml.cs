@@ -1,0 +1,11 @@
+using Mopups.Pages;
+
+namespace Lorvevo.Views.Popups;
+
+public partial class SortingMediaOptionsPage : BasePopupPage
+{
+	public SortingMediaOptionsPage()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,9 @@
+namespace Lorvevo.Services
+{
+    class CurrentFolderAlbum
+    {
+        public string Folder;
+        public string AlbumName;
+        public string AlbumId;
+    }
+}

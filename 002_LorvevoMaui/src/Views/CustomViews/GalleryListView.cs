@@ -1,0 +1,9 @@
+namespace Lorvevo.Views.CustomViews
+{
+    public class GalleryListView : ListView
+    {
+        public GalleryListView()
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lorvevo.Views.CustomViews
+{
+    public class TransfersListView : View
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lorvevo.Views.Popups;
+
+public partial class ContactOptionsPage : BasePopupPage
+{
+    public ContactOptionsPage()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,14 @@
+using Mopups.Pages;
+
+namespace Lorvevo.Views.Popups;
+
+public partial class ManageSharingOptionsPage : BasePopupPage
+{
+    #region Constructors
+
+    public ManageSharingOptionsPage()
+    {
+        InitializeComponent();
+    }
+    #endregion
+}

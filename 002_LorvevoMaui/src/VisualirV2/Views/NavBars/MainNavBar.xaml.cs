@@ -1,0 +1,10 @@
+namespace Lorvevo.Views.NavBars;
+
+public partial class MainNavBar
+{
+    #region CONSTRUCTOR
+
+    public MainNavBar() => InitializeComponent();
+
+    #endregion
+}

@@ -1,0 +1,9 @@
+namespace Lorvevo.Views.CustomViews;
+
+public partial class BackupStatusBar : ContentView
+{
+	public BackupStatusBar()
+	{
+		InitializeComponent();
+	}
+}
