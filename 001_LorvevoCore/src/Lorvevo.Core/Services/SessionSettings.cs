@@ -1,4 +1,3 @@
-using Lorvevo.DataBase;
 
 namespace Lorvevo.Services;
 

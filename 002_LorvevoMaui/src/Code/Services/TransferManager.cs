@@ -105,7 +105,7 @@ public partial class TransferManager : BindableBase
 		}
 	}
 
-	public int PendingCount => Transfers?.Count((TransferItemExt x) => x.Status == TransferStatus.Transfering || x.Status == TransferStatus.Waiting) ?? 0;
+	public int PendingCount => Transfers?.Count((TransferItemExt x) => x.Status == TransferStatus.Transferring || x.Status == TransferStatus.Waiting) ?? 0;
 
 	public bool ShowEmpty
 	{
@@ -251,7 +251,7 @@ public partial class TransferManager : BindableBase
 			return;
 		}
 		long sessionProcessId = ++_transferProcessId;
-		AddTransfersToTransferGrid(photos.Where((Media x) => Transfers?.FirstOrDefault((TransferItemExt y) => (y.LocalId?.Equals(x.UniqueId) ?? false) && (y.FolderPath ?? "").Equals(folderPath ?? "") && (y.AlbumName?.Equals(albumName) ?? false) && (y.Status == TransferStatus.Waiting || y.Status == TransferStatus.Transfering)) == null).Select(delegate(Media x)
+		AddTransfersToTransferGrid(photos.Where((Media x) => Transfers?.FirstOrDefault((TransferItemExt y) => (y.LocalId?.Equals(x.UniqueId) ?? false) && (y.FolderPath ?? "").Equals(folderPath ?? "") && (y.AlbumName?.Equals(albumName) ?? false) && (y.Status == TransferStatus.Waiting || y.Status == TransferStatus.Transferring)) == null).Select(delegate(Media x)
 		{
 			TransferItemExt transferItemExt = new TransferItemExt
 			{
@@ -294,7 +294,7 @@ public partial class TransferManager : BindableBase
 			}
 			foreach (TransferItemExt item in list)
 			{
-				if (item.Status != TransferStatus.Finished && item.ProcessId >= sessionProcessId)
+				if (item.Status != TransferStatus.Done && item.ProcessId >= sessionProcessId)
 				{
 					TransferItemExt transferItemExt2 = Transfers?.FirstOrDefault((TransferItemExt x) => (x.LocalId?.Equals(item.LocalId) ?? false) && (x.Status == TransferStatus.Cancelled || x.Status == TransferStatus.Error));
 					if (transferItemExt2 != null)
@@ -328,7 +328,7 @@ public partial class TransferManager : BindableBase
 			return;
 		}
 		long sessionProcessId = ++_transferProcessId;
-		AddTransfersToTransferGrid(photos.Where((AlbumFile x) => Transfers?.FirstOrDefault((TransferItemExt y) => y.TransferType == TransferType.Download && (y.RemoteId?.Equals(x.FileId) ?? false) && (y.FolderPath?.Equals(folderPath) ?? false) && (y.Status == TransferStatus.Waiting || y.Status == TransferStatus.Transfering)) == null).Select(delegate(AlbumFile x)
+		AddTransfersToTransferGrid(photos.Where((AlbumFile x) => Transfers?.FirstOrDefault((TransferItemExt y) => y.TransferType == TransferType.Download && (y.RemoteId?.Equals(x.FileId) ?? false) && (y.FolderPath?.Equals(folderPath) ?? false) && (y.Status == TransferStatus.Waiting || y.Status == TransferStatus.Transferring)) == null).Select(delegate(AlbumFile x)
 		{
 			TransferItemExt transferItemExt = new TransferItemExt
 			{
@@ -341,7 +341,7 @@ public partial class TransferManager : BindableBase
 				FileSize = x.Size.Original,
 				Checksum = x.Checksum,
 				FileModificationDate = x.Date,
-				MediaType = x.FileId.Contains(".jpg") ? MediaType.Picture : MediaType.Video,
+				MediaType = x.FileId.Contains(".jpg") ? MediaType.Photo : MediaType.Video,
 				Width = x.Width,
 				Height = x.Height,
 				TransferType = TransferType.Download,
@@ -369,7 +369,7 @@ public partial class TransferManager : BindableBase
 			}
 			foreach (TransferItemExt item in list)
 			{
-				if (item.Status != TransferStatus.Finished && item.ProcessId >= sessionProcessId)
+				if (item.Status != TransferStatus.Done && item.ProcessId >= sessionProcessId)
 				{
 					TransferItemExt transferItemExt2 = Transfers?.FirstOrDefault((TransferItemExt x) => x.TransferType == TransferType.Download && (x.RemoteId?.Equals(item.RemoteId) ?? false) && (x.Status == TransferStatus.Cancelled || x.Status == TransferStatus.Error));
 					if (transferItemExt2 != null)
@@ -541,7 +541,7 @@ public partial class TransferManager : BindableBase
 		{
 			return false;
 		}
-		if (Lorvevo.App.CurrentUserPrefs.SyncConnectivity == ConnectivityEnum.Wifi && !Microsoft.Maui.Networking.Connectivity.ConnectionProfiles.Contains(Microsoft.Maui.Networking.ConnectionProfile.WiFi))
+		if (Lorvevo.App.CurrentUserPrefs.SyncConnectivity == ConnectivityEnum.WifiOnly && !Microsoft.Maui.Networking.Connectivity.ConnectionProfiles.Contains(Microsoft.Maui.Networking.ConnectionProfile.WiFi))
 		{
 			WaitingWifi = true;
 			return false;
@@ -566,7 +566,7 @@ public partial class TransferManager : BindableBase
 	{
 		await MainThread.InvokeOnMainThreadAsync(delegate
 		{
-			CurrentTransfer = Transfers.Where((TransferItemExt x) => x.Status == TransferStatus.Transfering).FirstOrDefault() ?? Enumerable.FirstOrDefault(Transfers.OrderByDescending((TransferItemExt x) => x.Status == TransferStatus.Waiting).ThenByDescending((TransferItemExt x) => x.FileSize), (TransferItemExt x) => x.Status == TransferStatus.Waiting);
+			CurrentTransfer = Transfers.Where((TransferItemExt x) => x.Status == TransferStatus.Transferring).FirstOrDefault() ?? Enumerable.FirstOrDefault(Transfers.OrderByDescending((TransferItemExt x) => x.Status == TransferStatus.Waiting).ThenByDescending((TransferItemExt x) => x.FileSize), (TransferItemExt x) => x.Status == TransferStatus.Waiting);
 		});
 	}
 
@@ -578,7 +578,7 @@ public partial class TransferManager : BindableBase
 		await MainThread.InvokeOnMainThreadAsync(delegate
 		{
 			int waitingCount = Transfers.Count((TransferItemExt x) => x.Status == TransferStatus.Waiting);
-			countDone = Transfers.Count((TransferItemExt x) => x.Status == TransferStatus.Finished && !x.SoftDeleted) - _previouslyDone;
+			countDone = Transfers.Count((TransferItemExt x) => x.Status == TransferStatus.Done && !x.SoftDeleted) - _previouslyDone;
 			totalCount = waitingCount + countDone + _currentErrors + ((CurrentTransfer != null) ? 1 : 0);
 			if (totalCount > 0)
 			{
@@ -626,7 +626,7 @@ public partial class TransferManager : BindableBase
 				await SetTransferError(download, downloadResponse);
 				return;
 			}
-			await mediaReader.AddToGallery(downloadResponse.Result, download.MediaType == MediaType.Picture, download);
+			await mediaReader.AddToGallery(downloadResponse.Result, download.MediaType == MediaType.Photo, download);
 			await MainThread.InvokeOnMainThreadAsync(delegate
 			{
 				MediaItem mediaItem = Lorvevo.App.MediaItems.FirstOrDefault((MediaItem x) => x.RemoteId.Equals(download.RemoteId));
@@ -698,7 +698,7 @@ public partial class TransferManager : BindableBase
 		try
 		{
 			IMediaReader mediaReader = Lorvevo.App.Services.GetService<IMediaReader>();
-			upload.Status = TransferStatus.Transfering;
+			upload.Status = TransferStatus.Transferring;
 			upload.TransferedSize = 0L;
 			await MainThread.InvokeOnMainThreadAsync(async delegate
 			{
@@ -744,7 +744,7 @@ public partial class TransferManager : BindableBase
 			}
 			else
 			{
-				string albumName = ((upload.MediaType == MediaType.Picture) ? upload.AlbumName : (upload.AlbumName + " (" + CommonStrings.album_list_item_videos_suffix + ")"));
+				string albumName = ((upload.MediaType == MediaType.Photo) ? upload.AlbumName : (upload.AlbumName + " (" + CommonStrings.album_list_item_videos_suffix + ")"));
 				if (ct.IsCancellationRequested)
 				{
 					return;
@@ -826,7 +826,7 @@ public partial class TransferManager : BindableBase
 				await NotifyIfTransfersFinished();
 				return;
 			}
-			upload.Status = TransferStatus.Finished;
+			upload.Status = TransferStatus.Done;
 			upload.StartedOnDate = null;
 			AlbumFile file = new AlbumFile
 			{
@@ -875,7 +875,7 @@ public partial class TransferManager : BindableBase
 
 	private async Task SetAsFinished(TransferItemExt transfer)
 	{
-		TransferItemExt alreadyFinished = ((transfer.TransferType != TransferType.Upload) ? Transfers.FirstOrDefault((TransferItemExt x) => x.TransferType == TransferType.Download && x.Id != transfer.Id && x.RemoteId.Equals(transfer.RemoteId) && x.IsSameAlbumAs(transfer) && x.Status == TransferStatus.Finished) : Transfers.FirstOrDefault((TransferItemExt x) => x.TransferType == TransferType.Upload && x.Id != transfer.Id && x.LocalId.Equals(transfer.LocalId) && x.IsSameAlbumAs(transfer) && x.Status == TransferStatus.Finished));
+		TransferItemExt alreadyFinished = ((transfer.TransferType != TransferType.Upload) ? Transfers.FirstOrDefault((TransferItemExt x) => x.TransferType == TransferType.Download && x.Id != transfer.Id && x.RemoteId.Equals(transfer.RemoteId) && x.IsSameAlbumAs(transfer) && x.Status == TransferStatus.Done) : Transfers.FirstOrDefault((TransferItemExt x) => x.TransferType == TransferType.Upload && x.Id != transfer.Id && x.LocalId.Equals(transfer.LocalId) && x.IsSameAlbumAs(transfer) && x.Status == TransferStatus.Done));
 		await MainThread.InvokeOnMainThreadAsync(delegate
 		{
 			if (alreadyFinished != null)
@@ -883,7 +883,7 @@ public partial class TransferManager : BindableBase
 				Transfers?.Remove(alreadyFinished);
 			}
 			transfer.TransferedSize = transfer.FileSize;
-			UpdateStatus(transfer, TransferStatus.Finished);
+			UpdateStatus(transfer, TransferStatus.Done);
 			transfer.ErrorCode = 0;
 			transfer.ErrorMessage = null;
 			if (Transfers?.FirstOrDefault((TransferItemExt x) => Extensions.Compare(x, transfer)) != null)
@@ -1102,7 +1102,7 @@ public partial class TransferManager : BindableBase
 			return ShowErrorFiles;
 		case TransferStatus.Waiting:
 			return ShowWaitingFiles;
-		case TransferStatus.Finished:
+		case TransferStatus.Done:
 			return ShowFinishedFiles;
 		default:
 			return false;

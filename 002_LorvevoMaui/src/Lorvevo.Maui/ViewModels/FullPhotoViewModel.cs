@@ -1057,7 +1057,7 @@ namespace Lorvevo.ViewModels
             {
                 var statusItem = await App.Database?.GetUserItem(UserItemType.AppleAuthorization);
                 IsAppleCloud = !UtilsMobile.HasAppleCloudAuthorization(statusItem);
-                if (media.MediaType == MediaType.Picture)
+                if (media.MediaType == MediaType.Photo)
                 {
                     var beforeExifs = await media.GetExifsInfo();
                     var afterExifs = await App.MediaReader.TryFixExifData(beforeExifs);
@@ -1128,7 +1128,7 @@ namespace Lorvevo.ViewModels
                     Offset = 0,
                     Size = 1000,
                     SortBy = SortBy.label,
-                    SortDirection = SortDirection.asc
+                    SortDirection = SortDirection.Ascending
                 });
 
                 if (ct.IsCancellationRequested || media != CurrentMedia) return;
@@ -1159,7 +1159,7 @@ namespace Lorvevo.ViewModels
         private async Task SetSpacePath(string remoteId, CancellationToken ct)
         {
             var path = "";
-            var responseList = await App.RestClient.GetLastAlbums(1, null, remoteId, FoldersSorting.label, SortDirection.asc, ct);
+            var responseList = await App.RestClient.GetLastAlbums(1, null, remoteId, FoldersSorting.Name, SortDirection.Ascending, ct);
             if (ct.IsCancellationRequested || responseList.StatusCode != HttpStatusCode.OK || responseList.Result == null || responseList.Result.List.Count == 0) return;
 
             _spaceAlbum = responseList.Result.List[0];
@@ -1894,7 +1894,7 @@ namespace Lorvevo.ViewModels
                 {
                     Index = Index;
                 }
-                else if (media.MediaType == MediaType.Picture)
+                else if (media.MediaType == MediaType.Photo)
                 {
                     var imageControl = _imageControls.Find(x => x.BindingContext != null && x.BindingContext.Equals(media));
                     if (imageControl != null)

@@ -49,7 +49,7 @@ namespace Lorvevo.Maui.Droid.Services
                     if (ct.IsCancellationRequested)
                         return;
 
-                    if (mediaType == MediaType.Image)
+                    if (mediaType == MediaType.Photo)
                     {
                         //Thumbnail
                         try
@@ -148,7 +148,7 @@ namespace Lorvevo.Maui.Droid.Services
                         exifData.Description = exif.GetAttribute("ImageDescription");
                     }
 
-                    if (_mediaType == MediaType.Image)
+                    if (_mediaType == MediaType.Photo)
                     {
                         BitmapFactory.Options options = new BitmapFactory.Options();
                         options.InJustDecodeBounds = true;

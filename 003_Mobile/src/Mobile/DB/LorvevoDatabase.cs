@@ -217,7 +217,7 @@ namespace Lorvevo.Database
             {
                 userPreferences = new UserPreferences(userEmail, separatorPath, onlyWifi);
             }
-            if (userPreferences.SyncPeriodicity == PeriodicityEnum.QUOTIDIEN)
+            if (userPreferences.SyncPeriodicity == PeriodicityEnum.DAILY)
             {
                 if (userPreferences.BackupTime.HasValue)
                 {

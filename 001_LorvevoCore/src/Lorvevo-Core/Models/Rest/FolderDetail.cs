@@ -1,4 +1,3 @@
-using Lorvevo.Logic;
 using Newtonsoft.Json;
 
 namespace Lorvevo.Models.Rest

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Lorvevo.Logic;
 using Newtonsoft.Json;
 
 namespace Lorvevo.Models.Rest

@@ -149,7 +149,7 @@ namespace Lorvevo.Maui.Droid.Services
                                 MediaLoader = new MediaLoader_droid(id,
                                     Android.Net.Uri.FromFile(file),
                                     orientation,
-                                    isVideo ? MediaType.Video : MediaType.Image),
+                                    isVideo ? MediaType.Video : MediaType.Photo),
                                 ModificationDate = UnixTimeStampToDateTime(dateM),
                                 AddedDate = UnixTimeStampToDateTime(dateAdded),
                                 DateTaken = UnixTimeStampToDateTime(dateTaken),
@@ -157,7 +157,7 @@ namespace Lorvevo.Maui.Droid.Services
                                 Size = size,
                                 UniqueId = id.ToString(),
                                 Duration = duration,
-                                MediaType = isVideo ? MediaType.Video : MediaType.Image,
+                                MediaType = isVideo ? MediaType.Video : MediaType.Photo,
                                 Orientation = orientation,
                                 FilePath = Android.Net.Uri.FromFile(file).Path,
                                 FolderPath = (Android.Net.Uri.FromFile(file).Path.Substring(1).Replace("/" + file.Name, "")).Replace("/", " / ")
@@ -254,7 +254,7 @@ namespace Lorvevo.Maui.Droid.Services
                         List<Android.Net.Uri> lui = new List<Android.Net.Uri>();
                         foreach (Media m in medias)
                         {
-                            if (m.MediaType == MediaType.Image)
+                            if (m.MediaType == MediaType.Photo)
                             {
                                 lui.Add(Android.Net.Uri.Parse("content://media" + MediaStore.Images.Media.ExternalContentUri.Path + "/" + m.UniqueId));
                             }

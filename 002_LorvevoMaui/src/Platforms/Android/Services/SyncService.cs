@@ -199,7 +199,7 @@ namespace Lorvevo.Services
                                 step = "5.3";
                                 if (!folder.PhotosOn)
                                 {
-                                    allMedia = allMedia.Where(x => x.MediaType != MediaType.Image).ToList();
+                                    allMedia = allMedia.Where(x => x.MediaType != MediaType.Photo).ToList();
                                 }
 
                                 if (!folder.VideosOn)
@@ -428,7 +428,7 @@ namespace Lorvevo.Services
                                     && (x.AlbumName?.Equals(current.AlbumName) ?? false))
                                     || App.CurrentUserPrefs.AvoidRepeatedFiles)
                                 && (!(x.Status == TransferStatus.Error ||
-                                x.Status == TransferStatus.Completed) ||
+                                x.Status == TransferStatus.Error) ||
                                 (x.ErrorCode == 311
                                  || x.ErrorCode == 636))) != null)
                 {
@@ -648,7 +648,7 @@ namespace Lorvevo.Services
                                 FileName = albumFile.Name,
                                 SoftDeleted = true,
                                 TransferType = TransferType.Upload,
-                                Status = TransferStatus.Archived,
+                                Status = TransferStatus.Done,
                                 Progress = 1,
                                 AlbumId = albumId,
                                 User = App.CurrentUserPrefs.UserEmail,
@@ -707,7 +707,7 @@ namespace Lorvevo.Services
             var result = false;
             try
             {
-                var completedTransfers = allTransfers.Where(x => x.Status == TransferStatus.Completed && x.Progress == 1).OrderBy(y => y.AlbumId).ToList();
+                var completedTransfers = allTransfers.Where(x => x.Status == TransferStatus.Error && x.Progress == 1).OrderBy(y => y.AlbumId).ToList();
                 if (completedTransfers == null || completedTransfers.Count == 0) return false;
 
                 var albumId = completedTransfers[0].AlbumId;
@@ -742,7 +742,7 @@ namespace Lorvevo.Services
                     foreach (var t in uploaded)
                     {
                         var errorTransfer = allTransfers?.FirstOrDefault(x =>
-                            x.Status == TransferStatus.Completed &&
+                            x.Status == TransferStatus.Error &&
                             (x.LocalId?.Equals(t.LocalId) ?? false) &&
                             (x.AlbumId?.Equals(t.AlbumId) ?? false));
 

@@ -13,6 +13,8 @@ namespace Lorvevo.Models.Database
         Transferring = 1,
         Done = 2,
         Error = 3,
-        Cancelled = 4
+        Cancelled = 4,
+        All = 5,
+        Unknow = -1
     }
 }

@@ -221,7 +221,7 @@ public class TransfersHeaderView : LinearLayout
             case TransferStatus.Waiting:
                 App.TransferManager.ShowWaitingFiles = !App.TransferManager.ShowWaitingFiles;
                 break;
-            case TransferStatus.Finished:
+            case TransferStatus.Done:
                 App.TransferManager.ShowFinishedFiles = !App.TransferManager.ShowFinishedFiles;
                 break;
             case TransferStatus.Error:
@@ -278,7 +278,7 @@ public class TransfersHeaderView : LinearLayout
                 color = new Color(ContextCompat.GetColor(Context, 2131100465));
                 _btnReload.Visibility = ViewStates.Gone;
                 break;
-            case TransferStatus.Finished:
+            case TransferStatus.Done:
                 _tvTitle.Text = $"{Core.Resources.CommonStrings.transfer_status_finished} ({list.Count})";
                 color = new Color(ContextCompat.GetColor(Context, 2131100464));
                 _btnReload.Visibility = ViewStates.Gone;

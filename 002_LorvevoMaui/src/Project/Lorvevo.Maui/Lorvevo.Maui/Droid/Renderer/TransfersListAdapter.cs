@@ -86,7 +86,7 @@ namespace Lorvevo.Maui.Droid.Renderer
                     // Error
                     if (_transferManager.ShowErrorFiles)
                     {
-                        var errors = _transfers.Where(x => x.Status == TransferStatus.TransferError).ToList();
+                        var errors = _transfers.Where(x => x.Status == TransferStatus.Error).ToList();
                         count += errors.Count;
                     }
 
@@ -100,7 +100,7 @@ namespace Lorvevo.Maui.Droid.Renderer
                     // Finished
                     if (_transferManager.ShowFinishedFiles)
                     {
-                        var finished = _transfers.Where(x => x.Status == TransferStatus.Finished).ToList();
+                        var finished = _transfers.Where(x => x.Status == TransferStatus.Done).ToList();
                         count += (int)Math.Ceiling((double)finished.Count / 6);
                     }
                 }
@@ -118,9 +118,9 @@ namespace Lorvevo.Maui.Droid.Renderer
             switch (section)
             {
                 case 0: return TransferStatus.Waiting;
-                case 1: return TransferStatus.TransferError;
+                case 1: return TransferStatus.Error;
                 case 2: return TransferStatus.Cancelled;
-                case 3: return TransferStatus.Finished;
+                case 3: return TransferStatus.Done;
             }
             return TransferStatus.Waiting;
         }
@@ -142,13 +142,13 @@ namespace Lorvevo.Maui.Droid.Renderer
                     var transfers = _transfers.Where(x => x.Status == status).ToList();
                     if (transfers != null && _transferManager.IsSectionVisible(status))
                     {
-                        int dataSetSize = (status == TransferStatus.Waiting || status == TransferStatus.Finished) ? 6 : 1;
+                        int dataSetSize = (status == TransferStatus.Waiting || status == TransferStatus.Done) ? 6 : 1;
                         for (int index = 0; index < transfers.Count; index += dataSetSize)
                         {
                             absolute++;
                             if (absolute == position)
                             {
-                                return (status == TransferStatus.Waiting || status == TransferStatus.Finished) ? 1 : 2; // grid and row type
+                                return (status == TransferStatus.Waiting || status == TransferStatus.Done) ? 1 : 2; // grid and row type
                             }
                         }
                     }
@@ -180,13 +180,13 @@ namespace Lorvevo.Maui.Droid.Renderer
                 var transfersForStatus = _transfers.Where(x => x.Status == status).ToList();
                 if (transfersForStatus != null && _transferManager.IsSectionVisible(status))
                 {
-                    int dataSetSize = (status == TransferStatus.Waiting || status == TransferStatus.Finished) ? 6 : 1;
+                    int dataSetSize = (status == TransferStatus.Waiting || status == TransferStatus.Done) ? 6 : 1;
                     for (int index = 0; index < transfersForStatus.Count; index += dataSetSize)
                     {
                         absolute++;
                         if (absolute == position)
                         {
-                            if (status == TransferStatus.Waiting || status == TransferStatus.Finished)
+                            if (status == TransferStatus.Waiting || status == TransferStatus.Done)
                             {
                                 var page = new List<TransferItemExt>();
                                 for (var i = index; i < transfersForStatus.Count; i++)
