@@ -6,29 +6,24 @@ using Xunit;
 
 namespace Lorvevo.Tests;
 
-// The database file goes where the app puts it (LocalApplicationData), here a fresh temporary folder.
-public class DatabaseTests : IDisposable
+// The app opens one database per process (sqlite-net keeps its table mappings per file path), in LocalApplicationData:
+// here a fresh temporary folder shared by the tests of this class, each with its own users.
+public class DatabaseTests
 {
-    readonly string _dataDir = Directory.CreateTempSubdirectory("lorvevo-db").FullName;
-    readonly string _oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-
-    async Task<LorvevoDatabase> OpenAsync(bool firstLaunch = true)
+    static readonly Lazy<Task<LorvevoDatabase>> Shared = new(async () =>
     {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataDir);
-        var db = new LorvevoDatabase(firstLaunch);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("lorvevo-db").FullName);
+        var db = new LorvevoDatabase(true);
         for (int i = 0; i < 100 && !db.IsInitialized; i++)
             await Task.Delay(50);
-        Assert.True(db.IsInitialized, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+        Assert.True(db.IsInitialized);
         return db;
-    }
+    });
 
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _oldDataHome);
-    }
+    static Task<LorvevoDatabase> OpenAsync() => Shared.Value;
 
     [Fact]
-    public async Task Transfers_are_saved_and_read_back_per_user()
+    public async Task Transfers_are_saved_read_back_per_user_and_soft_deleted_when_gone_from_the_server()
     {
         var db = await OpenAsync();
         await db.SaveTransfer(new TransferItem { LocalId = "a", RemoteId = "r1", AlbumId = "1", User = "ann@x", TransferType = TransferType.Upload, Status = TransferStatus.Done });
@@ -47,28 +42,20 @@ public class DatabaseTests : IDisposable
         }, "bob@x");
         Assert.Equal(1, inserted);
         await Assert.ThrowsAsync<Exception>(() => db.SaveTransfer(new DerivedTransfer()));
-    }
 
-    [Fact]
-    public async Task Finished_transfers_whose_file_left_the_server_are_soft_deleted()
-    {
-        var db = await OpenAsync();
-        await db.SaveTransfer(new TransferItem { LocalId = "a", RemoteId = "kept", User = "ann@x", Status = TransferStatus.Done });
-        await db.SaveTransfer(new TransferItem { LocalId = "b", RemoteId = "gone", User = "ann@x", Status = TransferStatus.Done });
-
-        Assert.Equal(1, await db.SetFileToSoftDeleted(new List<AlbumFile> { new() { FileId = "kept" } }));
-
+        await db.SaveTransfer(new TransferItem { LocalId = "d", RemoteId = "gone", User = "ann@x", Status = TransferStatus.Done });
+        Assert.Equal(1, await db.SetFileToSoftDeleted(new List<AlbumFile> { new() { FileId = "r1" } }));
         var transfers = await db.GetAllTransfers("ann@x");
         Assert.True(transfers.Single(t => t.RemoteId == "gone").SoftDeleted);
-        Assert.False(transfers.Single(t => t.RemoteId == "kept").SoftDeleted);
-        Assert.Equal(0, await db.SetFileToSoftDeleted(new List<AlbumFile> { new() { FileId = "kept" } }));
+        Assert.False(transfers.Single(t => t.RemoteId == "r1").SoftDeleted);
+        Assert.Equal(0, await db.SetFileToSoftDeleted(new List<AlbumFile> { new() { FileId = "r1" } }));
     }
 
     [Fact]
     public async Task User_preferences_are_kept_per_user_and_the_old_backup_hour_is_reset()
     {
         var db = await OpenAsync();
-        var prefs = await db.GetUserPreferences("ann@x", "/", onlyWifi: false);
+        var prefs = await db.GetUserPreferences("cid@x", "/", onlyWifi: false);
         Assert.Equal(0, prefs.Id);
         Assert.Equal(ConnectivityEnum.All, prefs.SyncConnectivity);
         Assert.True(prefs.SetSyncModeOn(true));
@@ -77,17 +64,17 @@ public class DatabaseTests : IDisposable
         prefs.BackupTime = TimeSpan.FromHours(22);
         await db.SaveUserPreferences(prefs);
 
-        var again = await db.GetUserPreferences("ann@x", "/");
+        var again = await db.GetUserPreferences("cid@x", "/");
         Assert.True(again.SyncModeOn);
         Assert.Equal(UserPreferences.GetDefaultBackupTime(), again.BackupTime);
-        Assert.False((await db.GetUserPreferences("bob@x", "/")).SyncModeOn);
+        Assert.False((await db.GetUserPreferences("dan@x", "/")).SyncModeOn);
     }
 
     [Fact]
     public async Task Sync_folders_are_saved_cloned_and_cleared()
     {
         var db = await OpenAsync();
-        var folder = new SyncFolder { UserEmail = "ann@x", LocalId = "DCIM/Camera", Name = "Camera" };
+        var folder = new SyncFolder { UserEmail = "eve@x", LocalId = "DCIM/Camera", Name = "Camera" };
         int changes = 0;
         folder.SyncOnChanged += (_, _) => changes++;
         folder.SyncOn = true;
@@ -95,8 +82,8 @@ public class DatabaseTests : IDisposable
         Assert.Equal(1, changes);
 
         await db.SaveSyncFolder(folder.Clone());
-        Assert.Equal("Camera", Assert.Single(await db.GetSyncFolders("ann@x")).Name);
-        Assert.Empty(await db.GetSyncFolders("bob@x"));
+        Assert.Equal("Camera", Assert.Single(await db.GetSyncFolders("eve@x")).Name);
+        Assert.Empty(await db.GetSyncFolders("fay@x"));
         await db.ClearSyncFolderTables();
         Assert.Empty(await db.GetSyncFolders());
     }
@@ -106,8 +93,7 @@ public class DatabaseTests : IDisposable
     {
         Assert.Equal("Erreur de connexion", Errors.error_82);
         Assert.StartsWith("https://", Lorvevo.Core.Resources.Links.terms);
-        Assert.False(string.IsNullOrEmpty(CommonStrings.bottom_bar_my_gallery));
-        Assert.NotEqual("bottom_bar_my_gallery", CommonStrings.bottom_bar_my_gallery);
+        Assert.Equal("My space", CommonStrings.folder_root);
     }
 
     class DerivedTransfer : TransferItem { }

@@ -143,6 +143,12 @@ namespace Lorvevo.Core.Resources {
             }
         }
         
+        public static string album_list_item_videos_suffix {
+            get {
+                return ResourceManager.GetString("album_list_item_videos_suffix", resourceCulture);
+            }
+        }
+        
         public static string album_selection_albums {
             get {
                 return ResourceManager.GetString("album_selection_albums", resourceCulture);
@@ -1139,6 +1145,12 @@ namespace Lorvevo.Core.Resources {
             }
         }
         
+        public static string error_while_calling_ws {
+            get {
+                return ResourceManager.GetString("error_while_calling_ws", resourceCulture);
+            }
+        }
+        
         public static string exclude_backup {
             get {
                 return ResourceManager.GetString("exclude_backup", resourceCulture);
@@ -1160,6 +1172,18 @@ namespace Lorvevo.Core.Resources {
         public static string folder_delete_success {
             get {
                 return ResourceManager.GetString("folder_delete_success", resourceCulture);
+            }
+        }
+        
+        public static string folder_outbox {
+            get {
+                return ResourceManager.GetString("folder_outbox", resourceCulture);
+            }
+        }
+        
+        public static string folder_root {
+            get {
+                return ResourceManager.GetString("folder_root", resourceCulture);
             }
         }
         
@@ -1841,6 +1865,12 @@ namespace Lorvevo.Core.Resources {
             }
         }
         
+        public static string loading_message {
+            get {
+                return ResourceManager.GetString("loading_message", resourceCulture);
+            }
+        }
+        
         public static string login_and {
             get {
                 return ResourceManager.GetString("login_and", resourceCulture);
@@ -2072,6 +2102,12 @@ namespace Lorvevo.Core.Resources {
         public static string media_details_exposure_distortion {
             get {
                 return ResourceManager.GetString("media_details_exposure_distortion", resourceCulture);
+            }
+        }
+        
+        public static string media_details_file_size_mb {
+            get {
+                return ResourceManager.GetString("media_details_file_size_mb", resourceCulture);
             }
         }
         
@@ -2702,6 +2738,12 @@ namespace Lorvevo.Core.Resources {
         public static string photos_selected {
             get {
                 return ResourceManager.GetString("photos_selected", resourceCulture);
+            }
+        }
+        
+        public static string public_downloads_album_name {
+            get {
+                return ResourceManager.GetString("public_downloads_album_name", resourceCulture);
             }
         }
         
@@ -3380,6 +3422,24 @@ namespace Lorvevo.Core.Resources {
         public static string transfer_error_upload {
             get {
                 return ResourceManager.GetString("transfer_error_upload", resourceCulture);
+            }
+        }
+        
+        public static string transfer_manager_error_duplicate_message {
+            get {
+                return ResourceManager.GetString("transfer_manager_error_duplicate_message", resourceCulture);
+            }
+        }
+        
+        public static string transfer_manager_error_duplicate_title {
+            get {
+                return ResourceManager.GetString("transfer_manager_error_duplicate_title", resourceCulture);
+            }
+        }
+        
+        public static string transfer_manager_error_transfer_respond_error_message {
+            get {
+                return ResourceManager.GetString("transfer_manager_error_transfer_respond_error_message", resourceCulture);
             }
         }
         
