@@ -1,13 +1,11 @@
 using Lorvevo.Database;
 using Lorvevo.Mobile.DB;
 using Lorvevo.Extensions;
+using Lorvevo.Logger;
 using Lorvevo.Models;
 using Lorvevo.Models.Database;
 using Lorvevo.Models.Rest;
-using Lorvevo.Resources.Dictionaries;
-using Lorvevo.Resources.Localization;
 using Lorvevo.Services;
-using Lorvevo.Utilities;
 using Lorvevo.Views;
 using System;
 using System.Collections.Generic;

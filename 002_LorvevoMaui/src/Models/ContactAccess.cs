@@ -1,4 +1,5 @@
 using Lorvevo.Models.Rest;
+using Contact = Lorvevo.Models.Rest.Contact;
 
 namespace Lorvevo.Models
 {
@@ -127,7 +128,7 @@ namespace Lorvevo.Models
             }
         }
 
-        public ContactAccess(Contact contact, ContactGroup group, SpaceAccess access)
+        public ContactAccess(Contact contact, ContactGroup group = null, SpaceAccess access = null)
         {
             _contact = contact;
             _group = group;

@@ -13,7 +13,6 @@ using FFImageLoading;
 using Lorvevo.Maui.Messages;
 using CheckForMultipleFilesResponse = Lorvevo.Models.Rest.CheckForMultipleFilesResponse;
 using Lorvevo.Database.Extensions;
-using Lorvevo.Mobile.DB.Stats;
 using FFImageLoading.Cache;
 using System.Net.Http;
 using Microsoft.Maui.Controls.Compatibility;
@@ -39,7 +38,7 @@ namespace Lorvevo.Services
                     var getFilesResponse = await App.RestClient.GetFiles(ct);
 
                     if (ct.IsCancellationRequested) return;
-                    if (getFilesResponse.Result == null || getFilesResponse.Result.Count == 0) return;
+                    if (getFilesResponse.Result == null || getFilesResponse.Result.TotalCount == 0) return;
 
                     if (!await ProcessFilesServer(getFilesResponse.Result, ct))
                         return;

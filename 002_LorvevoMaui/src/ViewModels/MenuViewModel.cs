@@ -17,7 +17,7 @@ using Page = Microsoft.Maui.Controls.Page;
 
 namespace Lorvevo.ViewModels
 {
-    public class MenuViewModel : BaseViewModel
+    public partial class MenuViewModel : BaseViewModel
     {
         private bool _initializing;
         private double _totalSpace;

@@ -103,7 +103,7 @@ namespace Lorvevo.ViewModels
             }
         }
         public bool ShowAllow { get => _showAllow; set => SetProperty(ref _showAllow, value); }
-        public Album SelectedAlbum => _selectedAlbum;
+        public Album SelectedAlbum { get => _selectedAlbum; set => SetSelectedAlbum(value); }
         public string ConfirmMessage
         {
             get

@@ -1,10 +1,5 @@
 using Lorvevo.Behaviors;
-using Lorvevo.Core.Extensions;
-using Lorvevo.Core.Helpers;
 using Lorvevo.Core.Resources;
-using Lorvevo.Managers;
-using Lorvevo.Services.Api;
-using Lorvevo.Services.Api.Models.Folders;
 using Lorvevo.ViewModels;
 using Lorvevo.Views.Base;
 using Lorvevo.Views.CustomViews;

@@ -7,6 +7,7 @@ using Microsoft.Maui.Controls;
 using Lorvevo.Core.Resources;
 using Lorvevo.Models;
 using Lorvevo.Models.Rest;
+using Contact = Lorvevo.Models.Rest.Contact;
 using Lorvevo.Services;
 using Lorvevo.Views;
 using Lorvevo.Views.Popups;

@@ -19,7 +19,7 @@ namespace Lorvevo.Converters
                     string indicator = parameter as string;
                     if (indicator != null)
                     {
-                        if ((sortDirection == SortDirection.ASC && indicator.Equals("ASC")) || (sortDirection == SortDirection.DESC && indicator.Equals("DESC")))
+                        if ((sortDirection == SortDirection.Ascending && indicator.Equals("ASC")) || (sortDirection == SortDirection.Descending && indicator.Equals("DESC")))
                         {
                             return (Microsoft.Maui.Graphics.Color)Microsoft.Maui.Controls.Application.Current.Resources["OkColor"];
                         }

@@ -19,9 +19,9 @@ namespace Lorvevo.Converters
                     string indicator = parameter as string;
                     if (indicator != null)
                     {
-                        if ((sortingFolderType == FoldersSorting.CUSTOM && indicator.Equals("CUSTOM")) ||
-                            (sortingFolderType == FoldersSorting.CREATION_DATE && indicator.Equals("CREATION_DATE")) ||
-                            (sortingFolderType == FoldersSorting.BY_NAME && indicator.Equals("NAME")))
+                        if ((sortingFolderType == FoldersSorting.Custom && indicator.Equals("CUSTOM")) ||
+                            (sortingFolderType == FoldersSorting.CreationDate && indicator.Equals("CREATION_DATE")) ||
+                            (sortingFolderType == FoldersSorting.Name && indicator.Equals("NAME")))
                         {
                             return (Microsoft.Maui.Graphics.Color)Microsoft.Maui.Controls.Application.Current.Resources["OkColor"];
                         }

@@ -1,5 +1,4 @@
 using Lorvevo.GestureRecognizers;
-using Lorvevo.Models.SortingToggleButton;
 using Lorvevo.Services;
 using Lorvevo.ViewModels;
 using Microsoft.Maui.ApplicationModel;
@@ -21,11 +20,11 @@ namespace Lorvevo.Converters
                         string indicator = parameter as string;
                         if (indicator != null)
                         {
-                            if (currentSorting.SortingType == MediaSorting.CUSTOM)
+                            if (currentSorting.SortingType == MediaSorting.Custom)
                             {
                                 return (Microsoft.Maui.Controls.Application.Current.RequestedTheme == AppTheme.Dark ? (Microsoft.Maui.Graphics.Color)Microsoft.Maui.Controls.Application.Current.Resources["Gray"] : (Microsoft.Maui.Graphics.Color)Microsoft.Maui.Controls.Application.Current.Resources["CancelGray"]);
                             }
-                            else if ((currentSorting.SortingDirection == SortDirection.ASC && indicator.Equals("ASC")) || (currentSorting.SortingDirection == SortDirection.DESC && indicator.Equals("DESC")))
+                            else if ((currentSorting.SortingDirection == SortDirection.Ascending && indicator.Equals("ASC")) || (currentSorting.SortingDirection == SortDirection.Descending && indicator.Equals("DESC")))
                             {
                                 return (Microsoft.Maui.Graphics.Color)Microsoft.Maui.Controls.Application.Current.Resources["OkColor"];
                             }

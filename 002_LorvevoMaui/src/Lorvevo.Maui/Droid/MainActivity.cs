@@ -448,9 +448,9 @@ namespace Lorvevo.Maui
             {
                 switch (m.Value)
                 {
-                    case BgSyncMessage.SyncAction.StartSync:
+                    case BgSyncMessage.BgSyncAction.Start:
                         break;
-                    case BgSyncMessage.SyncAction.StopSync:
+                    case BgSyncMessage.BgSyncAction.Stop:
                         break;
                 }
             }

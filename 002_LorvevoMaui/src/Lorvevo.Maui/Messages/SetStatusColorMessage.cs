@@ -36,7 +36,7 @@ namespace Lorvevo.Maui.Messages
     {
         public enum SyncAction
         {
-            StartSync, StopSync, StartSyncFolders, StopSyncFolders
+            StartSync, StopSync, StartSyncFolders, StopSyncFolders, StartRepairFormat
         }
 
         public bool Auto { get; private set; }
@@ -101,7 +101,7 @@ namespace Lorvevo.Maui.Messages
     public class IOSMessage : ValueChangedMessage<IOSMessage.IOSEvent>
     {
         public enum IOSEvent {
-            WillEnterForeground, LibraryChanged, DidEnterBackground
+            WillEnterForeground, LibraryChanged, DidEnterBackground, DarkModeChanging
         }
 
         public object Arg { get; private set; }
@@ -116,7 +116,7 @@ namespace Lorvevo.Maui.Messages
     {
         public enum TransferManagerEvent
         {
-            StateChanged, PhotoDownloaded
+            StateChanged, PhotoDownloaded, PhotoUploaded, QueueUpdate
         }
 
         public TransferManagerMessage(TransferManagerEvent value) : base(value)

@@ -2,6 +2,7 @@ using Lorvevo.Converters;
 using Lorvevo.Core.Resources;
 using Lorvevo.Models;
 using Lorvevo.Models.Rest;
+using Contact = Lorvevo.Models.Rest.Contact;
 using Lorvevo.Services;
 using Lorvevo.Views;
 using Lorvevo.Views.Popups;

@@ -1,8 +1,6 @@
 using Plugin.Maui.Audio;
 using Lorvevo.Core.Resources;
-using Lorvevo.Core.Transfer;
 using Lorvevo.Maui.Messages;
-using Lorvevo.Maui.Services;
 using Lorvevo.Models;
 using Lorvevo.Services;
 using Lorvevo.Views;
@@ -902,9 +900,8 @@ namespace Lorvevo.ViewModels
             try
             {
                 // Refresh de la liste des devices disponibles
-                var popupChromecast = new ChomecastDevicesPopupPage();
+                var popupChromecast = new CastDeviceChooserPopupPage();
                 popupChromecast.Disappearing += PopupPage_Disappearing;
-                ((ChomecastDevicesPopupViewModel)popupChromecast.BindingContext)?.Init(CastDevices);
                 _ = RefreshDevices();
                 await ShowMenu(popupChromecast);
             }
@@ -1087,7 +1084,7 @@ namespace Lorvevo.ViewModels
             }
             if(App.Database != null)
             {
-                FileTags = (await App.Database.GetFileTags(_albumId, media.UniqueId))?.List;
+                FileTags = (await App.RestClient.GetFileTags(_albumId, media.UniqueId))?.Result?.List;
             }
 
 
@@ -2108,7 +2105,7 @@ namespace Lorvevo.ViewModels
             try
             {
                 var ct = GetCancellationToken();
-                var response = await App.RestClient.DeleteFileComment(ct);
+                var response = await App.RestClient.DeleteFileComment(_albumId, CurrentMedia?.UniqueId, comment.CommentId, ct, _guestSession);
                 if (response.StatusCode != HttpStatusCode.NoContent)
                 {
                     UtilsMobile.ShowResponseError<object>(response);

@@ -45,7 +45,7 @@ namespace Lorvevo.ViewModels
             ConditionsTappedCommand = new Command(async () => await OnConditionsTapped());
             PrivacyTappedCommand = new Command(async () => await OnPrivacyTapped());
             ValidateCommand = new Command(OnValidate);
-            CancelCommand = new Command(OnCancel);
+            CancelCommand = new Command(async () => await OnCancel());
 
             var displayInfo = DeviceDisplay.MainDisplayInfo;
             var height = displayInfo.Height / displayInfo.Density;

@@ -5,6 +5,7 @@ using Lorvevo.Core.Resources;
 using Lorvevo.Maui.Messages;
 using Lorvevo.Models;
 using Lorvevo.Models.Rest;
+using Contact = Lorvevo.Models.Rest.Contact;
 using Lorvevo.Services;
 using Lorvevo.Views;
 using Lorvevo.Views.Popups;
@@ -149,7 +150,7 @@ namespace Lorvevo.ViewModels
             {
                 if (message != null)
                 {
-                    AllContacts = new List<ContactItem>(message.Result);
+                    _ = LoadContacts();
                 }
             });
         }

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Messaging;
-using Lorvevo.Core.Extensions;
 using Lorvevo.Core.Resources;
 using Lorvevo.Models;
 using Lorvevo.Models.Database;
@@ -11,12 +10,11 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Lorvevo.Maui.Messages;
-using Lorvevo.Models.Enums;
 using Lorvevo.Services;
 
 namespace Lorvevo.ViewModels
 {
-    public class SyncSettingsViewModel : BaseViewModel
+    public partial class SyncSettingsViewModel : BaseViewModel
     {
         #region Private variables
 

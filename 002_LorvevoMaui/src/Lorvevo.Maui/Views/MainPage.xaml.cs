@@ -1,9 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Lorvevo.Core.Resources;
-using Lorvevo.Messages;
 using Lorvevo.Mobile.DB;
-using Lorvevo.Mobile.DB.Static;
-using Lorvevo.Utils;
 using Lorvevo.ViewModels;
 using Microsoft.Extensions.Logging;
 

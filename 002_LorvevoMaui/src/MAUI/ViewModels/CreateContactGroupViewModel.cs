@@ -217,8 +217,8 @@ namespace Lorvevo.ViewModels
             SelectAllCommand = new Command(OnSelectAll);
             FilterByCommand = new Command<string>(async (f) => await OnFilter(f));
             SortByCommand = new Command<string>(async (s) => await OnSort(s));
-            SortByAscendingCommand = new Command(async () => await OnSortDirection(SortDirection.ASC));
-            SortByDescendingCommand = new Command(async () => await OnSortDirection(SortDirection.DESC));
+            SortByAscendingCommand = new Command(async () => await OnSortDirection(SortDirection.Ascending));
+            SortByDescendingCommand = new Command(async () => await OnSortDirection(SortDirection.Descending));
             ItemRemoveTappedCommand = new Command<GenericObject>(OnRemoveItem);
             BoxesSizeChanged = new Command<BoxesLayout>(OnBoxesSizeChanged);
             ShowLessCommand = new Command(OnShowLess);
@@ -332,27 +332,27 @@ namespace Lorvevo.ViewModels
                     subList = subList.Where(x => x.Access == null).ToList();
                 }
 
-                if (CurrentContactSorting == ContactSortingType.FirstName && SortingDirection == SortDirection.ASC)
+                if (CurrentContactSorting == ContactSortingType.FirstName && SortingDirection == SortDirection.Ascending)
                 {
                     subList = subList.OrderBy(x => x.Contact != null ? x.Contact.Firstname : x.Access.SpaceName).ToList();
                 }
-                else if (CurrentContactSorting == ContactSortingType.FirstName && SortingDirection == SortDirection.DESC)
+                else if (CurrentContactSorting == ContactSortingType.FirstName && SortingDirection == SortDirection.Descending)
                 {
                     subList = subList.OrderByDescending(x => x.Contact != null ? x.Contact.Firstname : x.Access.SpaceName).ToList();
                 }
-                else if (CurrentContactSorting == ContactSortingType.LastName && SortingDirection == SortDirection.ASC)
+                else if (CurrentContactSorting == ContactSortingType.LastName && SortingDirection == SortDirection.Ascending)
                 {
                     subList = subList.OrderBy(x => x.Contact != null ? x.Contact.Lastname : x.Access.SpaceName).ToList();
                 }
-                else if (CurrentContactSorting == ContactSortingType.LastName && SortingDirection == SortDirection.DESC)
+                else if (CurrentContactSorting == ContactSortingType.LastName && SortingDirection == SortDirection.Descending)
                 {
                     subList = subList.OrderByDescending(x => x.Contact != null ? x.Contact.Lastname : x.Access.SpaceName).ToList();
                 }
-                else if (CurrentContactSorting == ContactSortingType.Email && SortingDirection == SortDirection.ASC)
+                else if (CurrentContactSorting == ContactSortingType.Email && SortingDirection == SortDirection.Ascending)
                 {
                     subList = subList.OrderBy(x => x.Contact != null ? x.Contact.Email : x.Access.SpaceName).ToList();
                 }
-                else if (CurrentContactSorting == ContactSortingType.Email && SortingDirection == SortDirection.DESC)
+                else if (CurrentContactSorting == ContactSortingType.Email && SortingDirection == SortDirection.Descending)
                 {
                     subList = subList.OrderByDescending(x => x.Contact != null ? x.Contact.Email : x.Access.SpaceName).ToList();
                 }

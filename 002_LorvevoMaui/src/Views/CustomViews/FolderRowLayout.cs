@@ -70,8 +70,8 @@ namespace Lorvevo.Views.CustomViews
                     MaxLines = 2,
                     LineHeight = 0.8,
                     LineBreakMode = LineBreakMode.TailTruncation,
-                    VerticalTextAlignment = Microsoft.Maui.Controls.TextAlignment.Center,
-                    HorizontalTextAlignment = Microsoft.Maui.Controls.TextAlignment.Center,
+                    VerticalTextAlignment = Microsoft.Maui.TextAlignment.Center,
+                    HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center,
                 };
 
                 _lbl1.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
@@ -103,8 +103,8 @@ namespace Lorvevo.Views.CustomViews
                     MaxLines = 2,
                     LineHeight = 0.8,
                     LineBreakMode = LineBreakMode.TailTruncation,
-                    VerticalTextAlignment = Microsoft.Maui.Controls.TextAlignment.Center,
-                    HorizontalTextAlignment = Microsoft.Maui.Controls.TextAlignment.Center,
+                    VerticalTextAlignment = Microsoft.Maui.TextAlignment.Center,
+                    HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center,
                 };
 
                 _lbl2.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
@@ -136,8 +136,8 @@ namespace Lorvevo.Views.CustomViews
                     MaxLines = 2,
                     LineHeight = 0.8,
                     LineBreakMode = LineBreakMode.TailTruncation,
-                    VerticalTextAlignment = Microsoft.Maui.Controls.TextAlignment.Center,
-                    HorizontalTextAlignment = Microsoft.Maui.Controls.TextAlignment.Center,
+                    VerticalTextAlignment = Microsoft.Maui.TextAlignment.Center,
+                    HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center,
                 };
 
                 _lbl3.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
@@ -169,8 +169,8 @@ namespace Lorvevo.Views.CustomViews
                     MaxLines = 2,
                     LineHeight = 0.8,
                     LineBreakMode = LineBreakMode.TailTruncation,
-                    VerticalTextAlignment = Microsoft.Maui.Controls.TextAlignment.Center,
-                    HorizontalTextAlignment = Microsoft.Maui.Controls.TextAlignment.Center,
+                    VerticalTextAlignment = Microsoft.Maui.TextAlignment.Center,
+                    HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center,
                 };
 
                 _lbl4.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);

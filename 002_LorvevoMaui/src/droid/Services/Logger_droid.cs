@@ -1,6 +1,6 @@
 using Android.Content;
 using Android.Util;
-using Lorvevo.Maui.Services;
+using Lorvevo.Logger;
 using Lorvevo.Services;
 
 namespace Lorvevo.Maui.Droid.Services

@@ -9,5 +9,14 @@ namespace Lorvevo.Models.Rest
 
         [JsonProperty("serviceURLForUpload")]
         public string UploadUrl { get; set; }
+
+        [JsonProperty("duplicate")]
+        public bool Duplicate { get; set; }
+
+        [JsonProperty("bucket")]
+        public string Bucket { get; set; }
+
+        [JsonProperty("cdn")]
+        public string Cdn { get; set; }
     }
 }

@@ -19,6 +19,12 @@ namespace Lorvevo.Models.Rest
         [JsonProperty("error")]
         public int ErrorCode { get; set; }
 
+        [JsonProperty("fileid")]
+        public string? Fileid { get; set; }
+
+        [JsonProperty("duplicate")]
+        public bool Duplicate { get; set; }
+
         /// <summary>
         /// Correspond à la position du début du chunk dans le fichier source ET au nombre d'octets transmis
         /// </summary>

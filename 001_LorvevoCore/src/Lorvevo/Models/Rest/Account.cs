@@ -34,6 +34,15 @@ namespace Lorvevo.Models.Rest
 
         [JsonProperty("allowCreateKeyword")]
         public bool AllowCreateKeyword { get; set; }
+
+        [JsonProperty("allowCreateComment")]
+        public bool AllowCreateComment { get; set; }
+
+        [JsonProperty("allowDownloadOriginal")]
+        public bool AllowDownloadOriginal { get; set; }
+
+        [JsonProperty("allowShowSpaceAndAlbumBeforeAllowingSync")]
+        public bool AllowShowSpaceAndAlbumBeforeAllowingSync { get; set; }
     }
 
     public class AlbumAccessRights

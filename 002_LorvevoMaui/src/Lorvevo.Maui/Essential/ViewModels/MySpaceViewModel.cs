@@ -262,8 +262,8 @@ namespace Lorvevo.ViewModels
             {
                 SessionInfo guestSession = new SessionInfo
                 {
-                    SessionId = App.AppSettings.Get<string>("session_id"),
-                    SpaceName = App.AppSettings.Get<string>("space_name"),
+                    SessionId = App.AppSettings.Get<string>("session_id", null),
+                    SpaceName = App.AppSettings.Get<string>("space_name", null),
                     SessionType = 1
                 };
                 SetGuestMode(guestSession);
@@ -474,8 +474,8 @@ namespace Lorvevo.ViewModels
                 {
                     return;
                 }
-                string? spaceName = _guestSession?.SpaceName ?? App.AppSettings.Get<string>("space_name");
-                string? sessionId = _guestSession?.SessionId ?? App.AppSettings.Get<string>("session_id");
+                string? spaceName = _guestSession?.SpaceName ?? App.AppSettings.Get<string>("space_name", null);
+                string? sessionId = _guestSession?.SessionId ?? App.AppSettings.Get<string>("session_id", null);
                 await Launcher.OpenAsync($"https://private.albums.example/users/{spaceName}/albums/{_longPressedAlbum.Id}?sessionid={sessionId}");
                 App.Analytics.LogEvent("WebAlbum");
             }
@@ -863,7 +863,7 @@ namespace Lorvevo.ViewModels
                         folderDest = "-1";
                     }
                     AlbumUpdate albumUpdate = new AlbumUpdate { FolderId = folderDest };
-                    ResponseResultGeneric<FolderDetail> response = await App.RestClient.UpdateAlbum(albumToPaste, albumUpdate, ct);
+                    ResponseResultGeneric<AlbumDetail> response = await App.RestClient.UpdateAlbum(albumToPaste, albumUpdate, ct);
                     hadError = response.StatusCode != HttpStatusCode.OK || response.Result == null;
                 }
                 else
@@ -875,7 +875,7 @@ namespace Lorvevo.ViewModels
                     ResponseResultGeneric<AlbumDetail> createResponse = await App.RestClient.CreateAlbum(label, folderDest, ct);
                     if (createResponse.StatusCode == HttpStatusCode.Created && createResponse.Result != null)
                     {
-                        ResponseResultGeneric<ListOf<AlbumFile>> responseFile = await App.RestClient.GetAllAlbumFiles(albumToPaste, MediaSorting.CreationOn, SortDirection.Desc, ct, originSession);
+                        ResponseResultGeneric<ListOf<AlbumFile>> responseFile = await App.RestClient.GetAllAlbumFiles(albumToPaste, MediaSorting.ImportDate, SortDirection.Descending, ct, originSession);
                         if (responseFile.StatusCode == HttpStatusCode.OK && responseFile.Result != null)
                         {
                             List<AlbumFile> files = responseFile.Result.List!;
@@ -1011,7 +1011,7 @@ namespace Lorvevo.ViewModels
                 SessionInfo? guestSession = _guestSession;
                 if (guestSession == null)
                 {
-                    guestSession = await App.GetUserSessionInfo(App.AppSettings.Get<string>("session_id") ?? "");
+                    guestSession = await App.GetUserSessionInfo(App.AppSettings.Get<string>("session_id", null) ?? "");
                 }
                 if ((guestSession != null) && ((guestSession?.AccessRules?.AllowCreateAlbum == true) || (guestSession?.AccessRules?.AllowCreateFolder == true)))
                 {

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
 
-using Lorvevo.Core.Analytics;
 using Lorvevo.Core.Resources;
 using Lorvevo.Maui.Messages;
 using Lorvevo.Models;

@@ -1,6 +1,4 @@
 using System.Runtime.CompilerServices;
-using Lorvevo.Manager;
-using Lorvevo.Mobile.DB.Model;
 using Lorvevo.Views.Base;
 
 namespace Lorvevo.Views;

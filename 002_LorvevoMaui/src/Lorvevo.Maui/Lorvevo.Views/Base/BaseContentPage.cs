@@ -5,7 +5,7 @@ using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 
 namespace Lorvevo.Views.Base
 {
-	public class BaseContentPage : ContentPage
+	public partial class BaseContentPage : ContentPage
   {
     public BaseContentPage()
     {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using FFImageLoading.Maui;
 using Lorvevo.Effects;
-using Lorvevo.Extensions.Logging;
 using Lorvevo.Models;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;

@@ -1,6 +1,5 @@
 namespace Lorvevo.Views.Popups;
 
-using Lorvevo.ViewModels.ViewPopups;
 
 public partial class EditTagsPopupPage : BasePopupPage
 {

@@ -77,9 +77,9 @@ namespace Lorvevo.ViewModels
             CancelCommand = new Command(async () => await OnCancel());
             ValidateCommand = new Command(async () => await OnValidate());
             CurrentThumbTapCommand = new Command(() => { 
-                if (TransferManager.CurrentTransfer != null && TransferManager.CurrentTransfer.Transfer != null) 
+                if (TransferManager.CurrentTransfer != null) 
                 {
-                    var isUpload = (TransferManager.CurrentTransfer.Transfer.transfer == (int)Lorvevo.Mobile.DB.TransferType.Upload);
+                    var isUpload = TransferManager.CurrentTransfer.TransferType == Lorvevo.Models.Database.TransferType.Upload;
                     if (isUpload)
                     { 
                     }

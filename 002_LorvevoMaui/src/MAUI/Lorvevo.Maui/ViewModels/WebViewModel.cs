@@ -90,7 +90,7 @@ namespace Lorvevo.ViewModels
             }
         }
 
-        public void Init(string title, string link, bool modal)
+        public void Init(string title, string link, bool modal = true)
         {
             try
             {

@@ -237,7 +237,7 @@ public class AlbumSelectionViewModel : SyncManagerViewModel
         HelpCommand = new Command(async () => await OnShowHelp());
         SortByCustomCommand = new Command(async () => await OnSortByType(FoldersSorting.Custom));
         SortByNameCommand = new Command(async () => await OnSortByType(FoldersSorting.Name));
-        SortByDateCommand = new Command(async () => await OnSortByType(FoldersSorting.Date));
+        SortByDateCommand = new Command(async () => await OnSortByType(FoldersSorting.CreationDate));
         SortByAscendingCommand = new Command(async () => await OnSortByDirection(SortDirection.Ascending));
         SortByDescendingCommand = new Command(async () => await OnSortByDirection(SortDirection.Descending));
 
@@ -730,10 +730,10 @@ public class AlbumSelectionViewModel : SyncManagerViewModel
                     try
                     {
                         // Get albums async
-                        var getFolderChildrenTask = ApiRest.ServiceClient.V1_0.SpaceManagementAsync.GetFolderChildrenAsync(folder.Id, true, true, true, CancellationToken);
-                        ResponseResultGeneric<ListOf<FolderDetail>> folderResult = new();
-                        var getAlbumChildrenTask = ApiRest.ServiceClient.V1_0.SpaceManagementAsync.GetAlbumChildrenAsync(folder.Id, true, null, true, CancellationToken); ;
-                        ResponseResultGeneric<ListOf<AlbumDetail>> albumResult = new();
+                        var getFolderChildrenTask = App.RestClient.GetFolders(folder.Id, SessionSettings.FoldersSortingType, SessionSettings.FoldersSortingDirection, CancellationToken);
+                        ResponseResultGeneric<ListOf<FolderDetail>> folderResult = null;
+                        var getAlbumChildrenTask = App.RestClient.GetLastAlbums(-1, folder.Id, null, SessionSettings.AlbumsSortingType, SessionSettings.AlbumsSortingDirection, CancellationToken);
+                        ResponseResultGeneric<ListOf<AlbumDetail>> albumResult = null;
 
                         // Handle folder result if any
                         if (getFolderChildrenTask != null)

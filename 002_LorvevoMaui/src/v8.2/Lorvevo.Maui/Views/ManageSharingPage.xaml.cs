@@ -1,9 +1,6 @@
 namespace Lorvevo.Views;
 
 using System.ComponentModel;
-using Lorvevo.Core.Data;
-using Lorvevo.Core.Helpers;
-using Lorvevo.Tools;
 using Lorvevo.ViewModels;
 using Lorvevo.Views.Base;
 using Lorvevo.Views.NavBars;

@@ -1,5 +1,3 @@
-using Lorvevo.Core.Services.Sync;
-using Lorvevo.Mobile.Services.Navigation;
 
 namespace Lorvevo.Views.Popups;
 

@@ -52,7 +52,7 @@ namespace Lorvevo.ViewModels
 			base.OnAppearing();
 			WeakReferenceMessenger.Default.Register<IOSMessage>(this, (r, m) =>
 			{
-				if (m.Value == OSMessages.NOTIFICATIONS)
+				if (m.Value == IOSMessage.IOSEvent.WillEnterForeground)
 				{
 					Init();
 				}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using Lorvevo.Models.ErrorCodes;
 using Lorvevo.Models.Rest;
 using Lorvevo.Services;
 using Lorvevo.Views;
@@ -19,7 +18,7 @@ using Contact = Lorvevo.Models.Rest.Contact;
 
 namespace Lorvevo.ViewModels
 {
-    public class ImportContactsViewModel : BaseViewModel
+    public partial class ImportContactsViewModel : BaseViewModel
     {
         #region Events
 

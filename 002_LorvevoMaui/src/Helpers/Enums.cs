@@ -1,0 +1,11 @@
+namespace Lorvevo.Helpers
+{
+    public static class Enums
+    {
+        public enum SortingSection
+        {
+            Folders,
+            Albums
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lorvevo.Logger
+{
+    public interface ILogger
+    {
+        void Log(string key, string value);
+    }
+}

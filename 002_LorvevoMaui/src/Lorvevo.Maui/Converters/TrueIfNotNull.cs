@@ -1,0 +1,18 @@
+using Microsoft.Maui.Controls;
+using System;
+
+namespace Lorvevo.Converters
+{
+    public class TrueIfNotNull : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return value != null;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lorvevo.Maui.Droid
+{
+    public interface ISwipablePhotoView
+    {
+        void LongTap();
+    }
+}

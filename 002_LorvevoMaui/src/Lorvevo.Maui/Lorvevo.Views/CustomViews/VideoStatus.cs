@@ -1,0 +1,9 @@
+namespace Lorvevo.Views.CustomViews
+{
+    public enum VideoStatus
+    {
+        NotReady,
+        Playing,
+        Paused
+    }
+}

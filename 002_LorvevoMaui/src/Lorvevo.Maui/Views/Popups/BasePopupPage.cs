@@ -1,0 +1,9 @@
+using Mopups.Pages;
+
+namespace Lorvevo.Views.Popups
+{
+    // Base des popups : leur BindingContext est le view model de la page qui les ouvre
+    public class BasePopupPage : PopupPage
+    {
+    }
+}

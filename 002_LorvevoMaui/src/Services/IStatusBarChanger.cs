@@ -1,0 +1,9 @@
+namespace Lorvevo.Services
+{
+    public interface IStatusBarChanger
+    {
+        void HideStatusBar();
+
+        void ShowStatusBar();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lorvevo.ViewModels
+{
+    public partial class BaseViewModel
+    {
+        public bool IsGuestSession => App.IsGuest();
+    }
+}

@@ -1,0 +1,240 @@
+// Stands in for the Android-typed parts of .NET MAUI: MauiApplication, MauiAppCompatActivity, Platform.CurrentActivity,
+// the compatibility renderers (native Android views for MAUI elements) and PlatformEffect, on top of the MAUI stand-in.
+using System;
+using System.ComponentModel;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+using Microsoft.Maui.Controls.Platform;
+using Microsoft.Maui.Hosting;
+using AView = Android.Views.View;
+
+namespace Microsoft.Maui
+{
+    public abstract class MauiApplication : Application
+    {
+        protected MauiApplication(IntPtr handle, Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership) { }
+
+        public static MauiApplication Current { get; private set; }
+        public IServiceProvider Services { get; private set; }
+        public MauiApp MauiApp { get; private set; }
+
+        protected abstract MauiApp CreateMauiApp();
+
+        public override void OnCreate()
+        {
+            Current = this;
+            MauiApp = CreateMauiApp();
+            Services = MauiApp.Services;
+            base.OnCreate();
+        }
+    }
+
+    public class MauiAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
+    {
+        public MauiAppCompatActivity() { }
+
+        protected internal override void OnCreate(Bundle savedInstanceState)
+        {
+            ApplicationModel.Platform.Init(this, savedInstanceState);
+            base.OnCreate(savedInstanceState);
+        }
+
+        protected internal override void OnResume()
+        {
+            ApplicationModel.Platform.CurrentActivity = this;
+            base.OnResume();
+        }
+
+        protected internal override void OnDestroy()
+        {
+            if (ApplicationModel.Platform.CurrentActivity == this) ApplicationModel.Platform.CurrentActivity = null;
+            base.OnDestroy();
+        }
+    }
+}
+
+namespace Microsoft.Maui.ApplicationModel
+{
+    public static class Platform
+    {
+        public static Activity CurrentActivity { get; internal set; }
+        public static Context AppContext => Application.Context;
+
+        public static void Init(Activity activity, Bundle bundle) => CurrentActivity = activity;
+        public static void Init(Application application) { }
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
+    }
+}
+
+namespace Microsoft.Maui.Controls.Platform
+{
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
+        public TElement OldElement { get; }
+        public TElement NewElement { get; }
+    }
+
+    /// <summary>An effect on an Android view: Control is the element's native view, Container its renderer.</summary>
+    public abstract class PlatformEffect : Effect
+    {
+        public AView Control { get; set; }
+        public ViewGroup Container { get; set; }
+
+        /// <summary>Attaches the effect to an element and its native view (what MAUI's platform layer does).</summary>
+        public void Attach(Element element, AView control, ViewGroup container = null)
+        {
+            SetElement(element);
+            Control = control;
+            Container = container;
+            SendAttached();
+        }
+
+        public override void SendOnElementPropertyChanged(PropertyChangedEventArgs args) => OnElementPropertyChanged(args);
+        protected virtual void OnElementPropertyChanged(PropertyChangedEventArgs args) { }
+    }
+}
+
+namespace Microsoft.Maui.Controls.Platform.Compatibility
+{
+    public interface IShellContext { }
+}
+
+namespace Microsoft.Maui.Controls.Handlers.Compatibility
+{
+    /// <summary>A renderer: an Android view group showing a MAUI element through its native Control.</summary>
+    public abstract class VisualElementRenderer<TElement> : Android.Widget.FrameLayout where TElement : VisualElement
+    {
+        protected VisualElementRenderer(Context context) : base(context) { }
+
+        public TElement Element { get; private set; }
+
+        /// <summary>Binds the renderer to an element (MAUI's platform layer does this): OnElementChanged, then property changes.</summary>
+        public void SetElement(TElement element)
+        {
+            var old = Element;
+            if (old != null) old.PropertyChanged -= ElementPropertyChanged;
+            Element = element;
+            if (element != null) element.PropertyChanged += ElementPropertyChanged;
+            OnElementChanged(new ElementChangedEventArgs<TElement>(old, element));
+        }
+
+        void ElementPropertyChanged(object sender, PropertyChangedEventArgs e) => OnElementPropertyChanged(sender, e);
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            if (ChildCount > 0) GetChildAt(0).Layout(0, 0, r - l, b - t);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element != null) Element.PropertyChanged -= ElementPropertyChanged;
+            base.Dispose(disposing);
+        }
+    }
+
+    public abstract class ViewRenderer<TView, TPlatformView> : VisualElementRenderer<TView> where TView : View where TPlatformView : AView
+    {
+        protected ViewRenderer(Context context) : base(context) { }
+
+        public TPlatformView Control { get; private set; }
+
+        protected void SetNativeControl(TPlatformView control)
+        {
+            if (Control != null) RemoveView(Control);
+            Control = control;
+            if (control != null) AddView(control);
+        }
+    }
+
+    public class ViewRenderer : ViewRenderer<View, AView>
+    {
+        public ViewRenderer(Context context) : base(context) { }
+    }
+
+    public class ListViewRenderer : ViewRenderer<ListView, Android.Widget.ListView>
+    {
+        public ListViewRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
+        {
+            if (e.NewElement != null && Control == null) SetNativeControl(new Android.Widget.ListView(Context));
+            base.OnElementChanged(e);
+        }
+    }
+}
+
+namespace Microsoft.Maui.Controls.Compatibility.Platform.Android
+{
+    using Microsoft.Maui.Controls.Handlers.Compatibility;
+
+    public class ProgressBarRenderer : ViewRenderer<ProgressBar, global::Android.Widget.ProgressBar>
+    {
+        public ProgressBarRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ProgressBar> e)
+        {
+            if (e.NewElement != null && Control == null) SetNativeControl(new global::Android.Widget.ProgressBar(Context) { Max = 10000 });
+            if (e.NewElement != null) Control.Progress = (int)(e.NewElement.Progress * 10000);
+            base.OnElementChanged(e);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == ProgressBar.ProgressProperty.PropertyName && Control != null) Control.Progress = (int)(Element.Progress * 10000);
+            base.OnElementPropertyChanged(sender, e);
+        }
+    }
+
+    public class EntryRenderer : ViewRenderer<Entry, global::Android.Widget.EditText>
+    {
+        public EntryRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
+        {
+            if (e.NewElement != null && Control == null) SetNativeControl(new global::Android.Widget.EditText(Context));
+            if (e.NewElement != null) Control.Text = e.NewElement.Text ?? "";
+            base.OnElementChanged(e);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == Entry.TextProperty.PropertyName && Control != null) Control.Text = Element.Text ?? "";
+            base.OnElementPropertyChanged(sender, e);
+        }
+    }
+}
+
+namespace Microsoft.Maui.Controls.Compatibility.Platform.Android.AppCompat
+{
+    using AndroidX.AppCompat.Widget;
+    using Microsoft.Maui.Controls.Handlers.Compatibility;
+
+    public class SwitchRenderer : ViewRenderer<Switch, SwitchCompat>
+    {
+        public SwitchRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Switch> e)
+        {
+            if (e.NewElement != null && Control == null)
+            {
+                var control = new SwitchCompat(Context);
+                control.CheckedChange += (s, a) => { if (Element != null) Element.IsToggled = a.IsChecked; };
+                SetNativeControl(control);
+            }
+            if (e.NewElement != null) Control.Checked = e.NewElement.IsToggled;
+            base.OnElementChanged(e);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == Switch.IsToggledProperty.PropertyName && Control != null) Control.Checked = Element.IsToggled;
+            base.OnElementPropertyChanged(sender, e);
+        }
+    }
+}
