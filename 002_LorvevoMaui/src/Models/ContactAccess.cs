@@ -128,7 +128,7 @@ namespace Lorvevo.Models
             }
         }
 
-        public ContactAccess(Contact contact, ContactGroup group = null, SpaceAccess access = null)
+        public ContactAccess(Contact contact = null, ContactGroup group = null, SpaceAccess access = null)
         {
             _contact = contact;
             _group = group;

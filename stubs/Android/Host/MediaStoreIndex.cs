@@ -30,21 +30,27 @@ namespace Android.StandIn
             return mime == null ? 0 : mime.StartsWith("video/") ? TypeVideo : TypeImage;
         }
 
+        // ids are never reused (like the provider's autoincrement): the first line keeps the next one
+        static long _next;
+
         static List<Entry> Load()
         {
             var list = new List<Entry>();
+            _next = 1;
             if (File.Exists(IndexFile))
                 foreach (var line in File.ReadAllLines(IndexFile))
                 {
                     var p = line.Split('\t', 3);
-                    if (p.Length == 3 && long.TryParse(p[0], out var id) && long.TryParse(p[1], out var added))
+                    if (p.Length == 2 && p[0] == "next") long.TryParse(p[1], out _next);
+                    else if (p.Length == 3 && long.TryParse(p[0], out var id) && long.TryParse(p[1], out var added))
                         list.Add(new Entry { Id = id, DateAdded = added, Path = p[2] });
                 }
+            if (list.Count > 0) _next = Math.Max(_next, list.Max(e => e.Id) + 1);
             return list;
         }
 
         static void Save(List<Entry> list) =>
-            File.WriteAllLines(IndexFile, list.Select(e => e.Id + "\t" + e.DateAdded + "\t" + e.Path));
+            File.WriteAllLines(IndexFile, list.Select(e => e.Id + "\t" + e.DateAdded + "\t" + e.Path).Prepend("next\t" + _next));
 
         /// <summary>Scans the storage and returns the current rows (one per existing media file).</summary>
         static List<Entry> Scan()
@@ -52,7 +58,6 @@ namespace Android.StandIn
             var list = Load();
             var changed = list.RemoveAll(e => !File.Exists(e.Path)) > 0;
             var known = new HashSet<string>(list.Select(e => e.Path));
-            long next = list.Count == 0 ? 1 : list.Max(e => e.Id) + 1;
             foreach (var root in Roots)
             {
                 var dir = System.IO.Path.Combine(Device.Root, root);
@@ -60,7 +65,7 @@ namespace Android.StandIn
                 foreach (var f in Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories).OrderBy(x => x, StringComparer.Ordinal))
                 {
                     if (known.Contains(f) || MediaTypeOf(f) == 0 || System.IO.Path.GetFileName(f).StartsWith(".")) continue;
-                    list.Add(new Entry { Id = next++, Path = f, DateAdded = new DateTimeOffset(File.GetLastWriteTimeUtc(f)).ToUnixTimeSeconds() });
+                    list.Add(new Entry { Id = _next++, Path = f, DateAdded = new DateTimeOffset(File.GetLastWriteTimeUtc(f)).ToUnixTimeSeconds() });
                     changed = true;
                 }
             }
@@ -77,7 +82,7 @@ namespace Android.StandIn
                 var list = Scan();
                 var e = list.FirstOrDefault(x => x.Path == path);
                 if (e != null) return e.Id;
-                e = new Entry { Id = list.Count == 0 ? 1 : list.Max(x => x.Id) + 1, Path = path, DateAdded = DateTimeOffset.UtcNow.ToUnixTimeSeconds() };
+                e = new Entry { Id = _next++, Path = path, DateAdded = DateTimeOffset.UtcNow.ToUnixTimeSeconds() };
                 list.Add(e);
                 Save(list);
                 return e.Id;
@@ -121,7 +126,7 @@ namespace Android.StandIn
             return new Dictionary<string, object>
             {
                 ["_id"] = e.Id, ["_data"] = e.Path, ["_display_name"] = info.Name, ["title"] = System.IO.Path.GetFileNameWithoutExtension(info.Name),
-                ["bucket_id"] = JavaHash(folder.ToLowerInvariant()).ToString(CultureInfo.InvariantCulture), ["bucket_display_name"] = System.IO.Path.GetFileName(folder),
+                ["bucket_id"] = JavaHash(folder.ToLowerInvariant()), ["bucket_display_name"] = System.IO.Path.GetFileName(folder),
                 ["date_modified"] = modified, ["date_added"] = e.DateAdded, ["datetaken"] = taken, ["_size"] = info.Length,
                 ["duration"] = duration, ["media_type"] = type, ["mime_type"] = MimeTypes.FromPath(e.Path), ["orientation"] = orientation,
                 ["width"] = width, ["height"] = height, ["relative_path"] = System.IO.Path.GetRelativePath(Device.Root, folder) + "/",

@@ -12,10 +12,8 @@ using Java.Nio.FileNio;
 using Lorvevo.Core.Resources;
 using Lorvevo.Maui.Messages;
 using Lorvevo.Services;
-using Lorvevo.Mobile.Services;
 using Lorvevo.Models;
 using Lorvevo.Models.Database;
-using Lorvevo.Maui.Services;
 
 namespace Lorvevo.Maui.Droid.Services
 {

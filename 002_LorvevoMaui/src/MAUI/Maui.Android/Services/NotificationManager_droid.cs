@@ -9,7 +9,6 @@ using AndroidX.Core.App;
 using Lorvevo.Core.Resources;
 using Lorvevo.Events;
 using Lorvevo.Maui.Resources;
-using Lorvevo.Mobile.Services;
 using Lorvevo.Models.Database;
 using Lorvevo.Services;
 

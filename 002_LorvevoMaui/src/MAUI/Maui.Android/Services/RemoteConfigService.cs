@@ -1,5 +1,4 @@
 using Firebase.RemoteConfig;
-using Lorvevo.Maui.Services;
 using Lorvevo.Services;
 using System.Threading.Tasks;
 
