@@ -15,9 +15,11 @@ namespace Lorvevo.Launcher
     public sealed class Screen
     {
         readonly StringBuilder _text = new();
+        Screen(List<(Element, string)> elements = null, List<Row> rows = null) { Elements = elements ?? new(); Rows = rows ?? new(); }
         /// <summary>The visible elements in screen order, with the text a user would name them by.</summary>
-        public List<(Element Element, string Text)> Elements { get; } = new();
-        public List<Row> Rows { get; } = new();
+        public List<(Element Element, string Text)> Elements { get; }
+        /// <summary>The list rows in screen order: row n is Rows[n - 1].</summary>
+        public List<Row> Rows { get; }
         public TabbedPage Tabs { get; private set; }
         public Page Page { get; private set; }
         public string Text => _text.ToString();
@@ -51,7 +53,6 @@ namespace Lorvevo.Launcher
             Page = page;
             var title = string.IsNullOrEmpty(page.Title) ? "" : " \"" + page.Title + "\"";
             Line(depth, "== " + (page is PopupPage ? "popup " : "") + page.GetType().Name + title + " ==");
-            foreach (var t in page.ToolbarItems) Add(t, t.Text, depth + 1, "[" + t.Text + "]");
             if (page is ContentPage cp && cp.Content != null) Print(cp.Content, depth + 1);
         }
 
@@ -68,10 +69,10 @@ namespace Lorvevo.Launcher
         static bool Tappable(Element e) => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
             || e.GetType().GetMethod("Tap", Type.EmptyTypes) != null;
 
-        void Print(Element e, int depth)
+        void Print(Element e, int depth, bool row = false)
         {
             if (e is VisualElement { IsVisible: false }) return;
-            var mark = Tappable(e) ? " (tap)" : "";
+            var mark = !row && Tappable(e) ? " (tap)" : "";
             switch (e)
             {
                 case Label l:
@@ -84,10 +85,10 @@ namespace Lorvevo.Launcher
                     if (spans != null) foreach (var s in spans) Elements.Add((s, s.Text));
                     return;
                 case Button b:
-                    Add(e, b.Text ?? Name(e), depth, "[" + (string.IsNullOrEmpty(b.Text) ? Tag(e).Trim() : b.Text) + "]" + (b.IsEnabled ? "" : " (disabled)"));
+                    Add(e, b.Text ?? Name(e), depth, "[" + (string.IsNullOrEmpty(b.Text) ? "#" + Name(e) : b.Text) + "]" + (b.IsEnabled ? "" : " (disabled)"));
                     return;
                 case ImageButton ib:
-                    Add(e, Name(e), depth, "[" + (Tag(e) is { Length: > 0 } t ? t.Trim() : "image " + ib.Source) + "]");
+                    Add(e, Name(e), depth, "[" + (Name(e) ?? "image " + ib.Source) + "]");
                     return;
                 case InputView input:
                     var kind = e is Editor ? "editor" : "entry";
@@ -98,9 +99,6 @@ namespace Lorvevo.Launcher
                 case Switch sw:
                     Add(e, Name(e), depth, "switch" + Tag(e) + ": " + (sw.IsToggled ? "on" : "off"));
                     return;
-                case CheckBox cb:
-                    Add(e, Name(e), depth, (cb.IsChecked ? "[x]" : "[ ]") + Tag(e));
-                    return;
                 case ActivityIndicator ai:
                     if (ai.IsRunning) Line(depth, "(busy)");
                     return;
@@ -108,7 +106,10 @@ namespace Lorvevo.Launcher
                     Line(depth, "progress" + Tag(e) + ": " + (int)(pb.Progress * 100) + "%");
                     return;
                 case Image img:
-                    if (mark != "") Add(e, Name(e), depth, "(image" + (Tag(e) is { Length: > 0 } it ? it : " " + img.Source) + ")" + mark);
+                    // the app shows check states as images: check_on_*.png (checked), circle*.png (unchecked)
+                    var file = Path.GetFileName(img.Source?.ToString() ?? "");
+                    var check = file.StartsWith("check") ? "[x] " : file.StartsWith("circle") ? "[ ] " : "";
+                    if (mark != "" || check != "") Add(e, Name(e), depth, check + "(image" + (Tag(e) is { Length: > 0 } it ? it : " " + file) + ")" + mark);
                     return;
                 case ListView lv:
                     for (var i = 0; i < lv.TemplatedItems.Count; i++)
@@ -122,41 +123,34 @@ namespace Lorvevo.Launcher
                     }
                     return;
                 case ItemsView items:
-                    if (items.RealizedItems.Count == 0) PrintEmpty(items.EmptyView, depth);
+                    if (items.RealizedItems.Count == 0 && items.EmptyView is { } empty)
+                        if (empty is View ev) Print(ev, depth); else Line(depth, empty.ToString());
                     for (var i = 0; i < items.RealizedItems.Count; i++)
                         PrintRow(items, ItemAt(items.ItemsSource, i), items.RealizedItems[i], depth);
                     return;
             }
-            if (mark != "") Add(e, Name(e), depth, "(area" + Tag(e) + ")" + mark);
+            if (mark != "") Add(e, Name(e), depth++, "(area" + Tag(e) + ")" + mark);
             else if (Name(e) != null) Elements.Add((e, Name(e)));
             var bindable = e is Layout && BindableLayout.GetItemsSource(e) != null;
-            var children = e.LogicalChildren.Where(c => c is not IGestureRecognizer).ToList();
-            foreach (var c in children)
+            foreach (var c in e.LogicalChildren.Where(c => c is not IGestureRecognizer).ToList())
                 if (bindable && c is View) PrintRow(e, c.BindingContext, c, depth);
                 else Print(c, depth);
-        }
-
-        void PrintEmpty(object empty, int depth)
-        {
-            if (empty is string s) Line(depth, s);
-            else if (empty is View v) Print(v, depth);
         }
 
         void PrintRow(Element list, object item, Element view, int depth)
         {
             if (view is VisualElement { IsVisible: false }) return;
             Rows.Add(new Row(list, item, view));
-            var inner = new Screen { Tabs = Tabs, Page = Page };
+            var number = Rows.Count;
+            var inner = new Screen(Elements, Rows);
             switch (view)
             {
-                case ViewCell vc when vc.View != null: inner.Print(vc.View, 0); break;
+                case ViewCell vc when vc.View != null: inner.Print(vc.View, 0, true); break;
                 case TextCell tc: inner.Add(tc, tc.Text, 0, tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " / " + tc.Detail)); break;
-                default: inner.Print(view, 0); break;
+                default: inner.Print(view, 0, true); break;
             }
             var lines = inner.Text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-            Line(depth, Rows.Count + ". " + (lines.Length == 0 ? "(row)" : string.Join(" | ", lines)));
-            Elements.AddRange(inner.Elements);
-            Rows.AddRange(inner.Rows.Select(r => r));
+            Line(depth, number + ". " + (lines.Length == 0 ? "(row)" : string.Join(" | ", lines)));
         }
 
         static object ItemAt(IEnumerable source, int i) => source?.Cast<object>().ElementAtOrDefault(i);

@@ -1,5 +1,4 @@
 using Lorvevo.Database;
-using Lorvevo.Mobile.DB;
 using Lorvevo.Extensions;
 using Lorvevo.Logger;
 using Lorvevo.Models;

@@ -1,18 +1,10 @@
 using FFImageLoading.Maui;
-using Lorvevo.AppSettings;
 using Lorvevo.Effects;
 using Lorvevo.Logger;
-using Lorvevo.Mobile.Utils;
 using Lorvevo.Models;
-using Lorvevo.Sync.Models;
-using Lorvevo.Utilities;
 using Lorvevo.ViewModels;
 using Lorvevo.Views.CustomViews;
-using Lorvevo.ViewModels.Transactional;
-using Lorvevo.Views.Transactional;
-using Lorvevo.ViewModels.NonTransactional;
 using Lorvevo.Views;
-using Lorvevo.Views.NonTransactional;
 using Mopups.Hosting;
 using PanCardView;
 using CommunityToolkit.Maui;
@@ -20,6 +12,9 @@ using CommunityToolkit.Maui.Core;
 using Microsoft.Maui.Handlers;
 using Microsoft.Maui.Controls.Compatibility;
 using Microsoft.Maui.Controls.Internals;
+using Lorvevo.Services;
+using Lorvevo.Maui.Droid.Services;
+using Lorvevo.Maui.Droid.Renderer;
 
 namespace Lorvevo.Mobile
 {
@@ -27,6 +22,52 @@ namespace Lorvevo.Mobile
     {
         public static Microsoft.Maui.Hosting.MauiApp App { get; private set; }
         public static IServiceProvider Services => App.Services;
+
+        public static Microsoft.Maui.Hosting.MauiApp CreateMauiApp()
+        {
+            var builder = Microsoft.Maui.Hosting.MauiApp.CreateBuilder();
+            builder
+                .UseMauiApp<Lorvevo.App>()
+                .UseMauiCommunityToolkit()
+                .ConfigureMopups()
+                .UseFFImageLoading()
+                .UseCardsView()
+                .ConfigureFonts(fonts =>
+                {
+                    fonts.AddFont("BeVietnam-Regular.ttf", "BeVietnam-Regular");
+                    fonts.AddFont("BeVietnam-Medium.ttf", "BeVietnam-Medium");
+                    fonts.AddFont("BeVietnam-SemiBold.ttf", "BeVietnam-SemiBold");
+                    fonts.AddFont("BeVietnam-Bold.ttf", "BeVietnam-Bold");
+                    fonts.AddFont("BeVietnam-ExtraBold.ttf", "BeVietnam-ExtraBold");
+                    fonts.AddFont("BeVietnam-Thin.ttf", "BeVietnam-Thin");
+                })
+                .ConfigureMauiHandlers(handlers =>
+                {
+                    handlers.AddCompatibilityRenderer<CustomVideoPlayer, VideoPlayerRenderer>();
+                    handlers.AddCompatibilityRenderer<TransfersListView, TransfersListViewRenderer>();
+                    handlers.AddCompatibilityRenderer<GalleryListView, GalleryListViewRenderer>();
+                    handlers.AddCompatibilityRenderer<AlbumListView, AlbumListViewRenderer>();
+                    handlers.AddCompatibilityRenderer<Switch, SwitchCustomRenderer>();
+                    handlers.AddCompatibilityRenderer<ThinProgressBar, ThinProgressBarRenderer>();
+                    handlers.AddCompatibilityRenderer<BorderlessEntry, BorderlessEntryRenderer>();
+                })
+                .ConfigureEffects(effects =>
+                {
+                    effects.Add<Lorvevo.Effects.UnderlineEffect, Lorvevo.Maui.Droid.Effects.UnderlineEffect>();
+                });
+
+            builder.Services.AddSingleton<IToaster, Toaster_droid>();
+            builder.Services.AddSingleton<IMediaReader, MediaReader_droid>();
+            builder.Services.AddSingleton<INotificationManager, NotificationManager_droid>();
+            builder.Services.AddSingleton<IStatusBarChanger, StatusBarChanger>();
+            builder.Services.AddSingleton<IPermissionsManager, PermissionsManager>();
+            builder.Services.AddSingleton<IRemoteConfigService, RemoteConfigService>();
+
+            ConfigureHandlers();
+
+            App = builder.Build();
+            return App;
+        }
 
         static void ConfigureHandlers()
         {

@@ -12,11 +12,9 @@ using CommunityToolkit.Mvvm.Messaging;
 using FFImageLoading;
 using Lorvevo.Maui.Messages;
 using CheckForMultipleFilesResponse = Lorvevo.Models.Rest.CheckForMultipleFilesResponse;
-using Lorvevo.Database.Extensions;
 using FFImageLoading.Cache;
 using System.Net.Http;
 using Microsoft.Maui.Controls.Compatibility;
-using Lorvevo.Maui.Extensions;
 using Lorvevo.Database;
 
 namespace Lorvevo.Services

@@ -19,14 +19,17 @@ namespace Microsoft.Maui
         public static MauiApplication Current { get; private set; }
         public IServiceProvider Services { get; private set; }
         public MauiApp MauiApp { get; private set; }
+        public IApplication Application { get; private set; }
 
         protected abstract MauiApp CreateMauiApp();
 
+        // As on a phone: the MAUI app is built, then its Application is created (the app's constructor runs here)
         public override void OnCreate()
         {
             Current = this;
             MauiApp = CreateMauiApp();
             Services = MauiApp.Services;
+            Application = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<IApplication>(Services);
             base.OnCreate();
         }
     }
@@ -35,10 +38,33 @@ namespace Microsoft.Maui
     {
         public MauiAppCompatActivity() { }
 
+        static Controls.Application App => MauiApplication.Current?.Application as Controls.Application;
+
+        // The window is created from the app's main page when the activity is (Application.OnStart once)
         protected internal override void OnCreate(Bundle savedInstanceState)
         {
             ApplicationModel.Platform.Init(this, savedInstanceState);
             base.OnCreate(savedInstanceState);
+            App?.SendStart();
+        }
+
+        protected internal override void OnStop()
+        {
+            base.OnStop();
+            App?.SendSleep();
+        }
+
+        protected internal override void OnRestart()
+        {
+            base.OnRestart();
+            App?.SendResume();
+        }
+
+        // Popups first, then modal pages, then the page: the activity finishes when nothing handled it
+        public override void OnBackPressed()
+        {
+            if (App?.SendBackButtonPressed() != true)
+                base.OnBackPressed();
         }
 
         protected internal override void OnResume()

@@ -76,7 +76,7 @@ namespace Microsoft.Maui.Controls
 
         // ---- host side (what the platform does: Android activity, launcher, tests) ----
 
-        /// <summary>Creates the first window through CreateWindow, sizes it like a phone, shows its page and calls OnStart once.</summary>
+        /// <summary>Creates the first window through CreateWindow, sizes it like a phone, calls OnStart once, then shows the window's page.</summary>
         public Window SendStart(IActivationState activationState = null)
         {
             if (_windows.Count == 0)
@@ -87,9 +87,9 @@ namespace Microsoft.Maui.Controls
                 AddLogicalChild(w);
                 var d = Devices.DeviceDisplay.MainDisplayInfo;
                 w.SetSize(d.Width / d.Density, d.Height / d.Density);
-                w.Activate();
             }
             if (!IsStarted) { IsStarted = true; OnStart(); }
+            _windows[0].Activate();
             return _windows[0];
         }
 

@@ -223,6 +223,9 @@ namespace Microsoft.Maui.Controls
 
         public static void SetInheritedBindingContext(BindableObject bindable, object value) => bindable.SetValueCore(BindingContextProperty, value, ValueSource.Inherited, false);
 
+        /// <summary>Re-reads a BindingContext binding (its source is the parent's context).</summary>
+        internal void RefreshBindingContextBinding() => GetSlot(BindingContextProperty, false)?.Binding?.OnContextChanged();
+
         internal bool IsBindingContextInherited => GetSlot(BindingContextProperty, false)?.Source is null or ValueSource.Default or ValueSource.Inherited;
 
         void BindingContextChangedCore()

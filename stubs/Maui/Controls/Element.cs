@@ -45,6 +45,7 @@ namespace Microsoft.Maui.Controls
                 OnParentChanging(new ParentChangingEventArgs(_parent, value));
                 _parent = value;
                 if (value != null && IsBindingContextInherited) SetInheritedBindingContext(this, value.BindingContext);
+                else RefreshBindingContextBinding();
                 OnParentSet();
                 OnPropertyChanged(nameof(Parent));
                 ParentChanged?.Invoke(this, EventArgs.Empty);
@@ -89,6 +90,7 @@ namespace Microsoft.Maui.Controls
         {
             foreach (var child in _logicalChildren.ToList())
                 if (child.IsBindingContextInherited) SetInheritedBindingContext(child, BindingContext);
+                else child.RefreshBindingContextBinding();
         }
 
         public IList<Effect> Effects => _effects ??= new ObservableOwnedList<Effect>(e => e.AttachTo(this), e => e.DetachFrom());

@@ -236,3 +236,11 @@ namespace Microsoft.Maui.Controls.Xaml
 // Namespaces the app imports without using a type from them (an internal marker keeps each one).
 namespace Microsoft.Maui.Controls.Shapes { static class NamespaceMarker { } }
 namespace Microsoft.Maui.Controls.Xaml.Internals { static class NamespaceMarker { } }
+// Namespaces the Android files import; the Android stand-in puts its Android-typed MAUI pieces there.
+namespace Microsoft.Maui.Platform { static class NamespaceMarker { } }
+namespace Microsoft.Maui.Controls.Platform { static class NamespaceMarker { } }
+namespace Microsoft.Maui.Controls.Platform.Compatibility { static class NamespaceMarker { } }
+namespace Microsoft.Maui.Controls.Handlers.Compatibility { static class NamespaceMarker { } }
+namespace Microsoft.Maui.Controls.Compatibility.Platform.Android { static class NamespaceMarker { } }
+namespace Microsoft.Maui.Controls.Compatibility.Platform.Android.AppCompat { static class NamespaceMarker { } }
+namespace FFImageLoading.Drawables { static class NamespaceMarker { } }

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Maui.Controls views (Label/Span/FormattedString, Button, ImageButton, Image, Entry/Editor,
-// Switch, Slider, ProgressBar, ActivityIndicator, BoxView, CheckBox) and gesture recognizers: plain bindable objects.
+// Switch, Slider, ProgressBar, ActivityIndicator, BoxView, CheckBox, WebView) and gesture recognizers: plain bindable objects.
 using System.Windows.Input;
 using Microsoft.Maui.Graphics;
 
@@ -365,6 +365,25 @@ namespace Microsoft.Maui.Controls
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
         public CornerRadius CornerRadius { get => (CornerRadius)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
         protected override Size MeasureOverride(double w, double h) => new(40, 40);
+    }
+
+    /// <summary>A web page shown in the app (WebPage): only its address is kept, nothing is loaded.</summary>
+    public class WebView : View
+    {
+        public static readonly BindableProperty SourceProperty = Bp.Of<WebView, WebViewSource>(nameof(Source));
+        public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+    }
+
+    public abstract class WebViewSource : BindableObject
+    {
+        public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
+        public static implicit operator WebViewSource(Uri url) => new UrlWebViewSource { Url = url?.ToString() };
+    }
+
+    public class UrlWebViewSource : WebViewSource
+    {
+        public string Url { get; set; }
+        public override string ToString() => Url;
     }
 
     // ---- gestures ----

@@ -66,7 +66,7 @@ namespace Mopups.Pages
         public static readonly BindableProperty BackgroundClickedCommandProperty = BindableProperty.Create(nameof(BackgroundClickedCommand), typeof(System.Windows.Input.ICommand), typeof(PopupPage), null);
         public static readonly BindableProperty BackgroundClickedCommandParameterProperty = BindableProperty.Create(nameof(BackgroundClickedCommandParameter), typeof(object), typeof(PopupPage), null);
 
-        public PopupPage() => BackgroundColor = Color.FromArgb("#80000000");
+        public PopupPage() => SetStyleValue(BackgroundColorProperty, Color.FromArgb("#80000000"));
 
         public IPopupAnimation Animation { get => (IPopupAnimation)GetValue(AnimationProperty); set => SetValue(AnimationProperty, value); }
         public bool IsAnimationEnabled { get => (bool)GetValue(IsAnimationEnabledProperty); set => SetValue(IsAnimationEnabledProperty, value); }

@@ -142,6 +142,15 @@ namespace Lorvevo.ViewModels
             HasOptionsMenu = true;
         }
 
+        public void Init(AlbumColumn album, NavigationFolder folder)
+        {
+            _albumColumn = album;
+            _folder = folder;
+            AlbumName = album?.Label ?? folder?.Label;
+            IsAlbum = album != null;
+            _ = LoadContacts();
+        }
+
         public override void OnAppearing()
         {
             base.OnAppearing();
@@ -263,17 +272,8 @@ namespace Lorvevo.ViewModels
                     await MopupService.Instance.PopAsync(false);
                 }
 
-                MessagePage page = new MessagePage();
-                MessageViewModel messageViewModel = (MessageViewModel)page.BindingContext;
-                messageViewModel.Init(new List<ContactItem>() { _selectedItem }, _selectedItem.IsGroup);
-                if (_albumColumn != null)
-                {
-                    messageViewModel.SetSharingId(_albumColumn.Id, true);
-                }
-                else
-                {
-                    messageViewModel.SetSharingId(_folder.Id, false);
-                }
+                ShareInvitationPage page = new ShareInvitationPage();
+                _ = ((ShareInvitationViewModel)page.BindingContext).Init(_albumColumn, _folder, new List<ContactItem>() { _selectedItem }, false);
                 await Navigation.PushAsync(page);
             }
             catch (System.Exception ex)
@@ -467,17 +467,8 @@ namespace Lorvevo.ViewModels
                     await MopupService.Instance.PopAsync(false);
                 }
 
-                MessagePage page = new MessagePage();
-                MessageViewModel messageViewModel = (MessageViewModel)page.BindingContext;
-                messageViewModel.Init(AllContacts, true);
-                if (_albumColumn != null)
-                {
-                    messageViewModel.SetSharingId(_albumColumn.Id, true);
-                }
-                else
-                {
-                    messageViewModel.SetSharingId(_folder.Id, false);
-                }
+                ShareInvitationPage page = new ShareInvitationPage();
+                _ = ((ShareInvitationViewModel)page.BindingContext).Init(_albumColumn, _folder, new List<ContactItem>(AllContacts), true);
                 await Navigation.PushAsync(page);
             }
             catch (System.Exception ex)

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Lorvevo.Core.Resources;
-using Lorvevo.Mobile.DB;
 using Lorvevo.ViewModels;
 using Microsoft.Extensions.Logging;
 
@@ -14,6 +13,10 @@ public partial class MainPage : TabbedPage
     public MainPage()
     {
         InitializeComponent();
+        // Onglets Ma galerie et Contacts (pages uniques de l'appli), autour de Mon espace qui reste l'onglet d'ouverture
+        Children.Insert(0, new NavigationPage(App.GetGalleryPage()) { Title = CommonStrings.bottom_bar_my_gallery, IconImageSource = "gallery_white.png" });
+        Children.Insert(2, new NavigationPage(App.GetContactsPage()) { Title = CommonStrings.bottom_bar_contact, IconImageSource = "network_white.png" });
+        CurrentPage = Children[1];
     }
 
     /// <summary>

@@ -74,9 +74,9 @@ namespace Lorvevo.ViewModels
         // Annule la requête précédente passée ici et remplace ct par un jeton lié, annulé aussi avec ct
         public void CancelToken(ref CancellationToken ct)
         {
-            var previous = Interlocked.Exchange(ref _requestCts, CancellationTokenSource.CreateLinkedTokenSource(ct));
-            previous?.Cancel();
-            ct = _requestCts.Token;
+            var linked = CancellationTokenSource.CreateLinkedTokenSource(ct);
+            Interlocked.Exchange(ref _requestCts, linked)?.Cancel();
+            ct = linked.Token;
         }
 
         public virtual void OnBindingContextChanged(INavigation navigation)

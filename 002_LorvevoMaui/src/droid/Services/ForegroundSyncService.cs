@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Lorvevo.Mobile.DB.Managers;
 using Lorvevo.Models.Database;
 using Android.Graphics;
 using AndroidX.Core.App;

@@ -5,8 +5,6 @@ using Android.OS;
 using Android.Provider;
 using Android.Util;
 using Lorvevo.Core.Resources;
-using Lorvevo.Maui.Models;
-using Lorvevo.Maui.UI.Helpers;
 using Lorvevo.Models;
 using Lorvevo.Models.Database;
 using Lorvevo.Services;

@@ -83,6 +83,12 @@ namespace Lorvevo.Database
             return Database.Table<TransferItem>().Where(t => t.RemoteId == remoteId && t.Status == TransferStatus.Done).FirstOrDefaultAsync();
         }
 
+        // iOS seulement (autorisation iCloud) : rien n'est stocké sur Android
+        public Task<object> GetUserItem(UserItemType type)
+        {
+            return Task.FromResult<object>(null);
+        }
+
         public Task<List<TransferItem>> GetUploadsDownloadsCompleted(string user, CancellationToken ct)
         {
             return Database.Table<TransferItem>().Where(t => (t.User.Equals(user) || string.IsNullOrEmpty(t.User)) && t.Status == TransferStatus.Done).ToListAsync();

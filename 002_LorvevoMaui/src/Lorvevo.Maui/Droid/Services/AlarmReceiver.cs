@@ -3,11 +3,9 @@ using Android.Content;
 using AndroidX.Core.Content;
 using Android.Util;
 using Microsoft.Extensions.DependencyInjection;
-using Lorvevo.Services.DB;
 using Lorvevo.Services;
 using Android.Content.PM;
 using Android.Media;
-using Lorvevo.Services.Helpers;
 using AndroidX.Core.App;
 using static Android.Services.Media.MediaBrowserService;
 

@@ -787,7 +787,7 @@ public class MySpaceAlbumViewModel:BaseViewModel
             }
             if (string.IsNullOrEmpty(_album?.Id)) return;
             var manageSharingPage = new ManageSharingPage();
-            ((ManageSharingViewModel)manageSharingPage.BindingContext).Init(album: _album, mediaFile: null);
+            ((ManageSharingViewModel)manageSharingPage.BindingContext).Init(album: _album, folder: null);
             await Navigation.PushModalAsync(new NavigationPage(manageSharingPage));
             App.Analytics.LogEvent("ShareAlbum");
         }

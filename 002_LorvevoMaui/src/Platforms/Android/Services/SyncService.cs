@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using Lorvevo.Database;
 using Lorvevo.Database.Models;
 using Lorvevo.Helpers;
+using Lorvevo.Logger;
 using Lorvevo.Maui.Messages;
 using Lorvevo.Models;
 using Lorvevo.Models.Database;

@@ -11,42 +11,31 @@ using Microsoft.Maui.Controls.Internals;
 /// </summary>
 public partial class ManageSharingPage : BaseContentPage
 {
+    private ManageSharingViewModel viewModel;
+
     /// <summary>
-    /// Constructor requiring album identifier
+    /// Constructor
     /// </summary>
-    /// <param name="albumIdentifier">An albumIdentifier</param>
-    public ManageSharingPage(AlbumIdentifier albumIdentifier)
+    public ManageSharingPage()
     {
         this.InitializeComponent();
 
-        this.BindingContext =
-            this.viewModel =
-            ManageSharingViewModel.GetInstance(albumIdentifier);
-
-        if (this.viewModel is null)
-        {
-            this.TransitionToPreviousPage(false);
-        }
-        else
-        {
-            this.viewModel.PropertyChanged += this.OnPropertyChanged;
-        }
+        this.viewModel = (ManageSharingViewModel)this.BindingContext;
+        this.viewModel.PropertyChanged += this.OnPropertyChanged;
     }
 
     /// <inheritdoc/>
     protected override void OnAppearing()
     {
         base.OnAppearing();
-
-        this.viewModel?.OnAppearing();
     }
 
     /// <inheritdoc/>
     protected override bool OnBackButtonPressed()
     {
-        if (this.IsBusy == false)
+        if (this.viewModel.IsBusy == false)
         {
-            this.viewModel?.AddEmailCommand.Execute(false);
+            this.viewModel.BackCommand.Execute(null);
         }
 
         return true;
@@ -56,8 +45,6 @@ public partial class ManageSharingPage : BaseContentPage
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
-
-        this.viewModel?.OnDisappearing();
     }
 
     /// <summary>
@@ -126,7 +113,7 @@ public partial class ManageSharingPage : BaseContentPage
             new Binding("AllContacts", converter: this.GetStaticResource<IValueConverter>("TrueIfListHasItems")));
         grid.Add(sharedWithLabel, 0, 2);
 
-        var contactsList = new ListView(ListViewCachingStrategy.RecycleElement)
+        var contactsList = this.ListManage = new ListView(ListViewCachingStrategy.RecycleElement)
         {
             BackgroundColor = Colors.Transparent,
             SelectionMode = ListViewSelectionMode.None,
@@ -277,14 +264,8 @@ public partial class ManageSharingPage : BaseContentPage
             return;
         }
 
-        if (this.viewModel?.IsBusy == true)
+        if (this.viewModel?.IsBusy == false)
         {
-            LoadingHelper.Create(LocalStorage.CurrentAlbumShared is null ? 24 : 48)?.
-                ShowAsync(this, Core.Resources.CommonStrings.loading_message);
-        }
-        else
-        {
-            LoadingHelper.FinalizeLoading(this.GetType().Name);
             this.ListManage.IsRefreshing = false;
         }
     }

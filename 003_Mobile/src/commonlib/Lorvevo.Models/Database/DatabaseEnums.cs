@@ -15,6 +15,12 @@ namespace Lorvevo.Models.Database
         MANUAL = 4
     }
 
+    // Éléments utilisateur propres à iOS (autorisation iCloud)
+    public enum UserItemType
+    {
+        AppleAuthorization = 0
+    }
+
     public enum ConnectivityEnum
     {
         WifiOnly = 0,
