@@ -14,6 +14,7 @@ public partial class App
     public static Dictionary<string, bool> GettingMoreFolders { get; } = new();
     public static Dictionary<string, bool> GettingMoreAlbums { get; } = new();
     public static Dictionary<string, string> AlbumPasswords { get; } = new();
+    public static System.Collections.Concurrent.ConcurrentBag<Lorvevo.Models.MediaItem> MediaItems { get; } = new();
 
     /// <summary>
     /// Démarrage : base de données, notifications, puis présentation (première fois), connexion ou page principale

@@ -97,6 +97,10 @@ namespace Lorvevo.Services
         public Task<ResponseResultGeneric<FolderDetail>> CreateFolder(string label, string parentFolderId, CancellationToken ct, SessionInfo session = null) =>
             Send<FolderDetail>(HttpMethod.Post, $"folders/{FolderKey(parentFolderId)}/folders", new CreateFolderRequest { Label = label }, ct, session?.SessionId);
 
+        /// <summary>Deletes a folder with its sub-folders and albums, or the folder only (its content moves to its parent).</summary>
+        public Task<ResponseResultGeneric<object>> DeleteFolder(string folderId, bool withContent, CancellationToken ct) =>
+            Send<object>(HttpMethod.Delete, $"folders/{FolderKey(folderId)}?withContent={(withContent ? "true" : "false")}", null, ct);
+
         public Task<ResponseResultGeneric<FolderDetail>> GetFolderInfo(string folderId, CancellationToken ct) =>
             Send<FolderDetail>(HttpMethod.Get, $"folders/{FolderKey(folderId)}", null, ct);
 

@@ -57,7 +57,7 @@ namespace Lorvevo.Services
                     }
 
                     App.CurrentUserPrefs.LastSyncDate = DateTime.UtcNow;
-                    App.CurrentUserPrefs.LastPhotosCount = getFilesResponse.Result.Count;
+                    App.CurrentUserPrefs.LastPhotosCount = getFilesResponse.Result.TotalCount;
                     App.SaveCurrentUserPrefs();
                 });
             }

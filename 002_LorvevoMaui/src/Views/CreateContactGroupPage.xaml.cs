@@ -23,6 +23,8 @@ namespace Lorvevo.Views
             viewModel.MyPage = this;
 
             InitializeComponent();
+            ContactsList.ItemTapped += ContactsList_ItemTapped;
+            viewModel.SetListView(ContactsList);
         }
 
         private static T GetResource<T>(string key)
@@ -37,7 +39,6 @@ namespace Lorvevo.Views
             ContactsList = new ListView(ListViewCachingStrategy.RecycleElement);
 
             BackgroundColor = GetResource<Color>("BottomBackgroundColor");
-            BindingContext = new CreateContactGroupViewModel();
 
             var mainGrid = new Grid
             {

@@ -627,6 +627,7 @@ public partial class TransferManager : BindableBase
 				return;
 			}
 			await mediaReader.AddToGallery(downloadResponse.Result, download.MediaType == MediaType.Photo, download);
+			await SetAsFinished(download);
 			await MainThread.InvokeOnMainThreadAsync(delegate
 			{
 				MediaItem mediaItem = Lorvevo.App.MediaItems.FirstOrDefault((MediaItem x) => x.RemoteId.Equals(download.RemoteId));
@@ -637,6 +638,7 @@ public partial class TransferManager : BindableBase
 			});
 			WeakReferenceMessenger.Default.Send(new TransferManagerMessage(TransferManagerMessage.TransferManagerEvent.PhotoDownloaded));
 			Lorvevo.App.Analytics.LogEvent("PhotoDownloaded");
+			await NotifyIfTransfersFinished();
 			return;
 		}
 		catch (Exception e)
@@ -826,7 +828,7 @@ public partial class TransferManager : BindableBase
 				await NotifyIfTransfersFinished();
 				return;
 			}
-			upload.Status = TransferStatus.Done;
+			await SetAsFinished(upload);
 			upload.StartedOnDate = null;
 			AlbumFile file = new AlbumFile
 			{
@@ -866,6 +868,7 @@ public partial class TransferManager : BindableBase
 			Lorvevo.App.Analytics.LogEvent("PhotoUploaded");
 			WeakReferenceMessenger.Default.Send(new TransferManagerMessage(TransferManagerMessage.TransferManagerEvent.PhotoUploaded));
 			await mediaReader.UpdateAlbumCover(upload, checkedFolderId, checkedAlbumId);
+			await NotifyIfTransfersFinished();
 		}
 		catch (Exception e)
 		{
@@ -886,7 +889,7 @@ public partial class TransferManager : BindableBase
 			UpdateStatus(transfer, TransferStatus.Done);
 			transfer.ErrorCode = 0;
 			transfer.ErrorMessage = null;
-			if (Transfers?.FirstOrDefault((TransferItemExt x) => Extensions.Compare(x, transfer)) != null)
+			if (Transfers?.FirstOrDefault((TransferItemExt x) => Extensions.Compare(x, transfer)) == null)
 			{
 				Transfers?.Add(transfer);
 			}

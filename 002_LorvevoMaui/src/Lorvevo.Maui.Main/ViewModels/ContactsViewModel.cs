@@ -226,7 +226,7 @@ namespace Lorvevo.ViewModels
                 return CommonStrings.contact_group_option_send_message;
             }
         }
-        public bool HasPhoneContacts => Contacts?.FirstOrDefault(c => c.Contact.IsFromDevice) != null;
+        public bool HasPhoneContacts => Contacts?.FirstOrDefault(c => c.Contact?.IsFromDevice == true) != null;
 
         private async Task Init()
         {

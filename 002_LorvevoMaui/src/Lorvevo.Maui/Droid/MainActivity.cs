@@ -447,8 +447,10 @@ namespace Lorvevo.Maui
                 switch (m.Value)
                 {
                     case BgSyncMessage.BgSyncAction.Start:
+                        _alarmScheduler.ScheduleForegroundSync(true);
                         break;
                     case BgSyncMessage.BgSyncAction.Stop:
+                        _alarmScheduler.CancelForegroundSync();
                         break;
                 }
             }

@@ -1116,8 +1116,8 @@ namespace Lorvevo.ViewModels
                 _areCommentsExpanded = false;
                 OnPropertyChanged("MaxCommentsHeight");
 
-                CanComment = _guestSession?.AccessRules?.AllowCreateKeyword == true || _guestSession?.AccessRules?.AllowCreateComment == true;
-                CanDownload = _guestSession?.AccessRules?.AllowDownloadOriginal == true;
+                CanComment = _guestSession == null || _guestSession.AccessRules?.AllowCreateKeyword == true || _guestSession.AccessRules?.AllowCreateComment == true;
+                CanDownload = _guestSession == null || _guestSession.AccessRules?.AllowDownloadOriginal == true;
 
                 // Keywords
                 var responseUserTags = await App.RestClient.GetUserTags(ct, new PageInfo()
@@ -2109,6 +2109,10 @@ namespace Lorvevo.ViewModels
                 if (response.StatusCode != HttpStatusCode.NoContent)
                 {
                     UtilsMobile.ShowResponseError<object>(response);
+                }
+                else
+                {
+                    Comments = Comments?.Where(x => x.CommentId != comment.CommentId).ToList();
                 }
             }
             catch (Exception e)

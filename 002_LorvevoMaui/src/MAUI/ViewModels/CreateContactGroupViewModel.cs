@@ -211,6 +211,7 @@ namespace Lorvevo.ViewModels
             CancelCommand = new Command(async () => await OnBack());
             ValidateCommand = new Command(async () => await OnValidate());
             ContactSelectCommand = new Command<ContactAccess>(OnContactSelected);
+            NewTappedCommand = new Command<ContactAccess>(async (c) => await AddNewContact(c.Contact));
             ImportContactsCommand = new Command(async () => await OnImportContacts());
             HelpCommand = new Command(async () => await OnShowHelp());
             SortCommand = new Command(async () => await OnOpenSortOptions());

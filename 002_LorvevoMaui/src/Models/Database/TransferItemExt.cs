@@ -32,7 +32,7 @@ namespace Lorvevo.Models.Database
         }
 
         public string FilePath { get; set; }
-        public string Extension { get; set; }
+        public string Extension => System.IO.Path.GetExtension(FileName ?? "").TrimStart('.');
         public string AccountId { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }

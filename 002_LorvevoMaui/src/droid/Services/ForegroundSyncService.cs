@@ -41,6 +41,30 @@ namespace Lorvevo.Maui.Droid.Services
             logger = new Logger_droid(ApplicationContext);
         }
 
+        // Lancé par l'alarme (sauvegarde complète) ou par la notification des transferts (extra ONLY_TRANSFERS)
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            if (IsBusy)
+                return StartCommandResult.NotSticky;
+
+            IsBusy = true;
+            notification = new NotificationCompat.Builder(this, "progress_fg")
+                .SetSmallIcon(Resource.Drawable.ic_stat_lorvevo)
+                .SetContentTitle(Lorvevo.Core.Resources.CommonStrings.gallery_analysing)
+                .SetOngoing(true);
+            StartForeground(myId, notification.Build());
+
+            cts = new CancellationTokenSource();
+            var ct = cts.Token;
+            bool onlyTransfers = intent?.GetBooleanExtra("ONLY_TRANSFERS", false) ?? false;
+            Task.Run(async () =>
+            {
+                await App.InitFromBackground(logger);
+                await StartSync(onlyTransfers, ct);
+            });
+            return StartCommandResult.NotSticky;
+        }
+
         public override void OnDestroy()
         {
             StopSync();

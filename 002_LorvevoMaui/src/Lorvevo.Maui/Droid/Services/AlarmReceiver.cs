@@ -8,6 +8,7 @@ using Android.Content.PM;
 using Android.Media;
 using AndroidX.Core.App;
 using static Android.Services.Media.MediaBrowserService;
+using Application = Android.App.Application;
 
 namespace Lorvevo.Maui.Droid.Services
 {

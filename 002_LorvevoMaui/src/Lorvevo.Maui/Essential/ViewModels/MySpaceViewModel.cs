@@ -24,7 +24,7 @@ using Lorvevo.Core.Resources;
 
 namespace Lorvevo.ViewModels
 {
-    public class MySpaceViewModel : AlbumSelectionViewModel
+    public partial class MySpaceViewModel : AlbumSelectionViewModel
     {
         private bool _isCopying = false;
         private MySpaceAlbumViewModel? _presentingAlbum = null;
@@ -346,6 +346,11 @@ namespace Lorvevo.ViewModels
 
         public override async void OnAppearing()
         {
+            if (AlbumLongPressed == null)
+            {
+                await Init();
+                _ = InitRemoteConfig();
+            }
             base.OnAppearing();
 
             if (UtilsMobile.IsFirstLaunchEver.GetValueOrDefault() && !App.IsGuest())
@@ -645,14 +650,14 @@ namespace Lorvevo.ViewModels
                 NavigationFolder root = RootFolder;
                 if (pathToAlbum != null)
                 {
-                    RootFolder = new NavigationFolder("-1", CommonStrings.folder_root);
+                    RootFolder = new NavigationFolder(CommonStrings.folder_root, "-1");
                     FolderStack = new List<NavigationFolder>
                     {
                         RootFolder
                     };
                     foreach (FolderDetail folder in pathToAlbum)
                     {
-                        FolderStack.Add(new NavigationFolder(folder.FolderId!, folder.Name));
+                        FolderStack.Add(new NavigationFolder(folder.Label, folder.FolderId!));
                     }
                     await ReloadData(true);
                     AlbumColumn? pAlbum = GetAlbumColumns().FirstOrDefault(x => !string.IsNullOrEmpty(x.Id) && x.Id.Equals(album.Id));
@@ -968,8 +973,7 @@ namespace Lorvevo.ViewModels
                 {
                     await MopupService.Instance.PopAsync(false);
                 }
-                ConfirmPopupPage confirmPopup = new ConfirmPopupPage(false) { BindingContext = this };
-                await MopupService.Instance.PushAsync(confirmPopup, true);
+                await OnConfirmed();
             }
             catch (Exception ex)
             {

@@ -651,7 +651,7 @@ public class VideoPlayerRenderer : ViewRenderer, MediaPlayer.IOnPreparedListener
 				}
 			}
 
-			_videoView?.SetBackgroundColor(Color.Transparent);
+			_videoView?.SetBackgroundColor(Android.Graphics.Color.Transparent);
 		}
 		catch (Exception ex)
 		{

@@ -20,7 +20,7 @@ using System.Threading.Tasks;
 
 namespace Lorvevo.ViewModels;
 
-public class MySpaceAlbumViewModel:BaseViewModel
+public partial class MySpaceAlbumViewModel:BaseViewModel
 {
     public Command BackCommand { get; private set; }
     public Command ShareAndOtherCommand { get; private set; }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Android.OS;
 using Firebase.Analytics;
 using Lorvevo.Helpers;
-using Lorvevo.Models.Firebase;
 using Java.Lang;
 using Microsoft.Maui.ApplicationModel;
 

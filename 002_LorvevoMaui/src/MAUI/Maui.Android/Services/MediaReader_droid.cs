@@ -8,6 +8,7 @@ using Android.Database;
 using Android.Provider;
 using CommunityToolkit.Mvvm.Messaging;
 using Java.IO;
+using File = Java.IO.File;
 using Java.Nio.FileNio;
 using Lorvevo.Core.Resources;
 using Lorvevo.Maui.Messages;

@@ -8,7 +8,6 @@ using Android.Widget;
 using AndroidX.Core.App;
 using Lorvevo.Core.Resources;
 using Lorvevo.Events;
-using Lorvevo.Maui.Resources;
 using Lorvevo.Models.Database;
 using Lorvevo.Services;
 

@@ -4,7 +4,6 @@ using Android.Content.PM;
 using Android.OS;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
-using Lorvevo.Maui.Resources;
 using Lorvevo.Services;
 using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel;

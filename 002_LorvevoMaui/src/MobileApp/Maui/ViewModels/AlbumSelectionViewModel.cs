@@ -16,7 +16,7 @@ using static Lorvevo.Helpers.Enums;
 
 namespace Lorvevo.ViewModels;
 
-public class AlbumSelectionViewModel : SyncManagerViewModel
+public partial class AlbumSelectionViewModel : SyncManagerViewModel
 {
     #region Fields
 
@@ -231,7 +231,7 @@ public class AlbumSelectionViewModel : SyncManagerViewModel
         AlbumTappedCommand = new Command<object>(async x => await OnAlbumTapped(x));
         NewAlbumCommand = new Command(async () => await OnNewAlbum());
         NewFolderCommand = new Command(async () => await OnNewFolderTapped());
-        ShowOptionsCommand = new Command(() => OnAlbumsSortTapped());
+        ShowOptionsCommand = new Command(async () => await OnShowOptions());
         CancelCommand = new Command(async () => await OnCancel());
         ValidateCommand = new Command(async () => await OnValidate());
         HelpCommand = new Command(async () => await OnShowHelp());
@@ -713,6 +713,7 @@ public class AlbumSelectionViewModel : SyncManagerViewModel
                 imageService?.InvalidateMemoryCache();
                 imageService.DiskCache?.ClearAsync();
 
+                folder.AlbumRows = folder.FolderRows = null;
                 AlbumRows = null;
                 FolderRows = null;
                 FoldersHeader = null;
@@ -739,18 +740,11 @@ public class AlbumSelectionViewModel : SyncManagerViewModel
                         if (getFolderChildrenTask != null)
                         {
                             folderResult = await getFolderChildrenTask;
-                            FolderSortHelper.SortList(folderResult.Result.List, CurrentFolderSorting.SortingType, CurrentFolderSorting.SortingDirection);
+                            FolderSortHelper.SortList(folderResult.Result.List, SessionSettings.FoldersSortingType, SessionSettings.FoldersSortingDirection);
                         }
 
                         if (folderResult?.Result != null && folderResult.Result.List.Count > 0)
                         {
-                            // Remove disabled folders because we can't share photos to them
-                            if (!SessionSettings.ShowDisabledFolders)
-                            {
-                                var normalSpace = new SpaceDetails(SessionSettings.UserSpaceId);
-                                folderResult.Result.List.RemoveAll(x => !x.Enabled || !(x.SpaceDetailsObj?.Equals(normalSpace) == true));
-                            }
-
                             FolderRows = ConstructFolderRows(folderResult?.Result.List);
                         }
 
@@ -758,7 +752,7 @@ public class AlbumSelectionViewModel : SyncManagerViewModel
                         if (getAlbumChildrenTask != null)
                         {
                             albumResult = await getAlbumChildrenTask;
-                            AlbumSortHelper.SortList(albumResult.Result.List, CurrentFolderSorting.SortingType, CurrentFolderSorting.SortingDirection);
+                            AlbumSortHelper.SortList(albumResult.Result.List, SessionSettings.AlbumsSortingType, SessionSettings.AlbumsSortingDirection);
                         }
 
                         if (albumResult?.Result != null && albumResult.Result.List.Count > 0)
@@ -768,6 +762,7 @@ public class AlbumSelectionViewModel : SyncManagerViewModel
                     }
                     catch (Exception e)
                     {
+                        _loadedWithError = true;
                         App.Analytics.LogException("ReloadData", e);
                     }
                 });

@@ -17,6 +17,16 @@ public class SyncFoldersTask_droid : Service
         return null;
     }
 
+    // Sauvegarde des dossiers de l'appareil (SyncMessage StartSyncFolders), extras AUTO et FULL
+    public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+    {
+        _cts ??= new CancellationTokenSource();
+        bool.TryParse(intent?.GetStringExtra("AUTO"), out bool auto);
+        bool.TryParse(intent?.GetStringExtra("FULL"), out bool full);
+        _ = App.SyncService.SyncFolders(auto, full, _cts.Token);
+        return StartCommandResult.NotSticky;
+    }
+
     public override void OnDestroy()
     {
         _cts?.Cancel();

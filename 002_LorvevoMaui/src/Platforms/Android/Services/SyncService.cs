@@ -356,7 +356,7 @@ namespace Lorvevo.Services
             {
                 if (!await WaitNetworkConnection(ct)) return null;
 
-                var foldersResponse = await App.RestClient.GetFolders(folderId, FoldersSorting.Label, SortDirection.Descending, ct);
+                var foldersResponse = await App.RestClient.GetFolders(folderId, FoldersSorting.Name, SortDirection.Descending, ct);
                 if (ct.IsCancellationRequested) return null;
 
                 if (foldersResponse.StatusCode != System.Net.HttpStatusCode.OK || foldersResponse.Result?.List == null) return null;
@@ -370,7 +370,7 @@ namespace Lorvevo.Services
             var albumId = "";
             if (!await WaitNetworkConnection(ct)) return null;
 
-            var albumsResponse = await App.RestClient.GetLastAlbums(-1, folderId, null, FoldersSorting.Label, SortDirection.Descending, ct);
+            var albumsResponse = await App.RestClient.GetLastAlbums(-1, folderId, null, FoldersSorting.Name, SortDirection.Descending, ct);
             if (ct.IsCancellationRequested) return null;
 
             if (albumsResponse.StatusCode != System.Net.HttpStatusCode.OK || albumsResponse.Result?.List == null) return null;

@@ -16,6 +16,15 @@ public class SyncTask_droid : Service
         return null;
     }
 
+    // Analyse de la galerie (SyncMessage StartSync), extra FULL
+    public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+    {
+        _cts ??= new CancellationTokenSource();
+        bool.TryParse(intent?.GetStringExtra("FULL"), out bool full);
+        _ = App.SyncService.Sync(full, _cts.Token);
+        return StartCommandResult.NotSticky;
+    }
+
     public override void OnDestroy()
     {
         _cts?.Cancel();

@@ -22,6 +22,7 @@ public partial class ManageSharingPage : BaseContentPage
 
         this.viewModel = (ManageSharingViewModel)this.BindingContext;
         this.viewModel.PropertyChanged += this.OnPropertyChanged;
+        this.ListManage.ItemTapped += (s, e) => this.viewModel.OptionsTappedCommand.Execute(e.Item);
     }
 
     /// <inheritdoc/>

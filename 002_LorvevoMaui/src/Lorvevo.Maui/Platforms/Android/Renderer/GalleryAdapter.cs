@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using Java.Lang;
 using Lorvevo.GestureRecognizers;
+using View = Android.Views.View;
 
 namespace Lorvevo.Maui.Droid.Renderer
 {

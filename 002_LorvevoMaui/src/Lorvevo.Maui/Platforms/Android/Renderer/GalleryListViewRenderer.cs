@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 using AView = Android.Widget.AbsListView;
-using Lorvevo.Maui.DroidSpecific;
 using Lorvevo.GestureRecognizers;
 
 namespace Lorvevo.Maui.Droid.Renderer

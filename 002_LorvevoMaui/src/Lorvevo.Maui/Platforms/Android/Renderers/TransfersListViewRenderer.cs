@@ -7,7 +7,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Content;
-using Lorvevo.Maui.Customs.Renderers;
 using Lorvevo.Models.Database;
 using System;
 using System.Collections.Generic;
@@ -16,10 +15,11 @@ using Java.Lang;
 using Exception = System.Exception;
 using Object = Java.Lang.Object;
 using View = Android.Views.View;
+using ImageButton = Android.Widget.ImageButton;
 
 namespace Lorvevo.Maui.Droid.Renderer;
 
-public class TransfersGridView : LinearLayout
+public partial class TransfersGridView : LinearLayout
 {
     private TransferPhotoView _pv1;
     private TransferPhotoView _pv2;

@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
 using Lorvevo.GestureRecognizers;
-using Lorvevo.Interfaces;
 using Lorvevo.Maui.Droid.Renderer;
 using Lorvevo.Models;
 using Lorvevo.Models.Database;

@@ -13,6 +13,7 @@ using Microsoft.Maui.Controls.Platform.Compatibility;
 using System;
 using System.ComponentModel;
 using System.Linq;
+using ListView = Android.Widget.ListView;
 
 namespace Lorvevo.Maui.Droid.Renderer;
 

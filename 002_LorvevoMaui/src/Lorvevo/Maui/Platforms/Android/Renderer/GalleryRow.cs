@@ -4,6 +4,7 @@ using Android.Views;
 using Android.Widget;
 using System;
 using System.Threading.Tasks;
+using View = Android.Views.View;
 
 namespace Lorvevo.Maui.Droid.Renderer
 {

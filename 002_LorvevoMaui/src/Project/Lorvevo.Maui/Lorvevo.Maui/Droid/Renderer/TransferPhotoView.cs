@@ -16,6 +16,7 @@ using FFImageLoading.Transformations;
 using Lorvevo.Models.Database;
 using Lorvevo.Services;
 using Microsoft.Maui.ApplicationModel;
+using ImageButton = Android.Widget.ImageButton;
 
 namespace Lorvevo.Maui.Droid.Renderer
 {

@@ -6,6 +6,7 @@ using Android.Views;
 using Android.Widget;
 using Lorvevo.Models.Database;
 using Lorvevo.Services;
+using View = Android.Views.View;
 
 namespace Lorvevo.Maui.Droid.Renderer
 {

@@ -1,0 +1,6 @@
+namespace Lorvevo.Views.Popups;
+
+public partial class AlbumSelectionOptionsPage : BasePopupPage
+{
+    public AlbumSelectionOptionsPage() => InitializeComponent();
+}
