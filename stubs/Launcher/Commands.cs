@@ -96,10 +96,29 @@ namespace Lorvevo.Launcher
             }
             for (var x = e; x != null && x is not Page; x = x.Parent)
             {
-                if (Touch(x, false)) return null;
+                if (Touch(x, false) || Overlay(x) is { } over && Touch(over, false)) return null;
                 if (screen.Rows.LastOrDefault(r => r.View == x) is { } row) return PickRow(row);
+                if (Covering(x) is { } cover && Touch(cover, false)) return null;
             }
             return "(\"" + name + "\" does nothing when tapped)";
+        }
+
+        /// <summary>A textless button over the same grid cells as the element (a label or image, which lets touches through): the finger hits it.</summary>
+        static Button Covering(Element e) => e is View v && v.Parent is Grid g
+            ? g.Children.OfType<Button>().Reverse().FirstOrDefault(b => b != v && b.IsVisible && string.IsNullOrEmpty(b.Text)
+                && Within(Grid.GetRow(v), Grid.GetRow(b), Grid.GetRowSpan(b)) && Within(Grid.GetColumn(v), Grid.GetColumn(b), Grid.GetColumnSpan(b)))
+            : null;
+
+        static bool Within(int i, int start, int span) => i >= start && i < start + Math.Max(span, 1);
+
+        /// <summary>A tappable view laid over e in the same grid cell (later in the grid, so on top): it gets the touch.</summary>
+        static View Overlay(Element e)
+        {
+            if (e is not View v || v.Parent is not Grid g) return null;
+            var children = g.Children.OfType<View>().ToList();
+            int row = Grid.GetRow(v), col = Grid.GetColumn(v);
+            return children.Skip(children.IndexOf(v) + 1).LastOrDefault(c => c.IsVisible && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+                && Grid.GetRow(c) <= row && row < Grid.GetRow(c) + Grid.GetRowSpan(c) && Grid.GetColumn(c) <= col && col < Grid.GetColumn(c) + Grid.GetColumnSpan(c));
         }
 
         static bool LongPress(Element e)

@@ -85,7 +85,8 @@ namespace Lorvevo.Launcher
                     if (spans != null) foreach (var s in spans) Elements.Add((s, s.Text));
                     return;
                 case Button b:
-                    Add(e, b.Text ?? Name(e), depth, "[" + (string.IsNullOrEmpty(b.Text) ? "#" + Name(e) : b.Text) + "]" + (b.IsEnabled ? "" : " (disabled)"));
+                    var icon = string.IsNullOrEmpty(b.Text) && Name(e) == null && (b.ImageSource ?? Covered(b)?.Source) is { } image ? "image " + image : null;
+                    Add(e, b.Text ?? Name(e) ?? icon, depth, "[" + (string.IsNullOrEmpty(b.Text) ? icon ?? "#" + Name(e) : b.Text) + "]" + (b.IsEnabled ? "" : " (disabled)"));
                     return;
                 case ImageButton ib:
                     Add(e, Name(e), depth, "[" + (Name(e) ?? "image " + ib.Source) + "]");
@@ -110,6 +111,9 @@ namespace Lorvevo.Launcher
                     var file = Path.GetFileName(img.Source?.ToString() ?? "");
                     var check = file.StartsWith("check") ? "[x] " : file.StartsWith("circle") ? "[ ] " : "";
                     if (mark != "" || check != "") Add(e, Name(e), depth, check + "(image" + (Tag(e) is { Length: > 0 } it ? it : " " + file) + ")" + mark);
+                    return;
+                case WebView web:
+                    Line(depth, "web page: " + web.Source);
                     return;
                 case ListView lv:
                     for (var i = 0; i < lv.TemplatedItems.Count; i++)
@@ -151,6 +155,14 @@ namespace Lorvevo.Launcher
             }
             var lines = inner.Text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             Line(depth, number + ". " + (lines.Length == 0 ? "(row)" : string.Join(" | ", lines)));
+        }
+
+        /// <summary>The visible image a transparent button is laid over in its grid cell (the icon the user sees and touches).</summary>
+        static Image Covered(Button b)
+        {
+            if (b.Parent is not Grid g) return null;
+            var children = g.Children.OfType<View>().ToList();
+            return children.Take(children.IndexOf(b)).OfType<Image>().LastOrDefault(i => i.IsVisible && Grid.GetRow(i) == Grid.GetRow(b) && Grid.GetColumn(i) == Grid.GetColumn(b));
         }
 
         static object ItemAt(IEnumerable source, int i) => source?.Cast<object>().ElementAtOrDefault(i);

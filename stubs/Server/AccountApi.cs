@@ -113,6 +113,13 @@ public partial class Api
             return Json(new StorageResponse { TotalSpaceUsed = SpaceUsed(c.Owner.Id) });
         });
 
+        Route(app, "POST", "support/messages", c =>
+        {
+            var req = c.Json<SendEmailRequest>();
+            S.Send(c.Owner.Email, "support@lorvevo", req.Subject, req.Message, "support");
+            return Json(new { }, 201);
+        });
+
         Route(app, "POST", "me/deletion", c =>
         {
             OwnerOnly(c);

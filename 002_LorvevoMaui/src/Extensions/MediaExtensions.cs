@@ -7,13 +7,14 @@ namespace Lorvevo.Extensions
 {
     public static class MediaExtensions
     {
-        // Fichier d'un album du cloud vu comme un Media de la visionneuse (dates serveur en millisecondes Unix)
+        // Fichier d'un album du cloud vu comme un Media de la visionneuse (dates serveur en secondes Unix)
         public static Media ConvertToMedia(this AlbumFile file, string folderPath)
         {
             return new Media
             {
                 AlbumFile = file,
                 UniqueId = file.FileId,
+                RemoteAlbumId = file.FileId,
                 Name = file.Name,
                 FileName = file.Name,
                 FileNameOriginal = file.Name,
@@ -24,9 +25,9 @@ namespace Lorvevo.Extensions
                 Height = file.Height,
                 Orientation = file.Rotation,
                 MediaType = "video".Equals(file.LorvevoType) ? MediaType.Video : MediaType.Photo,
-                AddedDate = DateTimeOffset.FromUnixTimeMilliseconds(file.PublicationDate).UtcDateTime,
-                ModificationDate = DateTimeOffset.FromUnixTimeMilliseconds(file.ShootingDate).UtcDateTime,
-                DateTaken = DateTimeOffset.FromUnixTimeMilliseconds(file.ShootingDate).UtcDateTime,
+                AddedDate = DateTimeOffset.FromUnixTimeSeconds(file.PublicationDate).UtcDateTime,
+                ModificationDate = DateTimeOffset.FromUnixTimeSeconds(file.ShootingDate).UtcDateTime,
+                DateTaken = DateTimeOffset.FromUnixTimeSeconds(file.ShootingDate).UtcDateTime,
                 Caption = file.Caption
             };
         }

@@ -60,6 +60,7 @@ namespace Lorvevo.Mobile
             builder.Services.AddSingleton<IMediaReader, MediaReader_droid>();
             builder.Services.AddSingleton<INotificationManager, NotificationManager_droid>();
             builder.Services.AddSingleton<IStatusBarChanger, StatusBarChanger>();
+            builder.Services.AddSingleton<IChromecastService, ChromecastService>();
             builder.Services.AddSingleton<IPermissionsManager, PermissionsManager>();
             builder.Services.AddSingleton<IRemoteConfigService, RemoteConfigService>();
 

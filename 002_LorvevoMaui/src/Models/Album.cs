@@ -1,6 +1,6 @@
 namespace Lorvevo.Models
 {
-    public class Album
+    public partial class Album
     {
         public string Name { get; private set; }
 

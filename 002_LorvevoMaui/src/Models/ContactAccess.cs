@@ -124,7 +124,7 @@ namespace Lorvevo.Models
         {
             get
             {
-                return (!string.IsNullOrEmpty(Email) && !IsDeviceContact);
+                return (IsGroup || (!string.IsNullOrEmpty(Email) && !IsDeviceContact));
             }
         }
 

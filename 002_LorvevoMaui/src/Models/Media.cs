@@ -14,6 +14,7 @@ namespace Lorvevo.Models
         private bool _failedToLoad;
         private bool _selected;
         private bool _isOnCloud;
+        private bool _notToSync;
         private bool _unsupported;
         private string _caption;
         private bool _captionVisible;
@@ -70,6 +71,13 @@ namespace Lorvevo.Models
         {
             get => _isOnCloud;
             set => SetProperty(ref _isOnCloud, value);
+        }
+
+        // Exclu de la sauvegarde automatique (FileNotToSync)
+        public bool NotToSync
+        {
+            get => _notToSync;
+            set => SetProperty(ref _notToSync, value);
         }
 
         public bool Unsupported

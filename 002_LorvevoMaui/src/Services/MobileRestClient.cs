@@ -91,8 +91,8 @@ namespace Lorvevo.Services
 
         #region Folders / albums
 
-        public Task<ResponseResultGeneric<ListOf<FolderDetail>>> GetFolders(string parentFolderId, FoldersSorting sort, SortDirection direction, CancellationToken ct) =>
-            Send<ListOf<FolderDetail>>(HttpMethod.Get, $"folders/{FolderKey(parentFolderId)}/folders?{Sorting(sort, direction)}", null, ct);
+        public Task<ResponseResultGeneric<ListOf<FolderDetail>>> GetFolders(string parentFolderId, FoldersSorting sort, SortDirection direction, CancellationToken ct, SessionInfo session = null) =>
+            Send<ListOf<FolderDetail>>(HttpMethod.Get, $"folders/{FolderKey(parentFolderId)}/folders?{Sorting(sort, direction)}", null, ct, session?.SessionId);
 
         public Task<ResponseResultGeneric<FolderDetail>> CreateFolder(string label, string parentFolderId, CancellationToken ct, SessionInfo session = null) =>
             Send<FolderDetail>(HttpMethod.Post, $"folders/{FolderKey(parentFolderId)}/folders", new CreateFolderRequest { Label = label }, ct, session?.SessionId);
@@ -108,10 +108,10 @@ namespace Lorvevo.Services
             Send<ListOf<FolderDetail>>(HttpMethod.Get, $"folders/{FolderKey(folderId)}/path", null, ct);
 
         /// <summary>Albums of a folder ("", null or "-1" = root), or the album holding fileId; limit -1 = all.</summary>
-        public Task<ResponseResultGeneric<ListOf<AlbumDetail>>> GetLastAlbums(int limit, string folderId, string fileId, FoldersSorting sort, SortDirection direction, CancellationToken ct)
+        public Task<ResponseResultGeneric<ListOf<AlbumDetail>>> GetLastAlbums(int limit, string folderId, string fileId, FoldersSorting sort, SortDirection direction, CancellationToken ct, SessionInfo session = null)
         {
             string filter = string.IsNullOrEmpty(fileId) ? $"folderid={FolderKey(folderId)}" : $"fileid={Esc(fileId)}";
-            return Send<ListOf<AlbumDetail>>(HttpMethod.Get, $"albums?{filter}&limit={limit}&{Sorting(sort, direction)}", null, ct);
+            return Send<ListOf<AlbumDetail>>(HttpMethod.Get, $"albums?{filter}&limit={limit}&{Sorting(sort, direction)}", null, ct, session?.SessionId);
         }
 
         public Task<ResponseResultGeneric<AlbumDetail>> CreateAlbum(string label, string folderId, CancellationToken ct) =>
@@ -356,6 +356,10 @@ namespace Lorvevo.Services
 
         public Task<ResponseResultGeneric<object>> UpdateNetwork(string contactId, string spaceName, bool enabled, CancellationToken ct) =>
             Send<object>(HttpMethod.Put, $"networks/{Esc(spaceName)}/{Esc(contactId)}", new UpdateNetworkRequest { Status = enabled ? 1 : 0 }, ct);
+
+        /// <summary>The "Contact us" form, sent to the support team.</summary>
+        public Task<ResponseResultGeneric<object>> SendContactUs(string subject, string message, CancellationToken ct = default) =>
+            Send<object>(HttpMethod.Post, "support/messages", new SendEmailRequest { Subject = subject, Message = message }, ct);
 
         public Task<ResponseResultGeneric<object>> SendMessageToContact(string contactId, string subject, string message, bool copy, CancellationToken ct = default) =>
             Send<object>(HttpMethod.Post, $"contacts/{Esc(contactId)}/messages", new SendEmailRequest { Subject = subject, Message = message, Copy = copy }, ct);

@@ -43,7 +43,7 @@ namespace Lorvevo.ViewModels
 
         public bool ShowStorageInfo => Initialized && !IsGuestSession;
 
-        public bool ShowSubscription => !IsGuestSession && OperatingSystem.IsAndroid();
+        public bool ShowSubscription => !IsGuestSession && DeviceInfo.Platform == DevicePlatform.Android;
 
         public string FullName
         {

@@ -38,7 +38,38 @@ namespace Lorvevo.ViewModels
             ShowOptionsCommand = new Command(async () => await OnShowOptions());
 
             SubscribeForever();
+            DataChanged += async (s, e) => await RefreshBadges();
+            WeakReferenceMessenger.Default.Register<SyncEventMessage>(_badgesRecipient, async (r, m) =>
+            {
+                if (m.Value == SyncEventMessage.SyncEvent.EndedWithChanges)
+                    await RefreshBadges();
+            });
             _ = Init();
+        }
+
+        readonly object _badgesRecipient = new object();
+
+        // Ce que chaque cellule de la grille native relit dans la base : sur le cloud, format refusé, exclu de la sauvegarde
+        async Task RefreshBadges()
+        {
+            try
+            {
+                if (Photos == null || App.CurrentUserPrefs == null)
+                    return;
+
+                string user = App.CurrentUserPrefs.UserEmail;
+                var notToSync = (await App.Database.GetAllNotToSync(user)).Select(x => x.LocalId).ToHashSet();
+                foreach (Media photo in Photos.SelectMany(prl => prl.SelectMany(pr => pr)).ToList())
+                {
+                    photo.IsOnCloud = await App.Database.IsOnCloud(photo.UniqueId, user);
+                    photo.Unsupported = !photo.IsOnCloud && await App.Database.IsUnsupportedFormat(photo.UniqueId, user);
+                    photo.NotToSync = !photo.IsOnCloud && !photo.Unsupported && notToSync.Contains(photo.UniqueId);
+                }
+            }
+            catch (Exception ex)
+            {
+                App.Analytics.LogException("MyGalleryViewModel.RefreshBadges", ex);
+            }
         }
 
         // L'album choisi est gardé pour la prochaine ouverture, puis ses photos sont chargées

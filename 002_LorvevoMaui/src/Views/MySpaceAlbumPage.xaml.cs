@@ -18,10 +18,10 @@ public partial class MySpaceAlbumPage : BaseContentPage
         _viewModel = (MySpaceAlbumViewModel)BindingContext;
 
         // On Android, AlbumListViewRenderer draws the grid; elsewhere each row is a cell of three thumbnails
-        AlbumList.ItemTemplate = new DataTemplate(() => new ViewCell { View = new PhotosRowView(_viewModel) });
+        AlbumList.ItemTemplate = new DataTemplate(() => new ViewCell { View = new PhotosRowView(_viewModel, ResetRows) });
         AlbumList.ItemAppearing += AlbumList_ItemAppearing;
         _viewModel.DataChanged += (s, e) => ResetRows();
-        _viewModel.MultiSelectModeChanged += (s, e) => Dispatcher.Dispatch(ResetRows);
+        _viewModel.MultiSelectModeChanged += (s, e) => ResetRows();
     }
 
     private void ResetRows()
@@ -38,14 +38,16 @@ public partial class MySpaceAlbumPage : BaseContentPage
         }
     }
 
-    // A row of three photos; the first cell of the album is "add photos" (no file)
+    // A row of three photos; the first cell of the album is "add photos" (a row without First)
     private sealed class PhotosRowView : Grid
     {
         private readonly MySpaceAlbumViewModel _viewModel;
+        private readonly Action _resetRows;
 
-        public PhotosRowView(MySpaceAlbumViewModel viewModel)
+        public PhotosRowView(MySpaceAlbumViewModel viewModel, Action resetRows)
         {
             _viewModel = viewModel;
+            _resetRows = resetRows;
             ColumnDefinitions = new ColumnDefinitionCollection(new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Star));
             ColumnSpacing = 2;
         }
@@ -60,11 +62,7 @@ public partial class MySpaceAlbumPage : BaseContentPage
             }
             if (row.First == null)
             {
-                if (_viewModel.CanUploadFiles)
-                {
-                    Add(CreateCell(null), 0, 0);
-                }
-                return;
+                this.Add(CreateCell(null), 0, 0);
             }
             AddCell(row.First, 0);
             AddCell(row.Second, 1);
@@ -75,7 +73,7 @@ public partial class MySpaceAlbumPage : BaseContentPage
         {
             if (file != null)
             {
-                Add(CreateCell(file), column, 0);
+                this.Add(CreateCell(file), column, 0);
             }
         }
 
@@ -121,7 +119,7 @@ public partial class MySpaceAlbumPage : BaseContentPage
                 _viewModel.ItemTappedCommand.Execute(new TapLongTapCommandArgs(file, true));
                 file.Selected = !file.Selected;
                 _viewModel.ItemTappedCommand.Execute(new TapLongTapCommandArgs(file, false));
-                UpdateChecks();
+                _resetRows();
             };
             return cell;
         }

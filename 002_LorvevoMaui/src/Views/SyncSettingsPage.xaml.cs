@@ -26,6 +26,7 @@ public partial class SyncSettingsPage : Base.BaseContentPage
 			Grid.SetColumn(syncSwitch, 0);
 			syncSwitch.SetBinding(VisualElement.IsVisibleProperty, new Binding(".", converter: (IValueConverter)FindResource("TrueIfNotNull")));
 			syncSwitch.SetBinding(Switch.IsToggledProperty, new Binding("SyncOn"));
+			syncSwitch.BindingContextChanged += (s, e) => syncSwitch.StyleId = (syncSwitch.BindingContext as Lorvevo.Models.Database.SyncFolder)?.Name;
 			grid.Children.Add(syncSwitch);
 
 			Label nameLabel = new Label
@@ -69,6 +70,7 @@ public partial class SyncSettingsPage : Base.BaseContentPage
 			tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.AlbumTappedCommand", source: FindByName("MySyncSettingsPage")));
 			tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
 			tapView.GestureRecognizers.Add(tapGestureRecognizer);
+			tapView.BindingContextChanged += (s, e) => tapView.StyleId = (tapView.BindingContext as Lorvevo.Models.Database.SyncFolder)?.Name + " settings";
 			grid.Children.Add(tapView);
 
 			BoxView separator = new BoxView

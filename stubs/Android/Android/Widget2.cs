@@ -182,6 +182,7 @@ namespace Android.Widget
         int _base;
         bool _started;
         int _generation;
+        int _runs;
         static readonly HttpClient Http = new();
 
         public VideoView(Context context) : base(context) { }
@@ -248,13 +249,16 @@ namespace Android.Widget
             _clock.Start();
             _info?.OnInfo(_player, MediaInfo.VideoRenderingStart, 0);
             var generation = _generation;
-            var remaining = Math.Max(0, _player.Duration - CurrentPosition);
-            Task.Delay(remaining).ContinueWith(_ => Device.Post(() =>
+            var run = ++_runs;
+            void CompleteAtEnd() => Task.Delay(Math.Max(1, _player.Duration - CurrentPosition)).ContinueWith(_ => Device.Post(() =>
             {
-                if (generation != _generation || !_clock.IsRunning || CurrentPosition < _player.Duration) return;
+                if (generation != _generation || run != _runs || !_clock.IsRunning) return;
+                // the timer may fire a little before the clock reaches the end: wait for the rest
+                if (CurrentPosition < _player.Duration) { CompleteAtEnd(); return; }
                 _base = _player.Duration; _clock.Reset(); _started = false;
                 Completion?.Invoke(this, EventArgs.Empty);
             }));
+            CompleteAtEnd();
         }
 
         public void Pause()

@@ -1,4 +1,4 @@
-// Stands in for AndroidX (Core, AppCompat, Work) of the Xamarin.AndroidX bindings, on the stand-in device.
+// Stands in for AndroidX (Core, AppCompat, Work, MediaRouter) of the Xamarin.AndroidX bindings, on the stand-in device.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -250,6 +250,63 @@ namespace AndroidX.Work
                 results.Add(result);
             }
             return results;
+        }
+    }
+}
+
+namespace AndroidX.MediaRouter.Media
+{
+    /// <summary>The device's media routes: the phone itself (the default route) and the cast devices on its network, one name a
+    /// line in $LORVEVO_DEVICE_DIR/cast_devices.txt (none without the file); the file is read again at each look-up.</summary>
+    public class MediaRouter : Java.Lang.Object
+    {
+        static readonly MediaRouter Instance = new();
+        readonly Dictionary<string, RouteInfo> _routes = new();
+        readonly RouteInfo _default;
+        RouteInfo _selected;
+
+        MediaRouter() { _default = new RouteInfo(this, "DEFAULT_ROUTE", "Phone", true); _selected = _default; }
+
+        public static MediaRouter GetInstance(Context context) => Instance;
+
+        public IList<RouteInfo> Routes
+        {
+            get
+            {
+                var file = System.IO.Path.Combine(Device.Root, "cast_devices.txt");
+                var names = System.IO.File.Exists(file) ? System.IO.File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l.Length > 0).Distinct().ToList() : new List<string>();
+                lock (_routes)
+                {
+                    foreach (var name in names.Where(n => !_routes.ContainsKey(n))) _routes[name] = new RouteInfo(this, "cast:" + name, name, false);
+                    if (!_selected.IsDefault && !names.Contains(_selected.Name)) Select(_default);
+                    return new[] { _default }.Concat(names.Select(n => _routes[n])).ToList();
+                }
+            }
+        }
+
+        public RouteInfo DefaultRoute => _default;
+        public RouteInfo SelectedRoute { get { _ = Routes; return _selected; } }
+
+        public void SelectRoute(RouteInfo route) { if (Routes.Contains(route)) Select(route); }
+
+        public void Unselect(int reason) => Select(_default);
+
+        void Select(RouteInfo route)
+        {
+            if (route == _selected) return;
+            _selected = route;
+            Device.Print("media route: " + route.Name);
+        }
+
+        public class RouteInfo : Java.Lang.Object
+        {
+            readonly MediaRouter _router;
+            internal RouteInfo(MediaRouter router, string id, string name, bool isDefault) { _router = router; Id = id; Name = name; IsDefault = isDefault; }
+            public string Id { get; }
+            public string Name { get; }
+            public bool IsDefault { get; }
+            public bool IsSelected => _router.SelectedRoute == this;
+            public void Select() => _router.SelectRoute(this);
         }
     }
 }

@@ -2,6 +2,7 @@
 // Snackbar, Guava's ListenableFuture and Xamarin.Android.Net of the Xamarin bindings.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using Android.Content;
 using Android.StandIn;
@@ -203,11 +204,14 @@ namespace Firebase.Analytics
 
 namespace Firebase.RemoteConfig
 {
-    /// <summary>Remote config with no server: values are those set through Values (empty strings otherwise).</summary>
+    /// <summary>Remote config with no server: values are those set through Values (empty strings otherwise), which start
+    /// from $LORVEVO_REMOTE_CONFIG ("Key=value;Key2=value2", e.g. "MaintenanceMode=true").</summary>
     public class FirebaseRemoteConfig : Java.Lang.Object
     {
         public static FirebaseRemoteConfig Instance { get; } = new();
-        public static Dictionary<string, string> Values { get; } = new();
+        public static Dictionary<string, string> Values { get; } = (Environment.GetEnvironmentVariable("LORVEVO_REMOTE_CONFIG") ?? "")
+            .Split(';', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2)).Where(p => p.Length == 2)
+            .ToDictionary(p => p[0].Trim(), p => p[1].Trim());
         readonly Dictionary<string, string> _active = new();
 
         public Android.Gms.Tasks.Task Reset() { lock (_active) _active.Clear(); return Android.Gms.Tasks.Task.FromResult(null); }

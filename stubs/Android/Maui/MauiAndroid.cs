@@ -30,6 +30,8 @@ namespace Microsoft.Maui
             MauiApp = CreateMauiApp();
             Services = MauiApp.Services;
             Application = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<IApplication>(Services);
+            if (Application is Controls.Element root && Services.GetService(typeof(IMauiHandlersCollection)) is IMauiHandlersCollection handlers)
+                root.DescendantAdded += (s, e) => Controls.Handlers.Compatibility.CompatibilityRenderers.Attach(e.Element, handlers.Handlers);
             base.OnCreate();
         }
     }
@@ -130,6 +132,46 @@ namespace Microsoft.Maui.Controls.Platform.Compatibility
 
 namespace Microsoft.Maui.Controls.Handlers.Compatibility
 {
+    /// <summary>MAUI's platform layer for the compatibility renderers: an element that enters the app's tree (a page shown, a view
+    /// added to a shown page) gets the renderer registered for its type (or a base type), bound once with SetElement.</summary>
+    static class CompatibilityRenderers
+    {
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Element, object> Attached = new();
+
+        public static void Attach(Element element, System.Collections.Generic.IDictionary<Type, Type> registered)
+        {
+            if (element is VisualElement view && !Attached.TryGetValue(view, out _) && RendererFor(view.GetType(), registered) is { } type)
+            {
+                try
+                {
+                    var renderer = Activator.CreateInstance(type, ApplicationModel.Platform.CurrentActivity ?? Android.App.Application.Context);
+                    Attached.Add(view, renderer);
+                    type.GetMethod("SetElement").Invoke(renderer, new object[] { view });
+                }
+                catch (Exception e)
+                {
+                    Android.Util.Log.Error("MauiRenderer", type.Name + ": " + (e.InnerException ?? e).Message);
+                }
+            }
+            foreach (var child in System.Linq.Enumerable.ToList(element.LogicalChildren))
+                Attach(child, registered);
+        }
+
+        static Type RendererFor(Type type, System.Collections.Generic.IDictionary<Type, Type> registered)
+        {
+            for (; type != null; type = type.BaseType)
+                if (registered.TryGetValue(type, out var renderer) && IsRenderer(renderer)) return renderer;
+            return null;
+        }
+
+        static bool IsRenderer(Type type)
+        {
+            for (; type != null; type = type.BaseType)
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(VisualElementRenderer<>)) return true;
+            return false;
+        }
+    }
+
     /// <summary>A renderer: an Android view group showing a MAUI element through its native Control.</summary>
     public abstract class VisualElementRenderer<TElement> : Android.Widget.FrameLayout where TElement : VisualElement
     {

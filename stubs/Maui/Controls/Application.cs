@@ -153,6 +153,8 @@ namespace Microsoft.Maui.Controls
 
         void PageChanged(Page old, Page page)
         {
+            // as in MAUI, a new page for the window drops the modal pages shown over the old one
+            foreach (var m in _modals.AsEnumerable().Reverse().ToList()) { m.SendDisappearing(); _modals.Remove(m); RemoveLogicalChild(m); m.SendLoaded(false); }
             if (old != null) { old.SendDisappearing(); RemoveLogicalChild(old); old.SendLoaded(false); }
             if (page == null) return;
             AddLogicalChild(page);

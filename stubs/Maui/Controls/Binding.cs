@@ -267,6 +267,9 @@ namespace Microsoft.Maui.Controls
                     if (target == typeof(Color)) { result = Color.Parse(s); return result != null; }
                     if (target == typeof(Thickness)) { var n = s.Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray(); result = n.Length switch { 1 => new Thickness(n[0]), 2 => new Thickness(n[0], n[1]), _ => new Thickness(n[0], n[1], n[2], n[3]) }; return true; }
                     if (target == typeof(Uri)) { result = new Uri(s, UriKind.RelativeOrAbsolute); return true; }
+                    if (target == typeof(GridLength)) { var t = s.Trim(); result = t.Equals("Auto", StringComparison.OrdinalIgnoreCase) ? GridLength.Auto : t.EndsWith('*') ? new GridLength(t.Length == 1 ? 1 : double.Parse(t[..^1], CultureInfo.InvariantCulture), GridUnitType.Star) : new GridLength(double.Parse(t, CultureInfo.InvariantCulture)); return true; }
+                    var named = (object)target.GetField(s.Trim(), BindingFlags.Public | BindingFlags.Static) ?? target.GetProperty(s.Trim(), BindingFlags.Public | BindingFlags.Static);
+                    if (named != null) { result = named is FieldInfo f ? f.GetValue(null) : ((PropertyInfo)named).GetValue(null); if (target.IsInstanceOfType(result)) return true; }
                 }
                 var op = target.GetMethods(BindingFlags.Public | BindingFlags.Static).Concat(value.GetType().GetMethods(BindingFlags.Public | BindingFlags.Static))
                     .FirstOrDefault(m => m.Name == "op_Implicit" && m.ReturnType == target && m.GetParameters()[0].ParameterType.IsInstanceOfType(value));

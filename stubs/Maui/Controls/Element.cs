@@ -245,7 +245,8 @@ namespace Microsoft.Maui.Controls
         public static readonly BindableProperty IsFocusedProperty = IsFocusedPropertyKey.BindableProperty;
 
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
-        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
+        // as in MAUI, a view inside a disabled one is disabled too
+        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty) && (Parent is not VisualElement parent || parent.IsEnabled); set => SetValue(IsEnabledProperty, value); }
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public Brush Background { get => (Brush)GetValue(BackgroundProperty); set => SetValue(BackgroundProperty, value); }

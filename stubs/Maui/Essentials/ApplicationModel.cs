@@ -13,7 +13,7 @@ namespace Microsoft.Maui.ApplicationModel
 
         public static void BeginInvokeOnMainThread(Action action)
         {
-            if (UiDispatcher.Main.Thread == null) action();
+            if (IsMainThread) action();
             else UiDispatcher.Main.Post(_ => action(), null);
         }
 

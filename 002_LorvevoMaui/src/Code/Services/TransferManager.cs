@@ -246,7 +246,7 @@ public partial class TransferManager : BindableBase
 
 	public async Task AddPhotosToUpload(List<Media> photos, string albumId, string folderPath, string albumName, bool addToEnd, string specificSessionId = null)
 	{
-		if (photos == null || photos.Count == 0 || string.IsNullOrEmpty(folderPath) || (!Extensions.IsGuid(albumId) && !Extensions.IsAlbumId(albumId)) || string.IsNullOrEmpty(albumName))
+		if (photos == null || photos.Count == 0 || string.IsNullOrEmpty(folderPath) || (albumId != null && !Extensions.IsGuid(albumId) && !Extensions.IsAlbumId(albumId)) || string.IsNullOrEmpty(albumName))
 		{
 			return;
 		}
@@ -337,11 +337,12 @@ public partial class TransferManager : BindableBase
 				FolderPath = folderPath,
 				AlbumId = albumId,
 				AlbumName = albumName,
-				FileName = x.Name + "." + x.Type,
-				FileSize = x.Size.Original,
-				Checksum = x.Checksum,
-				FileModificationDate = x.Date,
-				MediaType = x.FileId.Contains(".jpg") ? MediaType.Photo : MediaType.Video,
+				FileName = x.Name,
+				FileSize = x.Size,
+				Checksum = x.Checksum?.ChecksumStr,
+				FileModificationDate = DateTimeOffset.FromUnixTimeSeconds(x.ShootingDate).UtcDateTime,
+				MediaType = x.LorvevoType == "video" ? MediaType.Video : MediaType.Photo,
+				DownloadThumbUrl = x.Links?.Small,
 				Width = x.Width,
 				Height = x.Height,
 				TransferType = TransferType.Download,
@@ -833,14 +834,11 @@ public partial class TransferManager : BindableBase
 			AlbumFile file = new AlbumFile
 			{
 				FileId = remoteFileId,
-				Label = upload.Extension,
-				DateTime = upload.FileModificationDate,
-				Type = upload.Extension.ToLower(),
-				Checksum = upload.Checksum,
-				Size = new FileSize
-				{
-					Original = (int)upload.FileSize
-				}
+				Name = upload.FileName,
+				LorvevoType = upload.MediaType == MediaType.Video ? "video" : "image",
+				ShootingDate = new DateTimeOffset(upload.FileModificationDate).ToUnixTimeSeconds(),
+				Checksum = new Checksum { FileId = remoteFileId, Type = "md5", ChecksumStr = upload.Checksum },
+				Size = upload.FileSize
 			};
 			BindableExtensions.Notify(file, "FileSizeText");
 			await MainThread.InvokeOnMainThreadAsync(delegate

@@ -10,7 +10,7 @@ namespace Lorvevo.Converters
         {
             if (value is Comment comment)
             {
-                var date = DateTimeOffset.FromUnixTimeMilliseconds(comment.CreatedDate).LocalDateTime;
+                var date = DateTimeOffset.FromUnixTimeSeconds(comment.CreatedDate).LocalDateTime;
                 return $"{comment.FullName}, {date.ToShortDateString()} {date.ToShortTimeString()}";
             }
 

@@ -5,14 +5,15 @@ using System;
 
 namespace Lorvevo.Converters
 {
-    // Chemin lu par CustomVideoPlayer : la version optimisée si le serveur en donne une
+    // Source de CustomVideoPlayer : l'identifiant du média (le lecteur Android lit une vidéo de l'appareil par son _id MediaStore,
+    // une vidéo du cloud par les liens de son fichier)
     public class MediaToVideoSource : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             if (value is Media media && media.MediaType == MediaType.Video)
             {
-                return media.OptimizedVideoPath ?? media.FilePath;
+                return media.UniqueId;
             }
 
             return null;

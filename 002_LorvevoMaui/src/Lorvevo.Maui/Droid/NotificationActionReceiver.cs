@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using AndroidX.Core.Content;
 using Lorvevo.Maui.Droid.Services;
+using Application = Android.App.Application;
 
 namespace Lorvevo.Maui.Droid
 {

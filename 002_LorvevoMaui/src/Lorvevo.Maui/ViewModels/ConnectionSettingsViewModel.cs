@@ -1,4 +1,6 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Lorvevo.Converters;
+using Lorvevo.Maui.Messages;
 using Lorvevo.Core.Resources;
 using Lorvevo.Maui.Droid.Services;
 using Lorvevo.Models;
@@ -179,7 +181,7 @@ public class ConnectionSettingsViewModel : BaseViewModel
                 App.AppSettings.Set(AlarmScheduler.BACKGROUND_SYNC_KEY, BackgroundProcess);
                 App.SaveCurrentUserPrefs();
                 if (prefs.SyncModeOn)
-                    CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(new Lorvevo.Maui.Messages.BgSyncMessage(Lorvevo.Maui.Messages.BgSyncMessage.BgSyncAction.Start));
+                    WeakReferenceMessenger.Default.Send(new BgSyncMessage(BgSyncMessage.BgSyncAction.Start));
             }
 
             if (IsModal)
@@ -197,6 +199,7 @@ public class ConnectionSettingsViewModel : BaseViewModel
         }
     }
 
+    // Le retour du téléphone garde aussi les réglages
     public override bool OnBackButtonPressed()
     {
         BackCommand.Execute(null);

@@ -53,6 +53,13 @@ namespace Lorvevo.ViewModels
             CastDeviceTappedCommand = new Command<CastDevice>(async device => await OnCastDeviceTapped(device));
             ShowOptionsCommand = new Command(async () => await OnShowOptions());
             HasOptionsMenu = true;
+            PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Index))
+                {
+                    OnCurrentMediaChanged();
+                }
+            };
 
             _ = InitAsync();
         }
@@ -124,6 +131,25 @@ namespace Lorvevo.ViewModels
                 PlayingPresentation = false;
                 FullScreen = false;
             }
+        }
+
+        // Le lecteur vidéo, ses contrôles et la légende suivent le média affiché
+        private void OnCurrentMediaChanged()
+        {
+            if (CurrentMedia == null) return;
+
+            var player = _videoPlayers.Find(x => x.BindingContext != null && x.BindingContext.Equals(CurrentMedia));
+            if (player != CurrentVideoPlayer)
+            {
+                CurrentVideoPlayer?.Pause();
+                CurrentVideoPlayer = player;
+                if (player != null)
+                {
+                    player.AutoPlay = true;
+                    player.Play();
+                }
+            }
+            FullScreen = FullScreen;
         }
 
         private void Chromecast_FinishedPlaying(object? sender, EventArgs e)

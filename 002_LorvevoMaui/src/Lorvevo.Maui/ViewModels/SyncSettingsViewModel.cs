@@ -84,7 +84,7 @@ namespace Lorvevo.ViewModels
 
         private async Task Init()
         {
-            IList<Album> albums = await App.UserManager.GetAllAlbums(ListMode.Folders);
+            IList<Album> albums = await App.MediaReader.GetAlbumsList(true);
             var syncfolders = await App.Database.GetSyncFolders();
 
             var isAllFoldersEnabled = syncfolders.FirstOrDefault(x => x.LocalId.Equals("ALL_PHOTOS_ALBUM"));
@@ -92,7 +92,7 @@ namespace Lorvevo.ViewModels
 
             if (App.CurrentUserPrefs.SyncModeOn && (albums == null || albums.Count == 0 || syncfolders == null ||
                 (syncfolders.Count == 0 && !(isAllFoldersEnabled?.SyncOn ?? false) &&
-                albums.FirstOrDefault(x => App.CameraService.GetDeviceAlbumName(x.Name).Equals(x.Name)) == null &&
+                albums.FirstOrDefault(x => x.AlbumType == AlbumTypeEnum.AllPhotos) == null &&
                 albums.FirstOrDefault(x => x.Name.Equals(CommonStrings.folder_outbox)) == null)))
             {
                 // Error case
@@ -110,7 +110,7 @@ namespace Lorvevo.ViewModels
             bool isRepair = false;
             if (App.CurrentUserPrefs.SyncModeOn)
             {
-                Album album = albums.FirstOrDefault(x => App.CameraService.GetDeviceAlbumName(x.Name).Equals(x.Name));
+                Album album = albums.FirstOrDefault(x => x.AlbumType == AlbumTypeEnum.AllPhotos);
 
                 if (album == null) // Specific case
                 {
@@ -138,7 +138,9 @@ namespace Lorvevo.ViewModels
             SyncModeOn = App.CurrentUserPrefs.SyncModeOn && !App.CurrentUserPrefs.NetworkError; // We don't activate it if we've just used the network error feature
             AllowRepeated = !App.CurrentUserPrefs.AvoidRepeatedFiles;
 
+            syncfolders = albums.Select(a => { var f = syncfolders.FirstOrDefault(s => s.LocalId == a.Id) ?? a.ToSyncFolder(); f.Count = a.Count; return f; }).ToList();
             SyncFolders = syncfolders;
+#if IOS
             var albumOutbox = albums.FirstOrDefault(x => x.Name.Equals(CommonStrings.folder_outbox));
             var albumCameraRoll = albums.FirstOrDefault(x => x.SyncFolderType == SyncFolderType.CameraRoll);
 
@@ -179,6 +181,7 @@ namespace Lorvevo.ViewModels
                     syncFolderCameraRoll.Name = cameraName;
                 }
             }
+#endif
 
             if (App.CurrentUserPrefs.SyncModeOn)
             {

@@ -143,7 +143,8 @@ public partial class SyncSettingsPage : BaseContentPage
         {
             HorizontalOptions = LayoutOptions.FillAndExpand,
             VerticalOptions = LayoutOptions.FillAndExpand,
-            BackgroundColor = Colors.Transparent
+            BackgroundColor = Colors.Transparent,
+            AutomationId = "RepeatedHelp"
         };
         Grid.SetColumn(helpButton, 2);
         helpButton.SetBinding(Button.CommandProperty, "RepeatedHelpCommand");
@@ -189,7 +190,8 @@ public partial class SyncSettingsPage : BaseContentPage
         {
             HorizontalOptions = LayoutOptions.FillAndExpand,
             VerticalOptions = LayoutOptions.FillAndExpand,
-            BackgroundColor = Colors.Transparent
+            BackgroundColor = Colors.Transparent,
+            AutomationId = "MoreOptions"
         };
         Grid.SetRow(moreOptionsButton, 1);
         Grid.SetColumn(moreOptionsButton, 0);

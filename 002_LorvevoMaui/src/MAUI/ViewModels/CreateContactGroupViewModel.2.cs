@@ -2,7 +2,6 @@ using Lorvevo.Models;
 using Lorvevo.Views;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Lorvevo.ViewModels
 {
@@ -27,14 +26,7 @@ namespace Lorvevo.ViewModels
 
         private async void CreateContactGroupViewModel_ContactsAdded(object sender, EventArgs e)
         {
-            var selected = _contacts?.Where(x => x.Checked).Select(x => x.Id).ToList() ?? new List<string>();
             await LoadContacts(true, false);
-            foreach (var c in _contacts ?? new List<ContactAccess>())
-            {
-                if (selected.Contains(c.Id))
-                    c.Checked = true;
-            }
-            OnPropertyChanged(nameof(ListHeaderText));
         }
     }
 }

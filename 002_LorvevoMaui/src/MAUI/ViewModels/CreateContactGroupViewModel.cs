@@ -403,7 +403,7 @@ namespace Lorvevo.ViewModels
                 //Set toutes les checkbox sur false par defaut
                 contacts.ForEach(c =>
                 {
-                    if (c.Contact != null) c.Contact.Checked = false;
+                    if (c.Contact != null) c.Checked = SelectedItems?.Any(s => s.Id == c.Id) == true;
                 });
                 
                 foreach (var device in deviceContacts)

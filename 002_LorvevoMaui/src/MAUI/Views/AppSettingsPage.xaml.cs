@@ -15,7 +15,7 @@ namespace Lorvevo.Views
 
         protected override bool OnBackButtonPressed()
         {
-            (Application.Current.Windows[0].Page as AppShell).GoBackAsync();
+            ((AppSettingsViewModel)BindingContext).BackCommand.Execute(null);
 
             return true;
         }

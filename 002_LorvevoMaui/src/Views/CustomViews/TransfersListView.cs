@@ -1,6 +1,6 @@
 namespace Lorvevo.Views.CustomViews
 {
-    public class TransfersListView : View
+    public class TransfersListView : ListView
     {
     }
 }

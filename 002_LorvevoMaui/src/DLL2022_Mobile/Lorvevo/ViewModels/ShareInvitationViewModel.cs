@@ -587,7 +587,7 @@ namespace Lorvevo.ViewModels
                                     continue;
                                 }
                             }
-                            else if (contact.IsFromDevice)
+                            else if (contact.IsFromDevice || contact.NewContact)
                             {
                                 var resRestC = await App.RestClient.CreateContact(contact, ct, false);
                                 if (resRestC.StatusCode == HttpStatusCode.Created && resRestC.Result != null)

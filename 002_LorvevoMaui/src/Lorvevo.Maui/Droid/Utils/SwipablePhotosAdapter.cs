@@ -15,7 +15,7 @@ namespace Lorvevo.Maui.Droid
     /// <summary>
     /// Classe de base pour les views de liste répétée "Swipables".
     /// </summary>
-    public abstract class SwipablePhotosAdapter<T> : ArrayAdapter<T>
+    public abstract partial class SwipablePhotosAdapter<T> : ArrayAdapter<T>
     {
 
         protected List<ISwipableRowView> _allViews;

@@ -20,6 +20,12 @@ namespace Lorvevo.ViewModels
             await ReloadData(false);
         }
 
+        protected override async void OnAlbumCreated(object sender, EventArgs e)
+        {
+            base.OnAlbumCreated(sender, e);
+            await ReloadData(false);
+        }
+
         /// <summary>
         /// Back at the root of the tab: confirm before leaving the app
         /// </summary>

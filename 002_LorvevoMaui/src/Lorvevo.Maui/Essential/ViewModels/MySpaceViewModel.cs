@@ -660,7 +660,7 @@ namespace Lorvevo.ViewModels
                         FolderStack.Add(new NavigationFolder(folder.Label, folder.FolderId!));
                     }
                     await ReloadData(true);
-                    AlbumColumn? pAlbum = GetAlbumColumns().FirstOrDefault(x => !string.IsNullOrEmpty(x.Id) && x.Id.Equals(album.Id));
+                    AlbumColumn? pAlbum = GetAlbumColumns().FirstOrDefault(x => !string.IsNullOrEmpty(x.Id) && x.Id.Equals(album.Albumid));
                     if (pAlbum == null)
                     {
                         RootFolder = root;
@@ -931,7 +931,7 @@ namespace Lorvevo.ViewModels
                     return;
                 }
                 CanPasteAlbum = false;
-                await ReloadData(true);
+                await ReloadData(false);
             }
             catch (Exception ex)
             {

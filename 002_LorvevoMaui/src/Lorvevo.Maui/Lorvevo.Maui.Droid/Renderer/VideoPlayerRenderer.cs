@@ -24,7 +24,7 @@ using Microsoft.Maui.Networking;
 
 namespace Lorvevo.Maui.Droid.Renderer;
 
-public class VideoPlayerRenderer : ViewRenderer, MediaPlayer.IOnPreparedListener,
+public partial class VideoPlayerRenderer : ViewRenderer, MediaPlayer.IOnPreparedListener,
 	MediaPlayer.IOnErrorListener, MediaPlayer.IOnInfoListener
 {
 	private const int MAX_VOLUME = 100;

@@ -88,6 +88,7 @@ namespace Lorvevo.ViewModels
             NoWifiCommand = new Command(async () => await OnNoWifiTapped());
 
             HasOptionsMenu = true;
+            InitSections();
         }
 
         protected override async Task OnCancel()

@@ -10,6 +10,7 @@ using Lorvevo.Core.Resources;
 using Lorvevo.Events;
 using Lorvevo.Models.Database;
 using Lorvevo.Services;
+using Application = Android.App.Application;
 
 namespace Lorvevo.Maui.Droid.Services
 {
@@ -28,7 +29,7 @@ namespace Lorvevo.Maui.Droid.Services
 
         bool _channelInitialized;
         Android.App.NotificationManager _manager;
-        private int _messageId = -1;
+        private int _messageId = pendingIntentId;
 
         NotificationCompat.Builder _progressNotificationBuilder;
         RemoteViews _progressRemoteViews;
@@ -126,8 +127,8 @@ namespace Lorvevo.Maui.Droid.Services
                 _progressRemoteViews.SetProgressBar(Resource.Id.IdProgress, 1000, (int)(progress * 1000), false);
                 var trState = App.TransferManager.State;
                 bool inProgress = progress < 1 || countDone + countErrors < countTotal;
-                bool showPause = inProgress && (trState == TransferManagerState.InProgress || trState == TransferManagerState.Looking || trState == TransferManagerState.Waiting);
-                bool showResume = inProgress && trState == TransferManagerState.Paused;
+                bool showPause = inProgress && (trState == TransferManagerState.Working || trState == TransferManagerState.InProgress || trState == TransferManagerState.Looking || trState == TransferManagerState.Waiting);
+                bool showResume = inProgress && (trState == TransferManagerState.Paused || trState == TransferManagerState.Disabled);
                 _progressRemoteViews.SetViewVisibility(Resource.Id.IdBtnPause, showPause ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Gone);
                 _progressRemoteViews.SetViewVisibility(Resource.Id.IdBtnResume, showResume ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Gone);
                 _progressRemoteViews.SetViewVisibility(Resource.Id.IdBtnCancel, inProgress ? Android.Views.ViewStates.Gone : Android.Views.ViewStates.Visible);
@@ -141,7 +142,7 @@ namespace Lorvevo.Maui.Droid.Services
                 {
                     // Create intent
                     Intent notificationIntent = new Intent(Application.Context, typeof(MainActivity));
-                    notificationIntent.PutExtra(TypeKey, (int)NotificationType.Sync);
+                    notificationIntent.PutExtra(TypeKey, (int)NotificationType.Transfer);
 
                     PendingIntent pendingIntent = PendingIntent.GetActivity(MainActivity.Current ?? Application.Context, 0, notificationIntent,
                     OperatingSystem.IsAndroidVersionAtLeast(31) ? PendingIntentFlags.Mutable | PendingIntentFlags.UpdateCurrent : PendingIntentFlags.UpdateCurrent);
@@ -181,7 +182,7 @@ namespace Lorvevo.Maui.Droid.Services
             {
                 // Create intent
                 Intent notificationIntent = new Intent(Application.Context, typeof(MainActivity));
-                notificationIntent.PutExtra(TypeKey, (int)NotificationType.Info);
+                notificationIntent.PutExtra(TypeKey, (int)NotificationType.Transfer);
                 PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 0, notificationIntent,
                     OperatingSystem.IsAndroidVersionAtLeast(23) ? PendingIntentFlags.OneShot | PendingIntentFlags.Immutable : PendingIntentFlags.OneShot);
 
@@ -206,6 +207,19 @@ namespace Lorvevo.Maui.Droid.Services
             }
 
             return _messageId;
+        }
+
+        // Fin de la file : la notification de progression s'en va, celle de fin suit les préférences
+        public void NotifyTransfersFinished()
+        {
+            _ctsNotification?.Cancel();
+            _manager?.Cancel(pendingIntentId);
+            _progressRemoteViews = null;
+            _progressNotificationBuilder = null;
+            if (App.CurrentUserPrefs?.NotifyTransfersEnd == true)
+            {
+                ShowNotification(CommonStrings.notification_backup, CommonStrings.notification_finished, true);
+            }
         }
 
         public void ReceiveNotification(int notificationType)

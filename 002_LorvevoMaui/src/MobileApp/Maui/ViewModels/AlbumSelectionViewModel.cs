@@ -713,7 +713,8 @@ public partial class AlbumSelectionViewModel : SyncManagerViewModel
                 imageService?.InvalidateMemoryCache();
                 imageService.DiskCache?.ClearAsync();
 
-                folder.AlbumRows = folder.FolderRows = null;
+                folder.AlbumRows = null;
+                folder.FolderRows = null;
                 AlbumRows = null;
                 FolderRows = null;
                 FoldersHeader = null;
@@ -731,9 +732,9 @@ public partial class AlbumSelectionViewModel : SyncManagerViewModel
                     try
                     {
                         // Get albums async
-                        var getFolderChildrenTask = App.RestClient.GetFolders(folder.Id, SessionSettings.FoldersSortingType, SessionSettings.FoldersSortingDirection, CancellationToken);
+                        var getFolderChildrenTask = App.RestClient.GetFolders(folder.Id, SessionSettings.FoldersSortingType, SessionSettings.FoldersSortingDirection, CancellationToken, _guestSession);
                         ResponseResultGeneric<ListOf<FolderDetail>> folderResult = null;
-                        var getAlbumChildrenTask = App.RestClient.GetLastAlbums(-1, folder.Id, null, SessionSettings.AlbumsSortingType, SessionSettings.AlbumsSortingDirection, CancellationToken);
+                        var getAlbumChildrenTask = App.RestClient.GetLastAlbums(-1, folder.Id, null, SessionSettings.AlbumsSortingType, SessionSettings.AlbumsSortingDirection, CancellationToken, _guestSession);
                         ResponseResultGeneric<ListOf<AlbumDetail>> albumResult = null;
 
                         // Handle folder result if any

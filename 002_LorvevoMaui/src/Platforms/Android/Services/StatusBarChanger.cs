@@ -38,6 +38,7 @@ namespace Lorvevo.Maui.Droid.Services
         public void ShowStatusBar()
         {
             Android.App.Activity activity = MainActivity.Current;
+            if (activity == null) return;
 
             if (OperatingSystem.IsAndroidVersionAtLeast(30)) // Android 11 (API 30) ou plus
             {

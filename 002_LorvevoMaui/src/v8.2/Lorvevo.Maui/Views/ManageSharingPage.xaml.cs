@@ -61,7 +61,7 @@ public partial class ManageSharingPage : BaseContentPage
             this.StyleId = "ManageSharePage";
         }
 
-        this.BackgroundColor = this.GetStaticResource<Color>("ContentPageBWBackground");
+        this.Style = this.GetStaticResource<Style>("ContentPageBWBackground");
         this.BindingContext = new ManageSharingViewModel();
 
         var grid = new Grid

@@ -32,6 +32,13 @@ namespace Lorvevo.Models.Database
             }
         }
 
+        // Nombre de fichiers du dossier de l'appareil (affiché, pas stocké)
+        [Ignore]
+        public int Count { get; set; }
+
+        [Ignore]
+        public string NameWithCount => $"{Name} ({Count})";
+
         private bool _showSettings;
         [Ignore]
         public bool ShowSettings

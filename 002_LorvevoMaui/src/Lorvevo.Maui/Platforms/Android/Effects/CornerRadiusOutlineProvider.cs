@@ -1,4 +1,5 @@
 using Android.Graphics;
+using Rect = Android.Graphics.Rect;
 using Android.Views;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Platform;

@@ -1,4 +1,8 @@
 using Android.Graphics;
+using Color = Android.Graphics.Color;
+using Paint = Android.Graphics.Paint;
+using Rect = Android.Graphics.Rect;
+using RectF = Android.Graphics.RectF;
 using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;

@@ -16,6 +16,7 @@ using Exception = System.Exception;
 using Object = Java.Lang.Object;
 using View = Android.Views.View;
 using ImageButton = Android.Widget.ImageButton;
+using Color = Android.Graphics.Color;
 
 namespace Lorvevo.Maui.Droid.Renderer;
 

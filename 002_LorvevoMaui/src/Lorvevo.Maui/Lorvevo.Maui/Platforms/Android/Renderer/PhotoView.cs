@@ -15,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using View = Android.Views.View;
 
 namespace Lorvevo.Maui.Droid.Renderer;
 

@@ -1,0 +1,12 @@
+using Lorvevo.Views.Base;
+
+namespace Lorvevo.Views
+{
+    public partial class AboutPage : BaseContentPage
+    {
+        public AboutPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
