@@ -9,7 +9,7 @@ namespace Lorvevo.Launcher
 {
     public class Commands
     {
-        public const string Help = "commands: tap <text|name> | longpress <text|name> | type <entry text|placeholder|name> = <text> | pick <row> | swipe left|right | tab <title> | back | show | wait <seconds> | quit";
+        public const string Help = "commands: tap <text|name> | longpress <text|name> | type <entry text|placeholder|name> = <text> | pick <row> | swipe left|right | tab <title> | back | show | wait <seconds> | network wifi|mobile|none | notification <number> [button id] | quit";
 
         /// <summary>How long the UI thread must stay without work before the screen is read (async continuations, HTTP answers).</summary>
         public int QuietMs { get; set; } = 200;
@@ -55,6 +55,8 @@ namespace Lorvevo.Launcher
                     "tab" => Tab(screen, arg),
                     "back" => Back() ? null : "(back: nothing to go back to)",
                     "show" => null,
+                    "network" => Network(arg),
+                    "notification" => Notification(arg),
                     "wait" => double.TryParse(arg, System.Globalization.CultureInfo.InvariantCulture, out var s)
                         ? Pump((int)(s * 1000), TimeSpan.FromSeconds(s)) is ['!', ..] r ? r.TrimEnd() : null : "wait <seconds>",
                     "quit" or "exit" => Stop(),
@@ -73,6 +75,29 @@ namespace Lorvevo.Launcher
         }
 
         string Stop() { Quit = true; return null; }
+
+        /// <summary>The phone's network: Wi-Fi, mobile data only, or none.</summary>
+        static string Network(string kind)
+        {
+            switch (kind.ToLowerInvariant())
+            {
+                case "wifi": Microsoft.Maui.Networking.Connectivity.SetState(Microsoft.Maui.Networking.NetworkAccess.Internet, Microsoft.Maui.Networking.ConnectionProfile.WiFi); return null;
+                case "mobile": Microsoft.Maui.Networking.Connectivity.SetState(Microsoft.Maui.Networking.NetworkAccess.Internet, Microsoft.Maui.Networking.ConnectionProfile.Cellular); return null;
+                case "none": Microsoft.Maui.Networking.Connectivity.SetState(Microsoft.Maui.Networking.NetworkAccess.None); return null;
+            }
+            return "network wifi|mobile|none";
+        }
+
+        /// <summary>A finger on notification #n (as printed): on the notification itself, or on one of its buttons (view id name).</summary>
+        static string Notification(string arg)
+        {
+            var words = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || !int.TryParse(words[0], out var id)) return "notification <number> [button id]";
+            var manager = Android.App.NotificationManager.Default;
+            if (words.Length == 1) return manager.Tap(id) ? null : "(no notification #" + id + " to tap)";
+            var button = Android.Content.Res.Resources.System.GetIdentifier(words[1], "id", Android.StandIn.Device.PackageName);
+            return button != 0 && manager.Press(id, button) ? null : "(notification #" + id + " has no button " + words[1] + ")";
+        }
 
         static Element Find(Screen screen, string name, Func<Element, bool> filter = null)
         {

@@ -3,6 +3,7 @@
 //   dotnet run --project stubs/Launcher -- [--data DIR] [--device DIR] [--server URL]
 // --data: the app's data folder (LORVEVO_DATA_DIR; XDG_DATA_HOME for its SQLite database), --device: the device's storage
 // (LORVEVO_DEVICE_DIR: DCIM photos, contacts.txt), --server: the Lorvevo server (LORVEVO_API_URL). Environment variables work too.
+// LORVEVO_REMOTE_CONFIG sets the app's remote configuration for the run, e.g. "MaintenanceMode=true".
 using Lorvevo.Launcher;
 
 static string Option(string[] args, string name, string variable)

@@ -1,3 +1,4 @@
+using System;
 using Lorvevo.Models;
 using Lorvevo.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -61,11 +62,23 @@ namespace Lorvevo
             return status == PermissionStatus.Granted;
         }
 
-        // Alarmes exactes : une demande en cours se termine quand l'écran système se ferme (AlarmPermissionsClosed)
+        // Alarmes exactes (Android 12+) : l'écran système s'ouvre, la demande se termine quand il se ferme (AlarmPermissionsClosed)
         public static async Task<bool> CheckAlarmPermissions(bool request)
         {
-            var tcs = _tcsAlarm;
-            return tcs == null || !request || await tcs.Task;
+            var alarmManager = (Android.App.AlarmManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.AlarmService);
+            if (!OperatingSystem.IsAndroidVersionAtLeast(31) || alarmManager.CanScheduleExactAlarms())
+                return true;
+
+            var activity = Platform.CurrentActivity;
+            if (!request || activity == null)
+                return false;
+
+            var tcs = new TaskCompletionSource<bool>();
+            Interlocked.Exchange(ref _tcsAlarm, tcs)?.TrySetResult(false);
+            activity.StartActivityForResult(new Android.Content.Intent(Android.Provider.Settings.ActionRequestScheduleExactAlarm,
+                Android.Net.Uri.Parse("package:" + activity.PackageName)), 6669991);
+            await tcs.Task;
+            return alarmManager.CanScheduleExactAlarms();
         }
 
         public static void AlarmPermissionsClosed()

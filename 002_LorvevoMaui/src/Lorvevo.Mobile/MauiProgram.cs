@@ -54,6 +54,7 @@ namespace Lorvevo.Mobile
                 .ConfigureEffects(effects =>
                 {
                     effects.Add<Lorvevo.Effects.UnderlineEffect, Lorvevo.Maui.Droid.Effects.UnderlineEffect>();
+                    effects.Add<Lorvevo.Effects.RoundedCornersEffect, Lorvevo.Maui.Droid.Effects.RoundedCornersEffect>();
                 });
 
             builder.Services.AddSingleton<IToaster, Toaster_droid>();

@@ -331,7 +331,8 @@ namespace Android.Widget
         public View View { get; set; }
         public GravityFlags Gravity { get; private set; }
 
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(context) { Text = text, Duration = duration };
+        // as before API 30: the toast's default view, a text view the app may restyle
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(context) { Text = text, Duration = duration, View = new TextView(context) { Text = text ?? "" } };
         public static Toast MakeText(Context context, Java.Lang.ICharSequence text, ToastLength duration) => MakeText(context, text?.ToString(), duration);
         public static Toast MakeText(Context context, int resId, ToastLength duration) => MakeText(context, context.Resources.GetString(resId), duration);
 
@@ -342,7 +343,7 @@ namespace Android.Widget
         public void Show()
         {
             var text = Text ?? (View as TextView)?.Text ?? FirstText(View);
-            Device.Record(Device.Toasts, text, "toast (" + Duration + "): " + text);
+            Device.Record(Device.Toasts, text, "toast (" + Duration + (View?.Background is ColorDrawable c ? ", " + c.Color : "") + "): " + text);
         }
 
         static string FirstText(View v) => v switch

@@ -100,6 +100,11 @@ namespace Android.StandIn
         public static T StartApplication<T>(T application = null) where T : Application
         {
             application ??= (T)Activator.CreateInstance(typeof(T), IntPtr.Zero, Runtime.JniHandleOwnership.DoNotTransfer);
+            // the runtime's part: the process culture is the device's language (the invariant culture counts as English)
+            var culture = System.Globalization.CultureInfo.CurrentUICulture;
+            if (!string.Equals(culture.Name.Length == 0 ? "en" : culture.TwoLetterISOLanguageName, Device.Language, StringComparison.OrdinalIgnoreCase))
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture =
+                    System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo(Device.Language);
             Application.Context = application;
             application.OnCreate();
             return application;
@@ -170,9 +175,19 @@ namespace Android.StandIn
 
         public static void ChangeConfiguration(Activity activity, bool? darkMode = null, string language = null)
         {
-            if (darkMode != null) Device.DarkMode = darkMode.Value;
-            if (language != null) Device.Language = language;
-            activity.OnConfigurationChanged(new Content.Res.Configuration());
+            // the new configuration is the one the app's resources report from now on
+            var configuration = activity.Resources.Configuration;
+            if (darkMode != null)
+            {
+                Device.DarkMode = darkMode.Value;
+                configuration.UiMode = Content.Res.UiMode.TypeNormal | (darkMode.Value ? Content.Res.UiMode.NightYes : Content.Res.UiMode.NightNo);
+            }
+            if (language != null)
+            {
+                Device.Language = language;
+                configuration.Locales = new OS.LocaleList(new Java.Util.Locale(language));
+            }
+            activity.OnConfigurationChanged(new Content.Res.Configuration(configuration));
         }
 
         public static Activity[] RunningActivities { get { lock (ActivityHost.Running) return ActivityHost.Running.ToArray(); } }

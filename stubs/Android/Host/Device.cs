@@ -45,13 +45,15 @@ namespace Android.StandIn
         public static int WidthPixels { get; set; } = 1080;
         public static int HeightPixels { get; set; } = 2340;
         public static float Density { get; set; } = 2.75f;
-        public static bool DarkMode { get; set; }
-        public static string Language { get; set; } = "en";
+        // a launcher run sets them with LORVEVO_DARK_MODE=1, LORVEVO_LANGUAGE=fr, LORVEVO_DENIED_PERMISSIONS=android.permission.X,...
+        public static bool DarkMode { get; set; } = Environment.GetEnvironmentVariable("LORVEVO_DARK_MODE") is "1" or "true";
+        public static string Language { get; set; } = Environment.GetEnvironmentVariable("LORVEVO_LANGUAGE") is { Length: > 0 } l ? l : "en";
         public static int StatusBarHeightPixels => (int)(24 * Density);
         public static int NavigationBarHeightPixels => (int)(48 * Density);
 
         /// <summary>Permissions the user answers "deny" to; every other one is granted.</summary>
-        public static HashSet<string> DeniedPermissions { get; } = new();
+        public static HashSet<string> DeniedPermissions { get; } = new((Environment.GetEnvironmentVariable("LORVEVO_DENIED_PERMISSIONS") ?? "")
+            .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
 
         public static bool Granted(string permission) => !DeniedPermissions.Contains(permission);
 

@@ -31,7 +31,8 @@ namespace Microsoft.Maui
             Services = MauiApp.Services;
             Application = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<IApplication>(Services);
             if (Application is Controls.Element root && Services.GetService(typeof(IMauiHandlersCollection)) is IMauiHandlersCollection handlers)
-                root.DescendantAdded += (s, e) => Controls.Handlers.Compatibility.CompatibilityRenderers.Attach(e.Element, handlers.Handlers);
+                root.DescendantAdded += (s, e) => Controls.Handlers.Compatibility.CompatibilityRenderers.Attach(e.Element, handlers.Handlers,
+                    (Services.GetService(typeof(IEffectsBuilder)) as IEffectsBuilder)?.Effects);
             base.OnCreate();
         }
     }
@@ -47,8 +48,19 @@ namespace Microsoft.Maui
         {
             ApplicationModel.Platform.Init(this, savedInstanceState);
             base.OnCreate(savedInstanceState);
+            App?.SetPlatformAppTheme(ThemeOf(Resources.Configuration));
             App?.SendStart();
         }
+
+        // the device's dark mode is the app's platform theme (AppThemeBinding, RequestedThemeChanged)
+        public override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
+        {
+            base.OnConfigurationChanged(newConfig);
+            App?.SetPlatformAppTheme(ThemeOf(newConfig));
+        }
+
+        static ApplicationModel.AppTheme ThemeOf(Android.Content.Res.Configuration configuration) =>
+            (configuration.UiMode & Android.Content.Res.UiMode.NightMask) == Android.Content.Res.UiMode.NightYes ? ApplicationModel.AppTheme.Dark : ApplicationModel.AppTheme.Light;
 
         protected internal override void OnStop()
         {
@@ -72,6 +84,7 @@ namespace Microsoft.Maui
         protected internal override void OnResume()
         {
             ApplicationModel.Platform.CurrentActivity = this;
+            ApplicationModel.Platform.ReadPermissions();
             base.OnResume();
         }
 
@@ -90,7 +103,19 @@ namespace Microsoft.Maui.ApplicationModel
         public static Activity CurrentActivity { get; internal set; }
         public static Context AppContext => Application.Context;
 
-        public static void Init(Activity activity, Bundle bundle) => CurrentActivity = activity;
+        public static void Init(Activity activity, Bundle bundle)
+        {
+            CurrentActivity = activity;
+            ReadPermissions();
+        }
+
+        // Essentials' permissions on Android are the app's runtime grants (read again when an activity resumes)
+        internal static void ReadPermissions()
+        {
+            foreach (var (type, permission) in new[] { (typeof(Permissions.ContactsRead), "android.permission.READ_CONTACTS"),
+                (typeof(Permissions.ContactsWrite), "android.permission.WRITE_CONTACTS"), (typeof(Permissions.PostNotifications), Android.Manifest.Permission.PostNotifications) })
+                Permissions.Statuses[type] = Android.StandIn.Device.Granted(permission) ? PermissionStatus.Granted : PermissionStatus.Denied;
+        }
         public static void Init(Application application) { }
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
     }
@@ -133,28 +158,71 @@ namespace Microsoft.Maui.Controls.Platform.Compatibility
 namespace Microsoft.Maui.Controls.Handlers.Compatibility
 {
     /// <summary>MAUI's platform layer for the compatibility renderers: an element that enters the app's tree (a page shown, a view
-    /// added to a shown page) gets the renderer registered for its type (or a base type), bound once with SetElement.</summary>
+    /// added to a shown page) gets the renderer registered for its type (or a base type), bound once with SetElement; else the
+    /// native view of its handler (buttons, labels, layouts, images carrying an effect), whose mapper runs. Then each of its
+    /// routing effects registered with ConfigureEffects gets its platform effect, attached to that native view.</summary>
     static class CompatibilityRenderers
     {
         static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Element, object> Attached = new();
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Effect, PlatformEffect> Resolved = new();
 
-        public static void Attach(Element element, System.Collections.Generic.IDictionary<Type, Type> registered)
+        public static void Attach(Element element, System.Collections.Generic.IDictionary<Type, Type> registered, System.Collections.Generic.IDictionary<Type, Type> effects = null)
         {
-            if (element is VisualElement view && !Attached.TryGetValue(view, out _) && RendererFor(view.GetType(), registered) is { } type)
+            if (element is VisualElement view)
             {
+                if (!Attached.TryGetValue(view, out var renderer) && RendererFor(view.GetType(), registered) is { } type)
+                {
+                    try
+                    {
+                        renderer = Activator.CreateInstance(type, ApplicationModel.Platform.CurrentActivity ?? Android.App.Application.Context);
+                        Attached.Add(view, renderer);
+                        type.GetMethod("SetElement").Invoke(renderer, new object[] { view });
+                    }
+                    catch (Exception e)
+                    {
+                        Android.Util.Log.Error("MauiRenderer", type.Name + ": " + (e.InnerException ?? e).Message);
+                    }
+                }
+                if (renderer == null && view.Handler == null) view.Handler = HandlerFor(view, effects);
+                if (effects != null) AttachEffects(view, effects, renderer);
+            }
+            foreach (var child in System.Linq.Enumerable.ToList(element.LogicalChildren))
+                Attach(child, registered, effects);
+        }
+
+        static Microsoft.Maui.Handlers.IElementHandler HandlerFor(VisualElement view, System.Collections.Generic.IDictionary<Type, Type> effects)
+        {
+            Context context = ApplicationModel.Platform.CurrentActivity ?? Android.App.Application.Context;
+            return view switch
+            {
+                Button => new Microsoft.Maui.Handlers.ButtonHandler { PlatformView = new AndroidX.AppCompat.Widget.AppCompatButton(context) },
+                Label label => new Microsoft.Maui.Handlers.LabelHandler { PlatformView = label.LineBreakMode == LineBreakMode.TailTruncation
+                    ? new AndroidX.AppCompat.Widget.AppCompatTextView(context) { Ellipsize = Android.Text.TextUtils.TruncateAt.End } : new AndroidX.AppCompat.Widget.AppCompatTextView(context) },
+                Layout => new Microsoft.Maui.Handlers.LayoutHandler { PlatformView = new Android.Widget.FrameLayout(context) },
+                Image or FFImageLoading.Maui.CachedImage when effects != null && System.Linq.Enumerable.Any(view.Effects, e => effects.ContainsKey(e.GetType())) =>
+                    new Microsoft.Maui.Handlers.ViewHandler { PlatformView = new Android.Widget.ImageView(context) },
+                _ => null,
+            };
+        }
+
+        static void AttachEffects(VisualElement view, System.Collections.Generic.IDictionary<Type, Type> effects, object renderer)
+        {
+            foreach (var effect in System.Linq.Enumerable.ToList(view.Effects))
+            {
+                if (!effects.TryGetValue(effect.GetType(), out var type) || Resolved.TryGetValue(effect, out _)) continue;
                 try
                 {
-                    var renderer = Activator.CreateInstance(type, ApplicationModel.Platform.CurrentActivity ?? Android.App.Application.Context);
-                    Attached.Add(view, renderer);
-                    type.GetMethod("SetElement").Invoke(renderer, new object[] { view });
+                    var platform = (PlatformEffect)Activator.CreateInstance(type);
+                    Resolved.Add(effect, platform);
+                    var control = renderer?.GetType().GetProperty("Control")?.GetValue(renderer) as AView ?? view.Handler?.PlatformView as AView;
+                    platform.Attach(view, control, renderer as ViewGroup);
+                    view.PropertyChanged += (s, e) => platform.SendOnElementPropertyChanged(e);
                 }
                 catch (Exception e)
                 {
-                    Android.Util.Log.Error("MauiRenderer", type.Name + ": " + (e.InnerException ?? e).Message);
+                    Android.Util.Log.Error("MauiEffect", type.Name + ": " + (e.InnerException ?? e).Message);
                 }
             }
-            foreach (var child in System.Linq.Enumerable.ToList(element.LogicalChildren))
-                Attach(child, registered);
         }
 
         static Type RendererFor(Type type, System.Collections.Generic.IDictionary<Type, Type> registered)

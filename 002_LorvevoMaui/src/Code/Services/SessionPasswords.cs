@@ -13,10 +13,5 @@ namespace Lorvevo.Services.Sessions
         {
             _guestPasswords[sessionId] = password;
         }
-
-        public static string GetGuestPassword(string sessionId)
-        {
-            return sessionId != null && _guestPasswords.TryGetValue(sessionId, out var password) ? password : null;
-        }
     }
 }

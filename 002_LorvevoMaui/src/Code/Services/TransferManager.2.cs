@@ -144,14 +144,18 @@ public partial class TransferManager
 		UpdateStatus(transfer, TransferStatus.Cancelled);
 		transfer.Progress = 0.0;
 		transfer.StartedOnDate = null;
-		if (transfer == CurrentTransfer)
+		// En pause la file ne tourne pas : le suivant en attente devient le transfert affiché
+		if (transfer == CurrentTransfer && State == TransferManagerState.Disabled)
 		{
-			CurrentTransfer = null;
+			await SetCurrentTransfer();
 		}
 		await AddOrUpdateTransferInDb(transfer);
 		NotifyChanged();
 		await NotifySyncProgress();
-		await NotifyIfTransfersFinished();
+		if (PendingCount == 0)
+		{
+			await NotifyIfTransfersFinished();
+		}
 	}
 
 	// Dossiers synchronisés choisis dans les réglages de sauvegarde

@@ -313,7 +313,7 @@ public partial class TransferManager : BindableBase
 				}
 			}
 			NotifyChanged();
-			await TransferPhotos();
+			_ = TransferPhotos();
 		}
 		catch (Exception e)
 		{
@@ -389,7 +389,7 @@ public partial class TransferManager : BindableBase
 				}
 			}
 			NotifyChanged();
-			await TransferPhotos();
+			_ = TransferPhotos();
 		}
 		catch (Exception e)
 		{

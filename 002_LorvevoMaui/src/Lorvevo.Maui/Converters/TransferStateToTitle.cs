@@ -14,6 +14,7 @@ namespace Lorvevo.Converters
                 switch (state)
                 {
                     case TransferManagerState.Paused:
+                    case TransferManagerState.Disabled:
                         return CommonStrings.transfer_paused_title;
                     case TransferManagerState.Waiting:
                         return CommonStrings.transfer_waiting_title;

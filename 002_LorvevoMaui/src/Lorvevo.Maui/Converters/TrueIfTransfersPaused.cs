@@ -8,7 +8,7 @@ namespace Lorvevo.Converters
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return value is TransferManagerState state && state == TransferManagerState.Paused;
+            return value is TransferManagerState state && (state == TransferManagerState.Paused || state == TransferManagerState.Disabled);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

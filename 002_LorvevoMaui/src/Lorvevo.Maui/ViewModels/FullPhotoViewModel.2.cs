@@ -1,4 +1,5 @@
 using Lorvevo.Models;
+using Lorvevo.Models.Database;
 using Lorvevo.Models.Rest;
 using Lorvevo.Services;
 using Lorvevo.Views.CustomViews;
@@ -43,7 +44,7 @@ namespace Lorvevo.ViewModels
             KeywordTextChangedCommand = new Command<string>(OnKeywordTextChanged);
             ReloadPageCommand = new Command(OnReloadPage);
             AlbumLinkCommand = new Command(async () => await OnAlbumLink());
-            PlayPresentationCommand = new Command(async () => await OnStartPresentation());
+            PlayPresentationCommand = new Command(() => _ = OnStartPresentation());
             StopPresentationCommand = new Command(OnStopPresentation);
             ShowHideCaptionCommand = new Command(async () => await OnShowHideCaption());
             HelpCommand = new Command(async () => await OnShowHelp());
@@ -138,7 +139,7 @@ namespace Lorvevo.ViewModels
         {
             if (CurrentMedia == null) return;
 
-            var player = _videoPlayers.Find(x => x.BindingContext != null && x.BindingContext.Equals(CurrentMedia));
+            var player = CurrentMedia.MediaType != MediaType.Video ? null : _videoPlayers.Find(x => x.BindingContext != null && x.BindingContext.Equals(CurrentMedia));
             if (player != CurrentVideoPlayer)
             {
                 CurrentVideoPlayer?.Pause();

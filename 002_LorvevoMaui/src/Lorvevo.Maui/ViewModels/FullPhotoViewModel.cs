@@ -1624,7 +1624,7 @@ namespace Lorvevo.ViewModels
             {
                 App.Services?.GetService<IToaster>()?.ShowSuccess(CommonStrings.gallery_delete_file_success);
                 _wereFilesDeleted = true;
-                var newMedias = Medias;
+                var newMedias = new List<Media>(Medias);
                 newMedias.RemoveAt(Index);
                 Medias = newMedias;
                 if (_index < Medias.Count)

@@ -8,7 +8,7 @@ namespace Lorvevo.ViewModels
         public SyncSettingsViewModel()
         {
             BackCommand = new Command(async () => await OnBack());
-            CancelCommand = new Command(async () => await OnCancel());
+            CancelCommand = new Command(async () => await OnBack());
             ValidateCommand = new Command(async () => await OnValidate());
             StartSyncCommand = new Command(async () => await OnStartSync());
             SkipCommand = new Command(async () => await OnSkip());

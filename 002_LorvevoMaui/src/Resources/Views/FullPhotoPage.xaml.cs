@@ -18,7 +18,7 @@ public partial class FullPhotoPage : NoStatusBarPage
         };
         container.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 
-        var photo = new ZoomableImage();
+        var photo = new ZoomableImage { AutomationId = "Photo" };
 
         var tap = new TapGestureRecognizer();
         tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.TapCommand", source: this));
@@ -57,6 +57,7 @@ public partial class FullPhotoPage : NoStatusBarPage
     {
         var videoPlayer = new CustomVideoPlayer
         {
+            AutomationId = "Video",
             HorizontalOptions = LayoutOptions.Center,
             VerticalOptions = LayoutOptions.Center,
             BackgroundColor = Colors.Black,

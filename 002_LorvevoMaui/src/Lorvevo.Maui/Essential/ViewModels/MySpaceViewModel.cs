@@ -931,6 +931,7 @@ namespace Lorvevo.ViewModels
                     return;
                 }
                 CanPasteAlbum = false;
+                FolderStack.ForEach(x => { x.AlbumRows = null; x.FolderRows = null; });
                 await ReloadData(false);
             }
             catch (Exception ex)
@@ -992,7 +993,7 @@ namespace Lorvevo.ViewModels
             if (!IsGuestSpace)
             {
                 CanPasteAlbum = !string.IsNullOrEmpty(copiedAlbumId) &&
-                            AlbumRows.FirstOrDefault(x => (x.First != null && !x.First.IsAddButton && x.First.Id!.Equals(copiedAlbumId)) ||
+                            AlbumRows?.FirstOrDefault(x => (x.First != null && !x.First.IsAddButton && x.First.Id!.Equals(copiedAlbumId)) ||
                                                  (x.Second != null && !x.Second.IsAddButton && x.Second.Id!.Equals(copiedAlbumId)) ||
                                                  (x.Third != null && !x.Third.IsAddButton && x.Third.Id!.Equals(copiedAlbumId))) == null;
             }

@@ -32,7 +32,6 @@ public partial class VideoPlayerRenderer
 
 		if (e.NewElement is CustomVideoPlayer player)
 		{
-Console.Error.WriteLine($"DBG {GetHashCode()} element {player.GetHashCode()} ctx={player.BindingContext}");
 			if (_videoView == null)
 			{
 				_videoView = new ScalableVideoView(Context);
@@ -40,7 +39,6 @@ Console.Error.WriteLine($"DBG {GetHashCode()} element {player.GetHashCode()} ctx
 				_videoView.SetOnErrorListener(this);
 				_videoView.SetOnInfoListener(this);
 				_videoView.Completion += VideoView_Completion;
-_videoView.Completion += (s, e) => Console.Error.WriteLine("DBG COMPLETION");
 				SetNativeControl(_videoView);
 			}
 			cts ??= new CancellationTokenSource();
@@ -65,7 +63,6 @@ _videoView.Completion += (s, e) => Console.Error.WriteLine("DBG COMPLETION");
 	protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
 	{
 		base.OnElementPropertyChanged(sender, e);
-Console.Error.WriteLine($"DBG {GetHashCode()} prop {e.PropertyName} status={((CustomVideoPlayer)Element).Status} pos={((CustomVideoPlayer)Element).Position}");
 
 		if (e.PropertyName == CustomVideoPlayer.SourceProperty.PropertyName)
 		{
@@ -77,9 +74,9 @@ Console.Error.WriteLine($"DBG {GetHashCode()} prop {e.PropertyName} status={((Cu
 		}
 		else if (e.PropertyName == CustomVideoPlayer.StatusProperty.PropertyName)
 		{
-			// La position n'est suivie que pendant la lecture
+			// La position n'est suivie que pendant la lecture sur le téléphone (le Chromecast envoie la sienne)
 			_ctsPosition?.Cancel();
-			if (((CustomVideoPlayer)Element).Status == VideoStatus.Playing)
+			if (((CustomVideoPlayer)Element).Status == VideoStatus.Playing && !_isCasting)
 			{
 				_ctsPosition = new CancellationTokenSource();
 				_ = UpdatePosition(_ctsPosition.Token);

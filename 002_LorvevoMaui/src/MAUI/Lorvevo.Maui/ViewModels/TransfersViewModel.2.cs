@@ -49,7 +49,7 @@ namespace Lorvevo.ViewModels
                     CancelText = "× " + title,
                     ReloadText = status == TransferStatus.Error || status == TransferStatus.Cancelled ? "↻ " + title : null,
                     TapCommand = SectionSwitchCommand(status),
-                    CancelCommand = new Command(async () => await OnCancelSection(status)),
+                    CancelCommand = new Command(() => _ = OnCancelSection(status)),
                     ReloadCommand = new Command(() => TransferManager.ReloadAll(status))
                 });
                 if (!open)
@@ -64,7 +64,7 @@ namespace Lorvevo.ViewModels
                         Detail = status == TransferStatus.Error ? transfer.ErrorMessage?.Split('\n')[0] : null,
                         CancelText = "× " + transfer.FileName,
                         ReloadText = status == TransferStatus.Error || status == TransferStatus.Cancelled ? "↻ " + transfer.FileName : null,
-                        CancelCommand = new Command(async () => await OnCancelTransfer(transfer)),
+                        CancelCommand = new Command(() => _ = OnCancelTransfer(transfer)),
                         ReloadCommand = new Command(() =>
                         {
                             TransferManager.ReloadTransfer(transfer, showNotification: false);
@@ -107,21 +107,11 @@ namespace Lorvevo.ViewModels
                 && await AskRemoveSyncWarning();
             TransferManager.CancelTransfer(transfer, false, removeFromSync);
         }
-        private async void OnCancelCurrentTransfer()
+        private void OnCancelCurrentTransfer()
         {
-            try
-            {
-                TransferItemExt current = TransferManager.CurrentTransfer;
-                if (current == null)
-                    return;
-
-                bool removeFromSync = current.TransferType == TransferType.Upload && await AskRemoveSyncWarning();
-                TransferManager.CancelTransfer(current, false, removeFromSync);
-            }
-            catch (Exception ex)
-            {
-                App.Analytics.LogException("TransferViewModel.OnCancelCurrentTransfer", ex);
-            }
+            TransferItemExt current = TransferManager.CurrentTransfer;
+            if (current != null)
+                _ = OnCancelTransfer(current);
         }
 
         private async Task OnValidate()

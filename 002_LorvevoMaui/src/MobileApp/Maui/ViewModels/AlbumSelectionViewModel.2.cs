@@ -48,7 +48,7 @@ public partial class AlbumSelectionViewModel
 
         var rows = columns.Chunk(_foldersPerRow).Select(x => new FolderRow { Columns = x.ToList() }).ToList();
         GetCurrentFolder().FolderRows = rows;
-        FoldersHeader = new SpaceHeader(CommonStrings.album_selection_folders, _collapsedFolders, OnCollapsedChanged, OnFoldersSortTapped);
+        SetHeaders(GetCurrentFolder());
         return rows;
     }
 
@@ -69,8 +69,15 @@ public partial class AlbumSelectionViewModel
 
         var rows = columns.Chunk(_albumsPerRow).Select(x => new AlbumRow { Columns = x.ToList() }).ToList();
         GetCurrentFolder().AlbumRows = rows;
-        AlbumsHeader = new SpaceHeader(CommonStrings.album_selection_albums, _collapsedAlbums, OnCollapsedChanged, OnAlbumsSortTapped);
+        SetHeaders(GetCurrentFolder());
         return rows;
+    }
+
+    // Section headers of the folder's rows (collapse, sort), also when its rows come from the cache
+    private void SetHeaders(NavigationFolder folder)
+    {
+        FoldersHeader = folder.FolderRows == null ? null : new SpaceHeader(CommonStrings.album_selection_folders, _collapsedFolders, OnCollapsedChanged, OnFoldersSortTapped);
+        AlbumsHeader = folder.AlbumRows == null ? null : new SpaceHeader(CommonStrings.album_selection_albums, _collapsedAlbums, OnCollapsedChanged, OnAlbumsSortTapped);
     }
 
     protected List<AlbumColumn> GetAlbumColumns()

@@ -704,6 +704,7 @@ public partial class AlbumSelectionViewModel : SyncManagerViewModel
             var folder = GetCurrentFolder();
             if (useCache && (folder.AlbumRows != null || folder.FolderRows != null))
             {
+                SetHeaders(folder);
                 AlbumRows = folder.AlbumRows;
                 FolderRows = folder.FolderRows;
             }

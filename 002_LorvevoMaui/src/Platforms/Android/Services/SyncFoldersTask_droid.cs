@@ -23,7 +23,7 @@ public class SyncFoldersTask_droid : Service
         _cts ??= new CancellationTokenSource();
         bool.TryParse(intent?.GetStringExtra("AUTO"), out bool auto);
         bool.TryParse(intent?.GetStringExtra("FULL"), out bool full);
-        _ = App.SyncService.SyncFolders(auto, full, _cts.Token, new Logger_droid());
+        _ = App.SyncService.SyncFolders(auto, full, _cts.Token);
         return StartCommandResult.NotSticky;
     }
 

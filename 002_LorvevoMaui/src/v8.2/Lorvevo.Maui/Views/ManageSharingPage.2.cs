@@ -1,7 +1,5 @@
 namespace Lorvevo.Views;
 
-using Lorvevo.Models;
-using Lorvevo.ViewModels;
 
 /// <summary>
 /// Manage Sharing Page: the recipients list (item template of Lorvevo/Views/ManageSharingPage.xaml)
