@@ -343,7 +343,7 @@ namespace Android.Widget
         public void Show()
         {
             var text = Text ?? (View as TextView)?.Text ?? FirstText(View);
-            Device.Record(Device.Toasts, text, "toast (" + Duration + (View?.Background is ColorDrawable c ? ", " + c.Color : "") + "): " + text);
+            Device.Record(Device.Toasts, text, "toast (" + Duration + "): " + text + (View?.Background is ColorDrawable c ? " [background " + c.Color + "]" : ""));
         }
 
         static string FirstText(View v) => v switch

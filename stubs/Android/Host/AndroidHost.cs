@@ -165,6 +165,13 @@ namespace Android.StandIn
             lock (ActivityHost.Running) ActivityHost.Running.Remove(activity);
         }
 
+        /// <summary>The user swipes the app away from the recent apps: the activity is destroyed, running services get OnTaskRemoved.</summary>
+        public static void RemoveTask(Activity activity)
+        {
+            Destroy(activity);
+            foreach (var service in ServiceHost.All) Device.Post(() => service.OnTaskRemoved(activity.Intent));
+        }
+
         public static void NewIntent(Activity activity, Intent intent)
         {
             activity.Intent = intent;

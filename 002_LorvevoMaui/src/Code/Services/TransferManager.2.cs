@@ -36,6 +36,11 @@ public partial class TransferManager
 			_showFinishedFiles = prefs.ShowFinishedFiles;
 			IsReady = true;
 			await Init();
+			// En pause depuis la dernière fois : le transfert interrompu reste affiché, prêt à reprendre
+			if (State == TransferManagerState.Disabled && CurrentTransfer == null)
+			{
+				await SetCurrentTransfer();
+			}
 			NotifyChanged();
 		}
 		catch (Exception e)

@@ -233,6 +233,7 @@ namespace Lorvevo.ViewModels
                                             _tcsLoadMore = new TaskCompletionSource<List<Media>>();
                                             var newMedias = await _loadMoreDelegate();
                                             _tcsLoadMore.SetResult(newMedias);
+                                            if (newMedias?.Count > Medias.Count) Medias = newMedias;
                                         }
                                     }
                                 }

@@ -5,13 +5,11 @@ using Lorvevo.ViewModels;
 
 namespace Lorvevo.Maui.Droid.Services
 {
-    // Chromecast : appareils trouvés par le MediaRouter d'Android ; connexion, commandes de lecture et arrêt sur l'appareil choisi
+    // Chromecast : appareils trouvés par le MediaRouter d'Android, connexion et arrêt ; les commandes de lecture vont au journal de l'appareil choisi
     public class ChromecastService : IChromecastService
     {
         private readonly MediaRouter _router = MediaRouter.GetInstance(Android.App.Application.Context);
         private ChromeCastState _state;
-        private bool _playing;
-        private bool _muted;
         private long _positionMs;
 
         public event EventHandler<ChromeCastState> AvailabilityChanged;
@@ -46,7 +44,6 @@ namespace Lorvevo.Maui.Droid.Services
 
             SetState(ChromeCastState.Connecting);
             _router.SelectRoute(route);
-            _playing = false;
             _positionMs = 0;
             SetState(CurrentState());
             if (IsConnected)
@@ -58,14 +55,12 @@ namespace Lorvevo.Maui.Droid.Services
         public void Play()
         {
             if (!IsConnected) return;
-            _playing = true;
             Android.Util.Log.Info("Chromecast", $"play on {_router.SelectedRoute.Name} at {_positionMs} ms");
         }
 
         public void Pause()
         {
             if (!IsConnected) return;
-            _playing = false;
             Android.Util.Log.Info("Chromecast", $"pause on {_router.SelectedRoute.Name}");
         }
 
@@ -79,7 +74,6 @@ namespace Lorvevo.Maui.Droid.Services
         public void SetMute(bool mute)
         {
             if (!IsConnected) return;
-            _muted = mute;
             Android.Util.Log.Info("Chromecast", $"{(mute ? "mute" : "unmute")} on {_router.SelectedRoute.Name}");
         }
 
@@ -87,7 +81,6 @@ namespace Lorvevo.Maui.Droid.Services
         {
             if (!IsConnected) return;
             _router.Unselect(0);
-            _playing = false;
             SetState(CurrentState());
             LocationChanged?.Invoke(this, PlaybackLocation.LOCAL);
         }

@@ -1,0 +1,92 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Lorvevo.Core.Resources;
+using Lorvevo.Server;
+using Xunit;
+
+namespace Lorvevo.Tests
+{
+    /// <summary>The app's Android host code (issue 18) on the phone stand-in: runtime permissions and toasts.</summary>
+    public sealed class Host18Fixture : IDisposable
+    {
+        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "lorvevo-host18-" + Guid.NewGuid().ToString("N"));
+        public LorvevoServer Server { get; }
+        public const string Email = "host18@example.org";
+
+        public Host18Fixture()
+        {
+            Server = LorvevoServer.Start(0, Path.Combine(Dir, "server"));
+            var body = new StringContent("{\"email\":\"" + Email + "\",\"password\":\"secret-1\",\"newsletter\":false,\"langCode\":\"en\"}", Encoding.UTF8, "application/json");
+            Assert.True(new HttpClient().PostAsync(Server.BaseUrl + "/api/v1/auth/register", body).Result.IsSuccessStatusCode);
+        }
+
+        /// <summary>Signs in on a new phone (device settings as environment variables), types the commands, quits; returns the output.</summary>
+        public string Launch(string commands, params (string Name, string Value)[] device)
+        {
+            string phone = Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N"));
+            string camera = Directory.CreateDirectory(Path.Combine(phone + "-device", "DCIM", "Camera")).FullName;
+            File.WriteAllBytes(Path.Combine(camera, "IMG_001.jpg"), Encoding.UTF8.GetBytes(new string('a', 500)));
+            var psi = LauncherProcess.StartInfo("--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl);
+            foreach (var (name, value) in device)
+                psi.Environment[name] = value;
+            using var p = Process.Start(psi);
+            var output = p.StandardOutput.ReadToEndAsync();
+            _ = p.StandardError.ReadToEndAsync();
+            p.StandardInput.WriteLine($@"swipe left
+                swipe left
+                tap {CommonStrings.on_boarding_got_it}
+                tap {CommonStrings.login_sign_in}
+                tap {CommonStrings.login_my_account}
+                type {CommonStrings.login_email} = {Email}
+                type {CommonStrings.login_password} = secret-1
+                tap {CommonStrings.login_sign_in}
+                tap {CommonStrings.sync_settings_skip}
+                {commands}
+                quit".Replace("\r", "").Replace("\n                ", "\n"));
+            p.StandardInput.Close();
+            Assert.True(p.WaitForExit(120_000), "the launcher did not quit");
+            return output.Result;
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+
+    [CollectionDefinition("Host18", DisableParallelization = true)]
+    public class Host18Collection : ICollectionFixture<Host18Fixture> { }
+
+    [Collection("Host18")]
+    public class Host18Tests
+    {
+        private readonly Host18Fixture _f;
+
+        public Host18Tests(Host18Fixture fixture) => _f = fixture;
+
+        private static string After(string output, string command) => output[(output.LastIndexOf("> " + command, StringComparison.Ordinal) + 2)..];
+
+        [Fact]
+        public void Gallery_PhotoPermissionDenied_AsksForAccess()
+        {
+            string output = _f.Launch("tab My gallery", ("LORVEVO_DENIED_PERMISSIONS", "android.permission.READ_MEDIA_IMAGES"));
+            string gallery = After(output, "tab My gallery");
+            Assert.Contains("No access to your photos", gallery);
+            Assert.Contains("[Allow access]", gallery);
+            Assert.DoesNotContain("! app error", output);
+        }
+
+        [Fact]
+        public void ErrorToast_HasErrorColour_AndIsNotRepeatedWhileShown()
+        {
+            string output = _f.Launch($"tap {CommonStrings.add_album}\ntap {CommonStrings.validate}\ntap {CommonStrings.validate}");
+            string toast = $"toast (Short): {CommonStrings.toast_error_enter_album_name} [background #FFD64541]";
+            Assert.Equal(1, output.Split('\n').Count(l => l.Contains(toast)));
+        }
+    }
+}

@@ -1,0 +1,384 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using Lorvevo.Core.Resources;
+using Lorvevo.Server;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Lorvevo.Tests
+{
+    /// <summary>The server stand-in for the full-screen viewer jobs. Each test gets its own member whose album Holidays holds
+    /// beach.jpg (caption, comment, keyword Beach), sea.jpg, sunset.jpg and a 6-second clip.mp4 (keyword Summer unused), and a
+    /// phone whose device album Holidays holds two photos; cast devices are listed in the device's cast_devices.txt.</summary>
+    public sealed class ViewerFixture : IDisposable
+    {
+        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "lorvevo-jobs11-" + Guid.NewGuid().ToString("N"));
+        public LorvevoServer Server { get; }
+        private readonly HttpClient _http = new HttpClient();
+
+        public ViewerFixture()
+        {
+            Server = LorvevoServer.Start(0, Path.Combine(Dir, "server"));
+        }
+
+        /// <summary>A new member with the album Holidays; returns their email (password "secret-1").</summary>
+        public string NewSpace()
+        {
+            string email = $"v{Guid.NewGuid():N}@example.org";
+            Send(HttpMethod.Post, "auth/register", new { email, password = "secret-1", newsletter = false, langCode = "en" });
+            string sid = (string)Send(HttpMethod.Post, "auth/login", new { login = email, password = "secret-1" })["sessionid"];
+            string album = (string)Send(HttpMethod.Post, "albums", new { label = "Holidays" }, sid)["albumid"];
+            var files = new[] { "beach.jpg", "sea.jpg", "sunset.jpg" }
+                .Select(name => Upload(sid, album, name, Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat(name, 40))))).ToList();
+            Upload(sid, album, "clip.mp4", Mp4(6000));
+            Send(HttpMethod.Put, $"albums/{album}/files/{files[0]}/caption", new { caption = "First day" }, sid);
+            Send(HttpMethod.Post, $"albums/{album}/files/{files[0]}/comments", new { comment = "What a view!" }, sid);
+            string beach = (string)Send(HttpMethod.Post, "tags", new { label = "Beach" }, sid)["tagid"];
+            Send(HttpMethod.Post, "tags", new { label = "Summer" }, sid);
+            Send(HttpMethod.Put, $"albums/{album}/files/{files[0]}/tags/{beach}", null, sid);
+            return email;
+        }
+
+        /// <summary>A playable MP4 as the device reads it: the movie header (duration) and one video track (640x360).</summary>
+        public static byte[] Mp4(int durationMs)
+        {
+            static byte[] Box(string type, byte[] payload) =>
+                BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(8 + payload.Length)).Concat(Encoding.ASCII.GetBytes(type)).Concat(payload).ToArray();
+            static byte[] Be(int v) => BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(v));
+            byte[] mvhd = new byte[4].Concat(Be(0)).Concat(Be(0)).Concat(Be(1000)).Concat(Be(durationMs)).Concat(new byte[80]).ToArray();
+            byte[] tkhd = new byte[84];
+            Be(640 << 16).CopyTo(tkhd, 76);
+            Be(360 << 16).CopyTo(tkhd, 80);
+            return Box("ftyp", Encoding.ASCII.GetBytes("isom\0\0\u0002\0isommp41"))
+                .Concat(Box("moov", Box("mvhd", mvhd).Concat(Box("trak", Box("tkhd", tkhd))).ToArray())).ToArray();
+        }
+
+        private string Upload(string sid, string album, string name, byte[] content)
+        {
+            var init = Send(HttpMethod.Post, $"uploads?albumid={album}&filename={name}&size={content.Length}", null, sid);
+            var put = new HttpRequestMessage(HttpMethod.Put, (string)init["serviceURLForUpload"]) { Content = new ByteArrayContent(content) };
+            put.Content.Headers.ContentRange = new ContentRangeHeaderValue(0, content.Length - 1, content.Length);
+            put.Headers.Add("X-Lorvevo-Session", sid);
+            string fileId = (string)JObject.Parse(Check(_http.Send(put), "upload"))["fileid"];
+            return (string)Send(HttpMethod.Post, $"albums/{album}/files", new { uploadid = fileId, filename = name }, sid)["fileid"];
+        }
+
+        private JObject Send(HttpMethod method, string path, object body, string sid = null)
+        {
+            var request = new HttpRequestMessage(method, $"{Server.BaseUrl}/api/v1/{path}");
+            if (body != null) request.Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
+            if (sid != null) request.Headers.Add("X-Lorvevo-Session", sid);
+            string text = Check(_http.Send(request), path);
+            return text.Length == 0 ? null : JObject.Parse(text);
+        }
+
+        private static string Check(HttpResponseMessage response, string what)
+        {
+            Assert.True(response.IsSuccessStatusCode, what + ": " + response.StatusCode);
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>Starts the app on a new phone, signs in, opens My space > Holidays, types the commands, quits; returns what
+        /// the launcher printed and the phone's device folder.</summary>
+        public (string Output, string Device) Launch(string email, string commands, params string[] castDevices)
+        {
+            string phone = Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N"));
+            string device = phone + "-device";
+            string holidays = Directory.CreateDirectory(Path.Combine(device, "DCIM", "Holidays")).FullName;
+            for (int i = 1; i <= 2; i++)
+            {
+                string file = Path.Combine(holidays, $"IMG_000{i}.jpg");
+                File.WriteAllBytes(file, Encoding.UTF8.GetBytes(new string((char)('a' + i), 500)));
+                File.SetLastWriteTimeUtc(file, DateTime.UtcNow.AddDays(i - 10));
+            }
+            if (castDevices.Length > 0) File.WriteAllLines(Path.Combine(device, "cast_devices.txt"), castDevices);
+
+            using var process = Process.Start(LauncherProcess.StartInfo("--data", phone, "--device", device, "--server", Server.BaseUrl));
+            var output = process.StandardOutput.ReadToEndAsync();
+            _ = process.StandardError.ReadToEndAsync();
+            string login = $@"swipe left
+                swipe left
+                tap {CommonStrings.on_boarding_got_it}
+                tap {CommonStrings.login_sign_in}
+                tap {CommonStrings.login_my_account}
+                type {CommonStrings.login_email} = {email}
+                type {CommonStrings.login_password} = secret-1
+                tap {CommonStrings.login_sign_in}
+                tap {CommonStrings.sync_settings_skip}
+                tab {CommonStrings.bottom_bar_my_space}
+                tap Holidays
+                ";
+            foreach (string line in (login + commands).Split('\n'))
+                process.StandardInput.WriteLine(line.Trim());
+            process.StandardInput.WriteLine("quit");
+            process.StandardInput.Close();
+            Assert.True(process.WaitForExit(TimeSpan.FromMinutes(4)), "the launcher did not stop");
+            return (output.Result, device);
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+
+    [CollectionDefinition("Jobs11", DisableParallelization = true)]
+    public class Jobs11Collection : ICollectionFixture<ViewerFixture>
+    {
+    }
+
+    [Collection("Jobs11")]
+    public class Jobs11Tests
+    {
+        private const string Options = "tap OptionsButton";
+        private const string Details = "tap ShowDetailsButton";
+        private readonly ViewerFixture _f;
+
+        public Jobs11Tests(ViewerFixture fixture) => _f = fixture;
+
+        /// <summary>The screens printed after each typed command, in order (login commands included).</summary>
+        private static List<(string Command, string Screen)> Steps(string output) =>
+            output.Split("\n> ").Skip(1).Select(x => (x[..x.IndexOf('\n')].Trim(), x[x.IndexOf('\n')..])).ToList();
+
+        /// <summary>The screen after the n-th (from 1) run of a command.</summary>
+        private static string After(string output, string command, int n = 1) =>
+            Steps(output).Where(x => x.Command == command).ElementAt(n - 1).Screen;
+
+        private string Run(string commands, params string[] castDevices) => _f.Launch(_f.NewSpace(), commands, castDevices).Output;
+
+        // J32
+        [Fact]
+        public void ViewPhotosFullScreenSwipeTapAndClose()
+        {
+            var output = Run("tap sunset.jpg\nswipe left\nswipe right\nswipe right\ntap Photo\ntap Photo\ntap CloseButton");
+            string opened = After(output, "tap sunset.jpg");
+            Assert.Contains("== FullPhotoPage ==", opened);
+            Assert.Contains("carousel: 3 of 4", opened);
+            Assert.Contains("[#CloseButton]", opened);
+            // (the login swipes left twice through the onboarding) the last media is a video: its player shows instead of a photo
+            Assert.Contains("carousel: 4 of 4", After(output, "swipe left", 3));
+            Assert.Contains("(area #Video)", After(output, "swipe left", 3));
+            Assert.Contains("carousel: 2 of 4", After(output, "swipe right", 2));
+            string fullScreen = After(output, "tap Photo");
+            Assert.DoesNotContain("[#CloseButton]", fullScreen);
+            Assert.Contains("[#CloseButton]", After(output, "tap Photo", 2));
+            Assert.Contains("== MySpaceAlbumPage ==", After(output, "tap CloseButton"));
+        }
+
+        // J33
+        [Fact]
+        public void PlayPauseAndMuteAVideo()
+        {
+            var output = Run("tap clip.mp4\ntap MuteButton\ntap PlayButton\ntap UnmuteButton");
+            // autoplay runs the 6-second clip to its end, then the player waits at the start with the play button
+            string opened = After(output, "tap clip.mp4");
+            Assert.Contains("[#PlayButton]", opened);
+            Assert.Contains("00:06", opened);
+            Assert.Contains("[#UnmuteButton]", After(output, "tap MuteButton"));
+            string replayed = After(output, "tap PlayButton");
+            Assert.Contains("[#PlayButton]", replayed);
+            Assert.Contains("[#UnmuteButton]", replayed);
+            Assert.Contains("[#MuteButton]", After(output, "tap UnmuteButton"));
+        }
+
+        // J34
+        [Fact]
+        public void DetailsShowNameDatesSizePathsCommentsAndKeywords()
+        {
+            var output = Run($"tap sunset.jpg\nswipe right\nswipe right\n{Details}\ntap HideDetailsButton");
+            string details = After(output, Details);
+            Assert.Contains($"{CommonStrings.media_details_name}: beach.jpg", details);
+            Assert.Contains($"{CommonStrings.media_details_upload_date}: {DateTime.Now:M/d/yyyy}", details);
+            Assert.Contains(" MB", details);
+            Assert.Contains($"{CommonStrings.gallery_title}: Holidays", details);
+            Assert.Contains($"{CommonStrings.bottom_bar_my_space}: Holidays", details);
+            Assert.Contains("First day", details);
+            Assert.Contains($"{CommonStrings.media_info_keywords} (1)", details);
+            Assert.Contains($"{CommonStrings.media_info_comments} (1)", details);
+            Assert.Contains("What a view!", details);
+            Assert.Contains("[#ShowDetailsButton]", After(output, "tap HideDetailsButton"));
+        }
+
+        // J35
+        [Fact]
+        public void EditTheCaptionThenHideCaptions()
+        {
+            var output = Run($@"tap sunset.jpg
+                {Details}
+                tap EditCaptionButton
+                type {CommonStrings.media_info_caption} = Golden hour
+                tap {CommonStrings.validate}
+                tap EditCaptionButton
+                type {CommonStrings.media_info_caption} =
+                tap {CommonStrings.validate}
+                tap HideDetailsButton
+                {Options}
+                tap {CommonStrings.full_photo_hide_caption}
+                {Options}");
+            Assert.Contains("popup EditTextPopupPage", After(output, "tap EditCaptionButton"));
+            Assert.Contains("Golden hour", After(output, "tap " + CommonStrings.validate));
+            // an empty caption removes it
+            Assert.Contains(CommonStrings.media_info_no_caption, After(output, "tap " + CommonStrings.validate, 2));
+            Assert.Contains(CommonStrings.full_photo_hide_caption, After(output, Options));
+            Assert.Contains(CommonStrings.full_photo_show_caption, After(output, Options, 2));
+        }
+
+        // J36
+        [Fact]
+        public void SlideshowAdvancesUntilStopped()
+        {
+            var output = Run("tap sunset.jpg\nswipe right\nswipe right\ntap PlayPresentationButton\nwait 5\ntap Photo\ntap StopPresentationButton\nwait 5");
+            Assert.Contains("[#StopPresentationButton]", After(output, "tap PlayPresentationButton"));
+            string advanced = After(output, "wait 5");
+            Assert.DoesNotContain("carousel: 1 of 4", advanced);
+            // full screen hides the bar; a tap shows it again with the stop button
+            Assert.DoesNotContain("[#CloseButton]", advanced);
+            string stopped = After(output, "tap StopPresentationButton");
+            Assert.Contains("[#PlayPresentationButton]", stopped);
+            string position = stopped.Split('\n').First(x => x.Contains("carousel:"));
+            Assert.Contains(position, After(output, "wait 5", 2));
+        }
+
+        // J37
+        [Fact]
+        public void AddAndDeleteComments()
+        {
+            var output = Run($@"tap sunset.jpg
+                swipe right
+                swipe right
+                {Details}
+                tap AddCommentButton
+                tap {CommonStrings.validate}
+                tap AddCommentButton
+                type {CommonStrings.media_info_comment} = Lovely light
+                tap {CommonStrings.validate}
+                tap DeleteComment");
+            Assert.Contains("popup EditMultilineTextPopup", After(output, "tap AddCommentButton"));
+            // an empty comment is refused by the server: an error, no new comment
+            string empty = After(output, "tap " + CommonStrings.validate);
+            Assert.Contains("toast", empty);
+            Assert.Contains($"{CommonStrings.media_info_comments} (1)", empty);
+            string added = After(output, "tap " + CommonStrings.validate, 2);
+            Assert.Contains($"{CommonStrings.media_info_comments} (2)", added);
+            Assert.Contains("Lovely light", added);
+            string deleted = After(output, "tap DeleteComment");
+            Assert.Contains($"{CommonStrings.media_info_comments} (1)", deleted);
+            Assert.DoesNotContain("What a view!", deleted);
+        }
+
+        // J38
+        [Fact]
+        public void AddExistingAndNewKeywordsThenRemoveOne()
+        {
+            var output = Run($@"tap sunset.jpg
+                swipe right
+                swipe right
+                {Details}
+                tap AddTagsButton
+                tap image add_circle_primary.png
+                tap Summer
+                type {CommonStrings.media_info_add_tag_placeholder} = Sea
+                tap image add_circle_primary.png
+                tap {CommonStrings.validate}
+                tap image cancel_circle_small_white.png");
+            string chooser = After(output, "tap AddTagsButton");
+            Assert.Contains("popup EditTagsPopupPage", chooser);
+            Assert.Contains("[x] (image check_on_primary.png) | Beach", chooser);
+            Assert.Contains("[ ] (image circle.png) | Summer", chooser);
+            // no keyword typed: nothing is added
+            Assert.DoesNotContain("3.", After(output, "tap image add_circle_primary.png"));
+            Assert.Contains("[x] (image check_on_primary.png) | Sea", After(output, "tap image add_circle_primary.png", 2));
+            Assert.Contains($"{CommonStrings.media_info_keywords} (3)", After(output, "tap " + CommonStrings.validate));
+            string removed = After(output, "tap image cancel_circle_small_white.png");
+            Assert.Contains(CommonStrings.media_info_tag_deleted, removed);
+            Assert.Contains($"{CommonStrings.media_info_keywords} (2)", removed);
+        }
+
+        // J39
+        [Fact]
+        public void DownloadThenDeleteACloudPhoto()
+        {
+            var output = Run($@"tap sunset.jpg
+                {Options}
+                tap {CommonStrings.full_photo_download_file}
+                {Options}
+                tap {CommonStrings.full_photo_delete_file}
+                tap {CommonStrings.validate}
+                swipe left");
+            Assert.Contains(CommonStrings.media_added_download, After(output, "tap " + CommonStrings.full_photo_download_file));
+            Assert.Contains(CommonStrings.confirm_delete_album_files, After(output, "tap " + CommonStrings.full_photo_delete_file));
+            string deleted = After(output, "tap " + CommonStrings.validate);
+            Assert.Contains(CommonStrings.gallery_delete_file_success, deleted);
+            Assert.Contains("of 3", deleted);
+            Assert.Contains("carousel: 3 of 3", After(output, "swipe left", 3));
+        }
+
+        // J39 (device media)
+        [Fact]
+        public void DeleteADevicePhoto()
+        {
+            var (output, device) = _f.Launch(_f.NewSpace(), $@"tab {CommonStrings.bottom_bar_my_gallery}
+                tap IMG_0002.jpg
+                {Options}
+                tap {CommonStrings.full_photo_delete_file}
+                tap {CommonStrings.validate}");
+            Assert.Contains("carousel: ", After(output, "tap IMG_0002.jpg"));
+            Assert.Contains(CommonStrings.confirm_delete_files, After(output, "tap " + CommonStrings.full_photo_delete_file));
+            Assert.Contains(CommonStrings.gallery_delete_file_success, After(output, "tap " + CommonStrings.validate));
+            Assert.Equal(new[] { "IMG_0001.jpg" }, Directory.GetFiles(Path.Combine(device, "DCIM", "Holidays")).Select(Path.GetFileName));
+        }
+
+        // J40
+        [Fact]
+        public void AlbumLinkOpensTheGalleryAlbum()
+        {
+            var output = Run($"tap sunset.jpg\n{Details}\ntap {CommonStrings.gallery_title}: Holidays");
+            string gallery = After(output, $"tap {CommonStrings.gallery_title}: Holidays");
+            Assert.Contains($"{CommonStrings.bottom_bar_my_gallery} (current)", gallery);
+            Assert.Contains("Holidays (2)", gallery);
+        }
+
+        // J41
+        [Fact]
+        public void CastToADeviceThenStop()
+        {
+            var output = Run("tap sunset.jpg\ntap CastButton\ntap Living room TV\ntap StopCastButton", "Living room TV", "Kitchen");
+            string chooser = After(output, "tap CastButton");
+            Assert.Contains("popup CastDeviceChooserPopupPage", chooser);
+            Assert.Contains("1. Living room TV", chooser);
+            Assert.Contains("2. Kitchen", chooser);
+            string connected = After(output, "tap Living room TV");
+            Assert.Contains("media route: Living room TV", connected);
+            Assert.Contains("[#StopCastButton]", connected);
+            string stopped = After(output, "tap StopCastButton");
+            Assert.Contains("media route: Phone", stopped);
+            Assert.Contains("(area #CastButton)", stopped);
+        }
+
+        [Fact]
+        public void NoCastDeviceNoCastButton()
+        {
+            var output = Run("tap sunset.jpg");
+            Assert.DoesNotContain("CastButton", After(output, "tap sunset.jpg"));
+        }
+
+        // J42
+        [Fact]
+        public void ViewerHelpOpensAndCloses()
+        {
+            var output = Run($"tap sunset.jpg\n{Options}\ntap {CommonStrings.all_options_help}\ntap {CommonStrings.help_close}");
+            string help = After(output, "tap " + CommonStrings.all_options_help);
+            Assert.Contains("== FullPhotoHelpPage ==", help);
+            Assert.Contains(CommonStrings.help_title_full_photo, help);
+            Assert.Contains(CommonStrings.help_full_photo_chromecast, help);
+            Assert.Contains("== FullPhotoPage ==", After(output, "tap " + CommonStrings.help_close));
+        }
+    }
+}

@@ -1,0 +1,255 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.RegularExpressions;
+using Lorvevo.Core.Resources;
+using Lorvevo.Server;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Lorvevo.Tests
+{
+    /// <summary>The server stand-in with members (gina, and others on demand) whose album "Holidays" already holds the bytes of
+    /// the phone's IMG_002; each launch gets a new phone: a data folder and a device with DCIM/Camera (3 photos) and DCIM/Screenshots (2).</summary>
+    public sealed class GalleryFixture : IDisposable
+    {
+        public const string Email = "gina@example.org";
+        public const string Password = "gina-pass";
+        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "lorvevo-gallery-" + Guid.NewGuid().ToString("N"));
+        public LorvevoServer Server { get; }
+        public string Session { get; }
+        private readonly HttpClient _http = new HttpClient();
+
+        public static byte[] Photo(string name) => Encoding.UTF8.GetBytes("photo " + name + new string('.', 300));
+
+        public GalleryFixture()
+        {
+            Server = LorvevoServer.Start(0, Path.Combine(Dir, "server"));
+            Session = NewMember(Email);
+        }
+
+        /// <summary>Registers a member whose album "Holidays" holds the bytes of the phone's IMG_002; returns its session.</summary>
+        public string NewMember(string email)
+        {
+            Send(HttpMethod.Post, "auth/register", new { email, password = Password, newsletter = false, langCode = "en" });
+            string session = (string)Send(HttpMethod.Post, "auth/login", new { login = email, password = Password })["sessionid"];
+            string album = (string)Send(HttpMethod.Post, "albums", new { label = "Holidays" }, session)["albumid"];
+            byte[] content = Photo("IMG_002.jpg");
+            var init = Send(HttpMethod.Post, $"uploads?albumid={album}&filename=IMG_002.jpg&size={content.Length}", null, session);
+            var put = new HttpRequestMessage(HttpMethod.Put, (string)init["serviceURLForUpload"]) { Content = new ByteArrayContent(content) };
+            put.Content.Headers.ContentRange = new ContentRangeHeaderValue(0, content.Length - 1, content.Length);
+            put.Headers.Add("X-Lorvevo-Session", session);
+            string fileId = (string)JObject.Parse(Check(_http.Send(put), "upload"))["fileid"];
+            Send(HttpMethod.Post, $"albums/{album}/files", new { uploadid = fileId, filename = "IMG_002.jpg", synchronous = true }, session);
+            return session;
+        }
+
+        public JObject Send(HttpMethod method, string path, object body, string sid = null)
+        {
+            var request = new HttpRequestMessage(method, $"{Server.BaseUrl}/api/v1/{path}");
+            if (body != null) request.Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
+            if (sid != null) request.Headers.Add("X-Lorvevo-Session", sid);
+            string text = Check(_http.Send(request), path);
+            return text.Length == 0 ? null : JObject.Parse(text);
+        }
+
+        private static string Check(HttpResponseMessage response, string what)
+        {
+            Assert.True(response.IsSuccessStatusCode, what + ": " + response.StatusCode);
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>Names of the files in the member's space (all albums).</summary>
+        public string[] ServerFiles(string session = null) => ((JArray)Send(HttpMethod.Get, "files", null, session ?? Session)["list"]).Select(f => (string)f["name"]).ToArray();
+
+        /// <summary>A new phone: signs in (gina unless given), answers the first-use backup screen with <paramref name="firstUse"/> (Skip, or the
+        /// commands given), types the commands, quits. Returns what the launcher printed and the phone's device folder.</summary>
+        public (string Output, string Device) Launch(string commands, string firstUse = null, string email = Email)
+        {
+            string phone = Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N")), device = phone + "-device";
+            foreach (var (folder, name) in new[] { ("Camera", "IMG_001.jpg"), ("Camera", "IMG_002.jpg"), ("Camera", "IMG_003.jpg"), ("Screenshots", "shot_1.png"), ("Screenshots", "shot_2.png") })
+                File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(device, "DCIM", folder)).FullName, name), Photo(name));
+            var psi = LauncherProcess.StartInfo("--data", phone, "--device", device, "--server", Server.BaseUrl);
+            using var process = Process.Start(psi);
+            var output = process.StandardOutput.ReadToEndAsync();
+            _ = process.StandardError.ReadToEndAsync();
+            string login = $@"swipe left
+                swipe left
+                tap {CommonStrings.on_boarding_got_it}
+                tap {CommonStrings.login_sign_in}
+                tap {CommonStrings.login_my_account}
+                type {CommonStrings.login_email} = {email}
+                type {CommonStrings.login_password} = {Password}
+                tap {CommonStrings.login_sign_in}
+                {firstUse ?? "tap " + CommonStrings.sync_settings_skip}
+                ";
+            foreach (string line in (login + commands).Split('\n'))
+                process.StandardInput.WriteLine(line.Trim());
+            process.StandardInput.WriteLine("quit");
+            process.StandardInput.Close();
+            Assert.True(process.WaitForExit(TimeSpan.FromMinutes(2)), "the launcher did not stop");
+            return (output.Result, device);
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+
+    [CollectionDefinition("Jobs12", DisableParallelization = true)]
+    public class Jobs12Collection : ICollectionFixture<GalleryFixture>
+    {
+    }
+
+    [Collection("Jobs12")]
+    public class Jobs12Tests
+    {
+        private static readonly string Gallery = $"tab {CommonStrings.bottom_bar_my_gallery}\nwait 2";
+        private const string Options = "tap GalleryOptions";
+        private readonly GalleryFixture _f;
+
+        public Jobs12Tests(GalleryFixture fixture) => _f = fixture;
+
+        private static string After(string output, string command) => output[(output.LastIndexOf("> " + command) + command.Length + 2)..];
+
+        /// <summary>The screen printed after the command (up to the next command).</summary>
+        private static string Screen(string output, string command)
+        {
+            string after = After(output, command);
+            int next = after.IndexOf("\n> ");
+            return next < 0 ? after : after[..next];
+        }
+
+        /// <summary>The printed row of a photo of the gallery, up to the next photo.</summary>
+        private static string PhotoRow(string screen, string name)
+        {
+            string row = screen[screen.IndexOf(name)..];
+            int next = row.IndexOfAny(new[] { '\n' }, 0);
+            row = next < 0 ? row : row[..next];
+            int nextPhoto = row.IndexOf(". ", name.Length);
+            return nextPhoto < 0 ? row : row[..nextPhoto];
+        }
+
+        // J43
+        [Fact]
+        public void BrowseDeviceAlbums_WithTheInCloudBadge()
+        {
+            var (output, _) = _f.Launch($"{Gallery}\ntap {CommonStrings.all_files} (5)\ntap Camera (3)");
+            string all = Screen(output, "wait 2");
+            Assert.Contains("MyGalleryPage", all);
+            Assert.Contains("shot_1.png", all);
+            Assert.Contains(CommonStrings.gallery_help_icon_cloud, PhotoRow(all, "IMG_002.jpg"));
+            Assert.DoesNotContain(CommonStrings.gallery_help_icon_cloud, PhotoRow(all, "IMG_001.jpg"));
+            string picker = Screen(output, $"tap {CommonStrings.all_files} (5)");
+            Assert.Contains("AlbumPickerPopupPage", picker);
+            Assert.Contains("Screenshots (2)", picker);
+            string camera = Screen(output, "tap Camera (3)");
+            Assert.Contains("IMG_003.jpg", camera);
+            Assert.DoesNotContain("shot_1.png", camera);
+        }
+
+        // J45
+        [Fact]
+        public void LongPressStartsMultiSelect_TapsAddToIt_CancelEndsIt()
+        {
+            var (output, _) = _f.Launch($"{Gallery}\nlongpress shot_1.png\ntap shot_2.png\ntap CancelSelection\n{Options}\ntap {CommonStrings.gallery_options_select}");
+            Assert.Contains("1 " + CommonStrings.photo_selected, Screen(output, "longpress shot_1.png"));
+            string two = Screen(output, "tap shot_2.png");
+            Assert.Contains("2 " + CommonStrings.photos_selected, two);
+            Assert.Contains("[x] (image check_on_primary.png) | shot_2.png", two);
+            Assert.DoesNotContain(CommonStrings.photos_selected, Screen(output, "tap CancelSelection"));
+            Assert.Contains("0 " + CommonStrings.photos_selected, Screen(output, "tap " + CommonStrings.gallery_options_select));
+        }
+
+        // J46
+        [Fact]
+        public void ImportSelectedPhotos_IntoAnExistingAlbum()
+        {
+            var (output, _) = _f.Launch($"{Gallery}\nlongpress shot_1.png\ntap shot_2.png\ntap {CommonStrings.gallery_import_photos}\nwait 1\ntap Holidays\ntap {CommonStrings.validate}\nwait 3");
+            Assert.Contains("AlbumSelectionPage", Screen(output, "wait 1"));
+            Assert.Contains("2 " + CommonStrings.photos_selected, Screen(output, "tap Holidays"));
+            Assert.Contains("shot_2.png", string.Join(",", _f.ServerFiles()));
+        }
+
+        // J47 (and the confirm's cancel)
+        [Fact]
+        public void DeletePhotosFromTheDevice_AfterConfirming()
+        {
+            var (output, device) = _f.Launch($@"{Gallery}
+                longpress IMG_001.jpg
+                tap {CommonStrings.full_photo_delete_file}
+                tap {CommonStrings.cancel}
+                tap {CommonStrings.full_photo_delete_file}
+                tap {CommonStrings.validate}");
+            Assert.Contains(CommonStrings.confirm_delete_files, Screen(output, "tap " + CommonStrings.full_photo_delete_file));
+            Assert.Contains("IMG_001.jpg", Screen(output, "tap " + CommonStrings.cancel));
+            string after = Screen(output, "tap " + CommonStrings.validate);
+            Assert.DoesNotContain("IMG_001.jpg", after);
+            Assert.Contains(CommonStrings.all_files + " (4)", after);
+            Assert.False(File.Exists(Path.Combine(device, "DCIM", "Camera", "IMG_001.jpg")));
+        }
+
+        // J48
+        [Fact]
+        public void ExcludePhotosFromBackup_ThenPutThemBack()
+        {
+            var (output, _) = _f.Launch($"{Gallery}\nlongpress shot_1.png\ntap shot_2.png\ntap DontSync\nlongpress shot_1.png\ntap {CommonStrings.gallery_help_icon_reactivate}");
+            string excluded = Screen(output, "tap DontSync");
+            Assert.Contains(CommonStrings.gallery_help_icon_dont_sync, PhotoRow(excluded, "shot_1.png"));
+            Assert.Contains(CommonStrings.gallery_help_icon_dont_sync, PhotoRow(excluded, "shot_2.png"));
+            Assert.Contains("[" + CommonStrings.gallery_help_icon_reactivate + "]", Screen(output, "longpress shot_1.png"));
+            string back = Screen(output, "tap " + CommonStrings.gallery_help_icon_reactivate);
+            Assert.DoesNotContain(CommonStrings.gallery_help_icon_dont_sync, PhotoRow(back, "shot_1.png"));
+            Assert.Contains(CommonStrings.gallery_help_icon_dont_sync, PhotoRow(back, "shot_2.png"));
+        }
+
+        // A photo already in the space can't be excluded: the "don't back up" button only shows for photos not in the cloud
+        [Fact]
+        public void PhotoInTheCloud_CannotBeExcluded()
+        {
+            var (output, _) = _f.Launch($"{Gallery}\nlongpress IMG_002.jpg");
+            Assert.DoesNotContain("#DontSync", Screen(output, "longpress IMG_002.jpg"));
+        }
+
+        // J49: "back up now" with no folder chosen is refused with a message; once a folder is chosen its photos go up
+        [Fact]
+        public void SyncNow_IsRefusedWithoutAFolder_ThenBacksUpTheChosenOne()
+        {
+            string email = "s" + Guid.NewGuid().ToString("N")[..8] + "@example.org", session = _f.NewMember(email);
+            string syncNow = $"{Options}\ntap {CommonStrings.gallery_options_sync_now}\ntap {CommonStrings.validate}";
+            var (output, _) = _f.Launch($"{Gallery}\n{syncNow}\ntap preferences_white.png\ntap SyncModeSwitch\ntap Screenshots\ntap {CommonStrings.validate}\n{syncNow}\nwait 3", email: email);
+            Assert.Contains(CommonStrings.confirm_sync_now, Screen(output, "tap " + CommonStrings.gallery_options_sync_now));
+            Assert.Matches(@"toast \([^)]*\): " + Regex.Escape(CommonStrings.no_folders_to_sync), output);
+            string[] files = _f.ServerFiles(session);
+            Assert.Contains("shot_1.png", files);
+            Assert.Contains("shot_2.png", files);
+            Assert.DoesNotContain("IMG_001.jpg", files);
+        }
+
+        // J50
+        [Fact]
+        public void GalleryOptions_OpenBackupAndConnectionSettingsAndHelp()
+        {
+            var (output, _) = _f.Launch($@"{Gallery}
+                {Options}
+                tap {CommonStrings.gallery_options_manage_sync}
+                tap {CommonStrings.cancel}
+                {Options}
+                tap {CommonStrings.gallery_options_connectivity}
+                back
+                {Options}
+                tap {CommonStrings.all_options_help}");
+            Assert.Contains("GalleryOptionsPage", Screen(output, Options));
+            Assert.Contains("SyncSettingsPage", Screen(output, "tap " + CommonStrings.gallery_options_manage_sync));
+            Assert.Contains("ConnectionSettingsPage", Screen(output, "tap " + CommonStrings.gallery_options_connectivity));
+            Assert.Contains("MyGalleryPage", Screen(output, "back"));
+            Assert.Contains(CommonStrings.help_title_gallery, Screen(output, "tap " + CommonStrings.all_options_help));
+        }
+    }
+}
