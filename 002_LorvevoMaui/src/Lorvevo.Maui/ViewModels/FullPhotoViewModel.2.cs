@@ -160,5 +160,12 @@ namespace Lorvevo.ViewModels
                 MainThread.BeginInvokeOnMainThread(SetNextIndex);
             }
         }
+
+        // Bouton retour du téléphone : comme le retour de la page (lecture arrêtée, fermeture, barre d'état rétablie)
+        public override bool OnBackButtonPressed()
+        {
+            BackCommand?.Execute(null);
+            return true;
+        }
     }
 }
