@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -30,13 +29,7 @@ namespace Lorvevo.Tests
             string phone = Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N"));
             string camera = Directory.CreateDirectory(Path.Combine(phone + "-device", "DCIM", "Camera")).FullName;
             File.WriteAllBytes(Path.Combine(camera, "IMG_001.jpg"), Encoding.UTF8.GetBytes(new string('a', 500)));
-            var psi = LauncherProcess.StartInfo("--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl);
-            foreach (var (name, value) in device)
-                psi.Environment[name] = value;
-            using var p = Process.Start(psi);
-            var output = p.StandardOutput.ReadToEndAsync();
-            _ = p.StandardError.ReadToEndAsync();
-            p.StandardInput.WriteLine($@"swipe left
+            string login = $@"swipe left
                 swipe left
                 tap {CommonStrings.on_boarding_got_it}
                 tap {CommonStrings.login_sign_in}
@@ -45,11 +38,8 @@ namespace Lorvevo.Tests
                 type {CommonStrings.login_password} = secret-1
                 tap {CommonStrings.login_sign_in}
                 tap {CommonStrings.sync_settings_skip}
-                {commands}
-                quit".Replace("\r", "").Replace("\n                ", "\n"));
-            p.StandardInput.Close();
-            Assert.True(p.WaitForExit(120_000), "the launcher did not quit");
-            return output.Result;
+                ";
+            return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (login + commands).Split('\n'), device).Output;
         }
 
         public void Dispose()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -10,6 +9,7 @@ using Lorvevo.Core.Resources;
 using Lorvevo.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Lorvevo.Tests.LauncherOutput;
 
 namespace Lorvevo.Tests
 {
@@ -91,10 +91,6 @@ namespace Lorvevo.Tests
             string camera = Directory.CreateDirectory(Path.Combine(phone + "-device", "DCIM", "Camera")).FullName;
             for (int i = 1; i <= 3; i++)
                 File.WriteAllBytes(Path.Combine(camera, $"IMG_00{i}.jpg"), Encoding.UTF8.GetBytes(new string((char)('a' + i), 500)));
-            var psi = LauncherProcess.StartInfo("--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl);
-            using var process = Process.Start(psi);
-            var output = process.StandardOutput.ReadToEndAsync();
-            _ = process.StandardError.ReadToEndAsync();
             string login = email == null ? "" : $@"swipe left
                 swipe left
                 tap {CommonStrings.on_boarding_got_it}
@@ -105,12 +101,7 @@ namespace Lorvevo.Tests
                 tap {CommonStrings.login_sign_in}
                 tap {CommonStrings.sync_settings_skip}
                 ";
-            foreach (string line in (login + commands).Split('\n'))
-                process.StandardInput.WriteLine(line.Trim());
-            process.StandardInput.WriteLine("quit");
-            process.StandardInput.Close();
-            Assert.True(process.WaitForExit(TimeSpan.FromMinutes(2)), "the launcher did not stop");
-            return output.Result;
+            return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (login + commands).Split('\n')).Output;
         }
 
         public void Dispose()
@@ -133,16 +124,6 @@ namespace Lorvevo.Tests
         private readonly SpaceFixture _f;
 
         public Jobs10Tests(SpaceFixture fixture) => _f = fixture;
-
-        /// <summary>The screens printed after each typed command, in order (login commands included).</summary>
-        private static List<(string Command, string Screen)> Steps(string output) =>
-            output.Split("\n> ").Skip(1).Select(x => (x[..x.IndexOf('\n')].Trim(), x[x.IndexOf('\n')..])).ToList();
-
-        /// <summary>The screen after the n-th (from 1) run of a command.</summary>
-        private static string After(string output, string command, int n = 1) =>
-            Steps(output).Where(x => x.Command == command).ElementAt(n - 1).Screen;
-
-        private static string Line(string screen, string text) => screen.Split('\n').First(x => x.Contains(text));
 
         // J11
         [Fact]

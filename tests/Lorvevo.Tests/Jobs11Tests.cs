@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -10,6 +9,7 @@ using Lorvevo.Core.Resources;
 using Lorvevo.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Lorvevo.Tests.LauncherOutput;
 
 namespace Lorvevo.Tests
 {
@@ -99,9 +99,6 @@ namespace Lorvevo.Tests
             }
             if (castDevices.Length > 0) File.WriteAllLines(Path.Combine(device, "cast_devices.txt"), castDevices);
 
-            using var process = Process.Start(LauncherProcess.StartInfo("--data", phone, "--device", device, "--server", Server.BaseUrl));
-            var output = process.StandardOutput.ReadToEndAsync();
-            _ = process.StandardError.ReadToEndAsync();
             string login = $@"swipe left
                 swipe left
                 tap {CommonStrings.on_boarding_got_it}
@@ -114,12 +111,7 @@ namespace Lorvevo.Tests
                 tab {CommonStrings.bottom_bar_my_space}
                 tap Holidays
                 ";
-            foreach (string line in (login + commands).Split('\n'))
-                process.StandardInput.WriteLine(line.Trim());
-            process.StandardInput.WriteLine("quit");
-            process.StandardInput.Close();
-            Assert.True(process.WaitForExit(TimeSpan.FromMinutes(4)), "the launcher did not stop");
-            return (output.Result, device);
+            return (LauncherProcess.Run(["--data", phone, "--device", device, "--server", Server.BaseUrl], (login + commands).Split('\n'), timeout: TimeSpan.FromMinutes(4)).Output, device);
         }
 
         public void Dispose()
@@ -142,14 +134,6 @@ namespace Lorvevo.Tests
         private readonly ViewerFixture _f;
 
         public Jobs11Tests(ViewerFixture fixture) => _f = fixture;
-
-        /// <summary>The screens printed after each typed command, in order (login commands included).</summary>
-        private static List<(string Command, string Screen)> Steps(string output) =>
-            output.Split("\n> ").Skip(1).Select(x => (x[..x.IndexOf('\n')].Trim(), x[x.IndexOf('\n')..])).ToList();
-
-        /// <summary>The screen after the n-th (from 1) run of a command.</summary>
-        private static string After(string output, string command, int n = 1) =>
-            Steps(output).Where(x => x.Command == command).ElementAt(n - 1).Screen;
 
         private string Run(string commands, params string[] castDevices) => _f.Launch(_f.NewSpace(), commands, castDevices).Output;
 

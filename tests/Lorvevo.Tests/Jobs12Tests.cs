@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -73,10 +72,6 @@ namespace Lorvevo.Tests
             string phone = Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N")), device = phone + "-device";
             foreach (var (folder, name) in new[] { ("Camera", "IMG_001.jpg"), ("Camera", "IMG_002.jpg"), ("Camera", "IMG_003.jpg"), ("Screenshots", "shot_1.png"), ("Screenshots", "shot_2.png") })
                 File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(device, "DCIM", folder)).FullName, name), Photo(name));
-            var psi = LauncherProcess.StartInfo("--data", phone, "--device", device, "--server", Server.BaseUrl);
-            using var process = Process.Start(psi);
-            var output = process.StandardOutput.ReadToEndAsync();
-            _ = process.StandardError.ReadToEndAsync();
             string login = $@"swipe left
                 swipe left
                 tap {CommonStrings.on_boarding_got_it}
@@ -87,12 +82,7 @@ namespace Lorvevo.Tests
                 tap {CommonStrings.login_sign_in}
                 {firstUse ?? "tap " + CommonStrings.sync_settings_skip}
                 ";
-            foreach (string line in (login + commands).Split('\n'))
-                process.StandardInput.WriteLine(line.Trim());
-            process.StandardInput.WriteLine("quit");
-            process.StandardInput.Close();
-            Assert.True(process.WaitForExit(TimeSpan.FromMinutes(2)), "the launcher did not stop");
-            return (output.Result, device);
+            return (LauncherProcess.Run(["--data", phone, "--device", device, "--server", Server.BaseUrl], (login + commands).Split('\n')).Output, device);
         }
 
         public void Dispose()

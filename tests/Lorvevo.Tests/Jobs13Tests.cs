@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -9,6 +8,7 @@ using Lorvevo.Core.Resources;
 using Lorvevo.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Lorvevo.Tests.LauncherOutput;
 
 namespace Lorvevo.Tests
 {
@@ -66,10 +66,6 @@ namespace Lorvevo.Tests
             string phone = Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(phone + "-device");
             File.WriteAllText(Path.Combine(phone + "-device", "contacts.txt"), "Dan;Moreau;dan@example.org;0600000001\nEve;Lambert;eve@example.org\nFrank;Roux;not-an-email\n");
-            var psi = LauncherProcess.StartInfo("--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl);
-            using var process = Process.Start(psi);
-            var output = process.StandardOutput.ReadToEndAsync();
-            _ = process.StandardError.ReadToEndAsync();
             string login = $@"swipe left
                 swipe left
                 tap {CommonStrings.on_boarding_got_it}
@@ -80,17 +76,8 @@ namespace Lorvevo.Tests
                 tap {CommonStrings.login_sign_in}
                 tap {CommonStrings.sync_settings_skip}
                 ";
-            foreach (string line in (login + commands).Split('\n'))
-                process.StandardInput.WriteLine(line.Trim());
-            process.StandardInput.WriteLine("quit");
-            process.StandardInput.Close();
-            Assert.True(process.WaitForExit(TimeSpan.FromMinutes(2)), "the launcher did not stop");
-            return output.Result;
+            return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (login + commands).Split('\n')).Output;
         }
-
-        /// <summary>The screen printed after the n-th (from 1) run of a command.</summary>
-        public static string After(string output, string command, int n = 1) =>
-            output.Split("\n> ").Skip(1).Where(x => x[..x.IndexOf('\n')].Trim() == command).ElementAt(n - 1) is var step ? step[step.IndexOf('\n')..] : null;
 
         public void Dispose()
         {
@@ -112,8 +99,6 @@ namespace Lorvevo.Tests
         private readonly ContactsFixture _f;
 
         public Jobs13Tests(ContactsFixture fixture) => _f = fixture;
-
-        private static string After(string output, string command, int n = 1) => ContactsFixture.After(output, command, n);
 
         private static JObject Recipient(JArray list, string email) => (JObject)list.FirstOrDefault(x => (string)x["email"] == email);
 

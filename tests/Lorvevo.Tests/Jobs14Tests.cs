@@ -3,6 +3,7 @@ using System.Net.Http;
 using Lorvevo.Core.Resources;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Lorvevo.Tests.LauncherOutput;
 
 namespace Lorvevo.Tests
 {
@@ -21,8 +22,6 @@ namespace Lorvevo.Tests
         private readonly ContactsFixture _f;
 
         public Jobs14Tests(ContactsFixture fixture) => _f = fixture;
-
-        private static string After(string output, string command, int n = 1) => ContactsFixture.After(output, command, n);
 
         private string[] Emails(System.Collections.Generic.Dictionary<string, string> s, string path) =>
             _f.List(s, path).Select(x => (string)x["email"]).OrderBy(x => x).ToArray();

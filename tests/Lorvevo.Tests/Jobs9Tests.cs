@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -48,17 +47,9 @@ namespace Lorvevo.Tests
         /// <summary>Starts the app on a new phone (data folder), types the commands, quits; returns what the launcher printed.</summary>
         public (string Output, int ExitCode) Launch(string commands, string remoteConfig = null)
         {
-            var psi = LauncherProcess.StartInfo("--data", Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N")), "--server", Server.BaseUrl);
-            psi.Environment["LORVEVO_REMOTE_CONFIG"] = remoteConfig ?? "";
-            using var process = Process.Start(psi);
-            var output = process.StandardOutput.ReadToEndAsync();
-            _ = process.StandardError.ReadToEndAsync();
-            foreach (string line in commands.Split('\n'))
-                process.StandardInput.WriteLine(line.Trim());
-            process.StandardInput.WriteLine("quit");
-            process.StandardInput.Close();
-            Assert.True(process.WaitForExit(TimeSpan.FromMinutes(2)), "the launcher did not stop");
-            return (output.Result, process.ExitCode);
+            var run = LauncherProcess.Run(["--data", Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N")), "--server", Server.BaseUrl], commands.Split('\n'),
+                [("LORVEVO_REMOTE_CONFIG", remoteConfig ?? "")]);
+            return (run.Output, run.ExitCode);
         }
 
         public void Dispose()

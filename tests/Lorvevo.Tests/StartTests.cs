@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -30,15 +29,9 @@ namespace Lorvevo.Tests
         /// <summary>Runs the launcher on the folders, types the commands then "quit", and returns what it printed.</summary>
         private string Launch(string data, string device, params string[] commands)
         {
-            var psi = LauncherProcess.StartInfo("--data", data, "--device", device, "--server", _fixture.Server.BaseUrl);
-            using var p = Process.Start(psi);
-            var output = p.StandardOutput.ReadToEndAsync();
-            var errors = p.StandardError.ReadToEndAsync();
-            foreach (var c in commands.Append("quit")) p.StandardInput.WriteLine(c);
-            p.StandardInput.Close();
-            Assert.True(p.WaitForExit(120_000), "the launcher did not quit: " + output.Result);
-            Assert.True(p.ExitCode == 0, "launcher exit code " + p.ExitCode + ": " + errors.Result);
-            return output.Result;
+            var run = LauncherProcess.Run(["--data", data, "--device", device, "--server", _fixture.Server.BaseUrl], commands);
+            Assert.True(run.ExitCode == 0, "launcher exit code " + run.ExitCode + ": " + run.Errors);
+            return run.Output;
         }
 
         /// <summary>The page headers the launcher printed ("== LoginPage ==" lines), in order.</summary>
