@@ -1,5 +1,5 @@
 // Part of the launcher that stands in for the phone (Android host): the user's fingers and keyboard.
-// One command a line (tap, longpress, type, pick, swipe, tab, back, show, wait, quit); each acts on the screen as a touch
+// One command a line (tap, longpress, type, pick, swipe, tab, back, show, wait, network, notification, alarms, work, quit); each acts on the screen as a touch
 // would, lets the UI thread run until the app is idle, and answers with the new screen.
 using System.Reflection;
 using Microsoft.Maui.Controls;
@@ -9,7 +9,7 @@ namespace Lorvevo.Launcher
 {
     public class Commands
     {
-        public const string Help = "commands: tap <text|name> | longpress <text|name> | type <entry text|placeholder|name> = <text> | pick <row> | swipe left|right | tab <title> | back | show | wait <seconds> | network wifi|mobile|none | notification <number> [button id] | quit";
+        public const string Help = "commands: tap <text|name> | longpress <text|name> | type <entry text|placeholder|name> = <text> | pick <row> | swipe left|right | tab <title> | back | show | wait <seconds> | network wifi|mobile|none | notification <number> [button id] | alarms | work | quit";
 
         /// <summary>How long the UI thread must stay without work before the screen is read (async continuations, HTTP answers).</summary>
         public int QuietMs { get; set; } = 200;
@@ -57,6 +57,8 @@ namespace Lorvevo.Launcher
                     "show" => null,
                     "network" => Network(arg),
                     "notification" => Notification(arg),
+                    "alarms" => Android.StandIn.AndroidHost.Alarms.RunDue(true) > 0 ? null : "(no alarm set)",
+                    "work" => RunWork(),
                     "wait" => double.TryParse(arg, System.Globalization.CultureInfo.InvariantCulture, out var s)
                         ? Pump((int)(s * 1000), TimeSpan.FromSeconds(s)) is ['!', ..] r ? r.TrimEnd() : null : "wait <seconds>",
                     "quit" or "exit" => Stop(),
@@ -97,6 +99,14 @@ namespace Lorvevo.Launcher
             if (words.Length == 1) return manager.Tap(id) ? null : "(no notification #" + id + " to tap)";
             var button = Android.Content.Res.Resources.System.GetIdentifier(words[1], "id", Android.StandIn.Device.PackageName);
             return button != 0 && manager.Press(id, button) ? null : "(notification #" + id + " has no button " + words[1] + ")";
+        }
+
+        /// <summary>The enqueued work's time has come: each request's worker runs on a worker thread while the UI thread goes on.</summary>
+        static string RunWork()
+        {
+            var ran = 0;
+            UiDispatcher.Main.Run(() => Task.Run(() => ran = Android.StandIn.AndroidHost.Work.RunAll().Count), TimeSpan.FromMinutes(5));
+            return ran > 0 ? null : "(no work enqueued)";
         }
 
         static Element Find(Screen screen, string name, Func<Element, bool> filter = null)

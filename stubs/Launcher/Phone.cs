@@ -26,8 +26,8 @@ namespace Lorvevo.Launcher
         public bool InBackground { get; private set; }
         public bool Closed => Activity == null || Activity.IsDestroyed;
 
-        /// <summary>Process start: Application.OnCreate (MauiProgram.CreateMauiApp, App), then the activity's OnCreate, OnStart,
-        /// OnResume; returns app errors and the first screen once the app is idle.</summary>
+        /// <summary>Process start: Application.OnCreate (MauiProgram.CreateMauiApp, App), then, as on a phone, right away the
+        /// activity's OnCreate, OnStart, OnResume; returns app errors and the first screen once the app is idle.</summary>
         public string Start()
         {
             UiDispatcher.Main.Attach();
@@ -35,11 +35,10 @@ namespace Lorvevo.Launcher
             AndroidApplication = AndroidHost.StartApplication(app);
             // MauiApplication's part on a phone: resolve the application (App's constructor runs)
             if (MauiApplicationModel.Current == null && app is MauiApplication maui) maui.Services.GetService(typeof(IApplication));
-            var errors = Commands.Pump();
             Activity = AndroidHost.Start((Android.App.Activity)Activator.CreateInstance(_activityType));
             // MauiAppCompatActivity's part: the window for App.MainPage, then Application.OnStart
             if (App != null && App.Windows.Count == 0) App.SendStart();
-            return errors + Commands.Pump() + Commands.Show();
+            return Commands.Pump() + Commands.Show();
         }
 
         public string Screen() => Commands.Show();

@@ -181,7 +181,10 @@ namespace Lorvevo.Tests
                 pick 3
                 tap {CommonStrings.validate}
                 wait 2
-                tap Picnic");
+                tap Picnic
+                {Back}
+                tap {CommonStrings.add_album}
+                tap {CommonStrings.create_album_add_photos}");
             Assert.Contains(CommonStrings.toast_error_enter_album_name, After(output, "tap " + CommonStrings.validate));
             string picked = After(output, "pick 3");
             Assert.Contains("2 " + CommonStrings.photos_selected, picked);
@@ -191,6 +194,10 @@ namespace Lorvevo.Tests
             Assert.Contains("2 " + CommonStrings.my_space_photos, album);
             Assert.Contains("IMG_001.jpg", album);
             Assert.Contains("IMG_003.jpg", album);
+            // the next new album starts with nothing picked
+            string next = After(output, "tap " + CommonStrings.create_album_add_photos, 2);
+            Assert.Contains("0 " + CommonStrings.photos_selected, next);
+            Assert.DoesNotContain("[x]", next);
         }
 
         // J15
@@ -317,6 +324,27 @@ namespace Lorvevo.Tests
             Assert.Contains("== MySpaceAlbumPage ==", album);
             Assert.DoesNotContain(CommonStrings.create_album_add_photos_small, album);
             Assert.Contains("ContactsPage", After(output, "tap image cancel_white.png"));
+        }
+
+        // J20: where bob's share lets the member add, an album created in bob's space goes there
+        [Fact]
+        public void CreateAlbumInAContactsSharedFolder()
+        {
+            string email = _f.NewSpace();
+            string bob = (string)_f.Send(HttpMethod.Post, "auth/login", new { login = "bob@example.org", password = "bob-pass1" })["sessionid"];
+            string shed = (string)_f.Send(HttpMethod.Post, "folders/root/folders", new { label = "Shed" }, bob)["folderid"];
+            _f.Send(HttpMethod.Post, "albums", new { label = "Tools", folderid = shed }, bob);
+            string contact = (string)((JArray)_f.Send(HttpMethod.Get, "contacts", null, bob)["list"]).First(c => (string)c["email"] == email)["contactid"];
+            _f.Send(HttpMethod.Put, $"folders/{shed}/contacts/{contact}", new { allowUpload = true }, bob);
+            var output = _f.Launch(email, $@"tab {CommonStrings.bottom_bar_contact}
+                tap image eye.png
+                tap Shed
+                tap {CommonStrings.add_album}
+                type {CommonStrings.create_album_album_title} = Pond
+                tap {CommonStrings.validate}");
+            Assert.Contains(CommonStrings.create_album_create_success, After(output, "tap " + CommonStrings.validate));
+            var albums = (JArray)_f.Send(HttpMethod.Get, $"albums?folderid={shed}&limit=-1", null, bob)["list"];
+            Assert.Contains("Pond", albums.Select(a => (string)a["label"]));
         }
 
         // J21

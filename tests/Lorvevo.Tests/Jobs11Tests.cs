@@ -59,7 +59,7 @@ namespace Lorvevo.Tests
                 .Concat(Box("moov", Box("mvhd", mvhd).Concat(Box("trak", Box("tkhd", tkhd))).ToArray())).ToArray();
         }
 
-        private string Upload(string sid, string album, string name, byte[] content)
+        public string Upload(string sid, string album, string name, byte[] content)
         {
             var init = Send(HttpMethod.Post, $"uploads?albumid={album}&filename={name}&size={content.Length}", null, sid);
             var put = new HttpRequestMessage(HttpMethod.Put, (string)init["serviceURLForUpload"]) { Content = new ByteArrayContent(content) };
@@ -69,7 +69,7 @@ namespace Lorvevo.Tests
             return (string)Send(HttpMethod.Post, $"albums/{album}/files", new { uploadid = fileId, filename = name }, sid)["fileid"];
         }
 
-        private JObject Send(HttpMethod method, string path, object body, string sid = null)
+        public JObject Send(HttpMethod method, string path, object body, string sid = null)
         {
             var request = new HttpRequestMessage(method, $"{Server.BaseUrl}/api/v1/{path}");
             if (body != null) request.Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
@@ -172,6 +172,18 @@ namespace Lorvevo.Tests
             Assert.Contains("[#MuteButton]", After(output, "tap UnmuteButton"));
         }
 
+        // J33, a video first in its album: its controls show too
+        [Fact]
+        public void VideoOpenedAsTheFirstMediaHasItsControls()
+        {
+            string email = _f.NewSpace();
+            string sid = (string)_f.Send(HttpMethod.Post, "auth/login", new { login = email, password = "secret-1" })["sessionid"];
+            _f.Upload(sid, (string)_f.Send(HttpMethod.Post, "albums", new { label = "Clips" }, sid)["albumid"], "short.mp4", ViewerFixture.Mp4(3000));
+            string opened = After(_f.Launch(email, "tap image back.png\ntap Clips\ntap short.mp4").Output, "tap short.mp4");
+            Assert.Contains("carousel: 1 of 1", opened);
+            Assert.Contains("[#PlayButton]", opened);
+        }
+
         // J34
         [Fact]
         public void DetailsShowNameDatesSizePathsCommentsAndKeywords()
@@ -214,12 +226,12 @@ namespace Lorvevo.Tests
             Assert.Contains(CommonStrings.full_photo_show_caption, After(output, Options, 2));
         }
 
-        // J36
+        // J36, started from the options menu (which closes)
         [Fact]
         public void SlideshowAdvancesUntilStopped()
         {
-            var output = Run("tap sunset.jpg\nswipe right\nswipe right\ntap PlayPresentationButton\nwait 5\ntap Photo\ntap StopPresentationButton\nwait 5");
-            Assert.Contains("[#StopPresentationButton]", After(output, "tap PlayPresentationButton"));
+            var output = Run($"tap sunset.jpg\nswipe right\nswipe right\n{Options}\ntap {CommonStrings.full_photo_start_slideshow}\nwait 5\ntap Photo\ntap StopPresentationButton\nwait 5");
+            Assert.Contains("[#StopPresentationButton]", After(output, "tap " + CommonStrings.full_photo_start_slideshow));
             string advanced = After(output, "wait 5");
             Assert.DoesNotContain("carousel: 1 of 4", advanced);
             // full screen hides the bar; a tap shows it again with the stop button
@@ -271,7 +283,11 @@ namespace Lorvevo.Tests
                 type {CommonStrings.media_info_add_tag_placeholder} = Sea
                 tap image add_circle_primary.png
                 tap {CommonStrings.validate}
-                tap image cancel_circle_small_white.png");
+                tap image cancel_circle_small_white.png
+                swipe left
+                tap EditCaptionButton
+                type {CommonStrings.media_info_caption} = Golden hour
+                tap {CommonStrings.validate}");
             string chooser = After(output, "tap AddTagsButton");
             Assert.Contains("popup EditTagsPopupPage", chooser);
             Assert.Contains("[x] (image check_on_primary.png) | Beach", chooser);
@@ -283,6 +299,8 @@ namespace Lorvevo.Tests
             string removed = After(output, "tap image cancel_circle_small_white.png");
             Assert.Contains(CommonStrings.media_info_tag_deleted, removed);
             Assert.Contains($"{CommonStrings.media_info_keywords} (2)", removed);
+            // the keyword entry, emptied after the new keyword, leaves the editing of a caption-less photo's caption working
+            Assert.Contains("Golden hour", After(output, "tap " + CommonStrings.validate, 2));
         }
 
         // J39

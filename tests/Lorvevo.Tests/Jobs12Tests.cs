@@ -36,15 +36,21 @@ namespace Lorvevo.Tests
         {
             Send(HttpMethod.Post, "auth/register", new { email, password = Password, newsletter = false, langCode = "en" });
             string session = (string)Send(HttpMethod.Post, "auth/login", new { login = email, password = Password })["sessionid"];
-            string album = (string)Send(HttpMethod.Post, "albums", new { label = "Holidays" }, session)["albumid"];
-            byte[] content = Photo("IMG_002.jpg");
-            var init = Send(HttpMethod.Post, $"uploads?albumid={album}&filename=IMG_002.jpg&size={content.Length}", null, session);
+            Upload(session, "Holidays", "IMG_002.jpg");
+            return session;
+        }
+
+        /// <summary>Puts the bytes of the phone's photo into a new album of the member's space.</summary>
+        public void Upload(string session, string albumName, string name)
+        {
+            string album = (string)Send(HttpMethod.Post, "albums", new { label = albumName }, session)["albumid"];
+            byte[] content = Photo(name);
+            var init = Send(HttpMethod.Post, $"uploads?albumid={album}&filename={name}&size={content.Length}", null, session);
             var put = new HttpRequestMessage(HttpMethod.Put, (string)init["serviceURLForUpload"]) { Content = new ByteArrayContent(content) };
             put.Content.Headers.ContentRange = new ContentRangeHeaderValue(0, content.Length - 1, content.Length);
             put.Headers.Add("X-Lorvevo-Session", session);
             string fileId = (string)JObject.Parse(Check(_http.Send(put), "upload"))["fileid"];
-            Send(HttpMethod.Post, $"albums/{album}/files", new { uploadid = fileId, filename = "IMG_002.jpg", synchronous = true }, session);
-            return session;
+            Send(HttpMethod.Post, $"albums/{album}/files", new { uploadid = fileId, filename = name, synchronous = true }, session);
         }
 
         public JObject Send(HttpMethod method, string path, object body, string sid = null)
@@ -142,6 +148,19 @@ namespace Lorvevo.Tests
             string camera = Screen(output, "tap Camera (3)");
             Assert.Contains("IMG_003.jpg", camera);
             Assert.DoesNotContain("shot_1.png", camera);
+        }
+
+        // J43 after a relaunch: the start-up check marks a photo put into the space since the last run
+        [Fact]
+        public void Relaunch_MarksPhotosBackedUpSinceTheLastRun()
+        {
+            string email = "r" + Guid.NewGuid().ToString("N")[..8] + "@example.org";
+            string session = _f.NewMember(email);
+            var (_, device) = _f.Launch("", null, email);
+            _f.Upload(session, "Web", "IMG_003.jpg");
+            string phone = device[..^"-device".Length];
+            string output = LauncherProcess.Run(["--data", phone, "--device", device, "--server", _f.Server.BaseUrl], Gallery.Split('\n')).Output;
+            Assert.Contains(CommonStrings.gallery_help_icon_cloud, PhotoRow(Screen(output, "wait 2"), "IMG_003.jpg"));
         }
 
         // J45

@@ -101,14 +101,12 @@ namespace Lorvevo.Tests
             Assert.Contains("switch #Camera: off", again);
         }
 
-        // J66: photos only, sorted by year and month; kept when the folder is opened again
+        // J66: photos only, sorted by year and month; kept when the folder is opened again (its backup already on)
         [Fact]
         public void FolderSettings_PhotosOnlySortedByYearAndMonth()
         {
             var (output, _) = _f.Launch($@"{Gallery}
                 {BackupBar}
-                tap Camera
-                tap Camera
                 tap Camera settings
                 tap VideosSwitch
                 tap {CommonStrings.folder_sync_settings_none}
@@ -147,6 +145,27 @@ namespace Lorvevo.Tests
             var when = DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(alarm.Groups[1].Value)).ToLocalTime();
             Assert.Equal(DayOfWeek.Tuesday, when.DayOfWeek);
             Assert.Equal(new TimeSpan(5, 0, 0), when.TimeOfDay);
+        }
+
+        // J69, J71 and H8: the scheduled worker backs up the folder turned on; the backup alarm's foreground service then finds nothing new
+        [Fact]
+        public void BackgroundBackup_TheWorkerThenTheAlarm()
+        {
+            var (email, session) = Member();
+            var (output, _) = _f.Launch($@"{Gallery}
+                {BackupBar}
+                tap SyncModeSwitch
+                tap Screenshots
+                tap {CommonStrings.validate}
+                work
+                wait 2
+                alarms
+                wait 2", null, email);
+            Assert.Contains("work BackgroundWorker: success", Screen(output, "work"));
+            Assert.Equal(1, OnServer(session, "shot_2.png"));
+            string alarm = output[output.LastIndexOf("> alarms")..];
+            Assert.Contains("service created: ForegroundSyncService", alarm);
+            Assert.Contains(CommonStrings.bg_sync_no_photos_found, alarm);
         }
 
         // J70: the gallery analysis marks the device photo whose bytes are already in the space

@@ -80,11 +80,12 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain(CommonStrings.notification_started, TransfersFixture.After(output, "tap " + CommonStrings.validate));
         }
 
-        // J83
+        // J83: the hidden "Delete my account" row, in the same grid row, does not lie over it
         [Fact]
         public void DeleteCache()
         {
             string output = _f.Launch(Settings + $"\ntap {CommonStrings.delete_cache}");
+            Assert.DoesNotContain(CommonStrings.delete_account, TransfersFixture.After(output, "tap " + CommonStrings.menu_page_settings));
             Assert.Matches("toast .*: " + Regex.Escape(CommonStrings.delete_cache_success), TransfersFixture.After(output, "tap " + CommonStrings.delete_cache));
         }
 

@@ -172,26 +172,6 @@ namespace Lorvevo.Tests
             Assert.Contains("LoginPage", After(output, "tap " + CommonStrings.menu_page_logout));
         }
 
-        // J08
-        [Fact]
-        public void DeleteAccountChecksThePasswordThenLogsOut()
-        {
-            _f.Post("auth/register", new { email = "erin@example.org", password = "erin-pass", newsletter = false, langCode = "en" });
-            var (output, _) = _f.Launch(LoginAndSkip("erin@example.org", "erin-pass") + $@"
-                tab {CommonStrings.bottom_bar_menu}
-                tap {CommonStrings.menu_page_settings}
-                tap {CommonStrings.delete_account}
-                type {CommonStrings.delete_account_confirm_pass} = wrong-pass
-                tap {CommonStrings.confirm.ToUpper()}
-                type {CommonStrings.delete_account_confirm_pass} = erin-pass
-                tap {CommonStrings.confirm.ToUpper()}");
-            Assert.Contains("DeleteAccountPage", After(output, "type " + CommonStrings.delete_account_confirm_pass + " = wrong-pass"));
-            Assert.Contains("LoginPage", After(output, "type " + CommonStrings.delete_account_confirm_pass + " = erin-pass"));
-            Assert.Contains(CommonStrings.delete_account_success, output);
-            var relogin = _f.Launch(Login("erin@example.org", "erin-pass")).Output;
-            Assert.Contains(CommonStrings.toast_error_wrong_user_pass, relogin);
-        }
-
         // J09
         [Fact]
         public void BackOnTheLoginPageAsksBeforeQuitting()

@@ -6,7 +6,7 @@ using System.Windows.Input;
 namespace Lorvevo.Behaviors
 {
     // Exécute Command quand l'élément lève l'événement EventName.
-    // Paramètre : CommandParameter s'il est donné, sinon les données de l'événement, sinon l'élément lui-même.
+    // Paramètre : CommandParameter s'il est donné, sinon les données de l'événement (même nulles), sinon l'élément lui-même.
     public class EventToCommandBehavior : Behavior<VisualElement>
     {
         public static readonly BindableProperty EventNameProperty =
@@ -93,8 +93,9 @@ namespace Lorvevo.Behaviors
             if (command == null)
                 return;
 
+            // an event that carries data hands it on, null included (EventHandler<string> of a text reset)
             object parameter = CommandParameter
-                ?? (eventArgs != null && eventArgs.GetType() != typeof(EventArgs) ? eventArgs : sender);
+                ?? (_eventInfo.EventHandlerType.GetMethod("Invoke").GetParameters()[1].ParameterType != typeof(EventArgs) ? eventArgs : sender);
 
             if (command.CanExecute(parameter))
             {

@@ -114,8 +114,8 @@ namespace Lorvevo.Services
             return Send<ListOf<AlbumDetail>>(HttpMethod.Get, $"albums?{filter}&limit={limit}&{Sorting(sort, direction)}", null, ct, session?.SessionId);
         }
 
-        public Task<ResponseResultGeneric<AlbumDetail>> CreateAlbum(string label, string folderId, CancellationToken ct) =>
-            Send<AlbumDetail>(HttpMethod.Post, "albums", new CreateAlbumRequest { Label = label, Folderid = FolderKey(folderId) }, ct);
+        public Task<ResponseResultGeneric<AlbumDetail>> CreateAlbum(string label, string folderId, CancellationToken ct, SessionInfo session = null) =>
+            Send<AlbumDetail>(HttpMethod.Post, "albums", new CreateAlbumRequest { Label = label, Folderid = FolderKey(folderId) }, ct, session?.SessionId);
 
         public Task<ResponseResultGeneric<AlbumDetail>> UpdateAlbum(string albumId, AlbumUpdate update, CancellationToken ct) =>
             Send<AlbumDetail>(HttpMethod.Put, $"albums/{Esc(albumId)}", update, ct);

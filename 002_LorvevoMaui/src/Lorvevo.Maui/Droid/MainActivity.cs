@@ -143,6 +143,7 @@ namespace Lorvevo.Maui
             
 			this.StartBackgroundWorker();
             StartService(new Intent(this, typeof(AppKillService)));
+            _ = App.SyncService.StartPeriodicCheckToSync();
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)

@@ -86,6 +86,8 @@ public class CreateAlbumViewModel : BaseViewModel
             var albums = await mediaReader.GetAlbumsList();
             var allPhotos = albums.FirstOrDefault(x => x.AlbumType == AlbumTypeEnum.AllPhotos) ?? albums.FirstOrDefault();
             DevicePhotos = allPhotos == null ? new List<Media>() : await mediaReader.GetAlbumPhotos(allPhotos);
+            // the reader keeps its media objects: the ticks of an earlier choice (or of the gallery) are cleared
+            DevicePhotos?.ForEach(x => x.Selected = false);
             OnPropertyChanged(nameof(SelectedCountText));
         }
         catch (Exception ex)
@@ -127,7 +129,7 @@ public class CreateAlbumViewModel : BaseViewModel
                     return;
                 }
                 var ct = GetCancellationToken();
-                var response = await App.RestClient.CreateAlbum(AlbumName.Trim(), _folderId, ct);
+                var response = await App.RestClient.CreateAlbum(AlbumName.Trim(), _folderId, ct, _guestSession);
                 if (ct.IsCancellationRequested)
                 {
                     return;

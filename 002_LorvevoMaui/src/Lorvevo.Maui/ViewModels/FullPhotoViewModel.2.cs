@@ -6,6 +6,7 @@ using Lorvevo.Views.CustomViews;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
+using Mopups.Services;
 
 namespace Lorvevo.ViewModels
 {
@@ -81,6 +82,7 @@ namespace Lorvevo.ViewModels
             Medias = medias;
 
             _readyToSetIndex = true;
+            _index = -1; // the first media too raises its change (OnCurrentMediaChanged)
             Index = Math.Max(0, medias.IndexOf(media));
 
             if (playPresentation)
@@ -113,6 +115,11 @@ namespace Lorvevo.ViewModels
 
             try
             {
+                // from the options menu: it closes first, as its other actions do
+                if (MopupService.Instance.PopupStack.Count > 0)
+                {
+                    await MopupService.Instance.PopAsync(false);
+                }
                 await OnPlayPresentation();
                 while (!ct.IsCancellationRequested)
                 {

@@ -140,6 +140,9 @@ namespace Lorvevo.ViewModels
 
             syncfolders = albums.Select(a => { var f = syncfolders.FirstOrDefault(s => s.LocalId == a.Id) ?? a.ToSyncFolder(); f.Count = a.Count; return f; }).ToList();
             SyncFolders = syncfolders;
+            // All photos is already first in this list: the rule below (settings of the folders backed up one by one) applies here
+            if (App.CurrentUserPrefs.SyncModeOn && isAllFoldersEnabled != null)
+                syncfolders.ForEach(f => f.ShowSettings = !isAllFoldersEnabled.SyncOn && f.SyncOn);
 #if IOS
             var albumOutbox = albums.FirstOrDefault(x => x.Name.Equals(CommonStrings.folder_outbox));
             var albumCameraRoll = albums.FirstOrDefault(x => x.SyncFolderType == SyncFolderType.CameraRoll);
