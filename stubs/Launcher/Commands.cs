@@ -1,6 +1,6 @@
 // Part of the launcher that stands in for the phone (Android host): the user's fingers and keyboard.
-// One command a line (tap, longpress, type, pick, swipe, tab, back, show, wait, network, notification, alarms, work, quit); each acts on the screen as a touch
-// would, lets the UI thread run until the app is idle, and answers with the new screen.
+// One command a line (tap, longpress, type, pick, swipe, tab, back, show, wait, network, notification, alarms, work, quit);
+// each acts on the screen as a touch would, lets the UI thread run until the app is idle, and answers with the new screen.
 using System.Reflection;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
