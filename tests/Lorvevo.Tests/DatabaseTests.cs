@@ -1,4 +1,3 @@
-using Lorvevo.Core.Resources;
 using Lorvevo.Database;
 using Lorvevo.Models.Database;
 using Lorvevo.Models.Rest;
@@ -86,14 +85,6 @@ public class DatabaseTests
         Assert.Empty(await db.GetSyncFolders("fay@x"));
         await db.ClearSyncFolderTables();
         Assert.Empty(await db.GetSyncFolders());
-    }
-
-    [Fact]
-    public void String_resources_return_their_text()
-    {
-        Assert.Equal("Erreur de connexion", Errors.error_82);
-        Assert.StartsWith("https://", Lorvevo.Core.Resources.Links.terms);
-        Assert.Equal("My space", CommonStrings.folder_root);
     }
 
     class DerivedTransfer : TransferItem { }

@@ -146,6 +146,8 @@ namespace Lorvevo.Tests
             Assert.Contains("== FullPhotoPage ==", opened);
             Assert.Contains("carousel: 3 of 4", opened);
             Assert.Contains("[#CloseButton]", opened);
+            // no cast device on the network: no cast button (J41)
+            Assert.DoesNotContain("CastButton", opened);
             // (the login swipes left twice through the onboarding) the last media is a video: its player shows instead of a photo
             Assert.Contains("carousel: 4 of 4", After(output, "swipe left", 3));
             Assert.Contains("(area #Video)", After(output, "swipe left", 3));
@@ -362,13 +364,6 @@ namespace Lorvevo.Tests
             string stopped = After(output, "tap StopCastButton");
             Assert.Contains("media route: Phone", stopped);
             Assert.Contains("(area #CastButton)", stopped);
-        }
-
-        [Fact]
-        public void NoCastDeviceNoCastButton()
-        {
-            var output = Run("tap sunset.jpg");
-            Assert.DoesNotContain("CastButton", After(output, "tap sunset.jpg"));
         }
 
         // J42

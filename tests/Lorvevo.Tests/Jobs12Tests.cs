@@ -223,7 +223,9 @@ namespace Lorvevo.Tests
         public void PhotoInTheCloud_CannotBeExcluded()
         {
             var (output, _) = _f.Launch($"{Gallery}\nlongpress IMG_002.jpg");
-            Assert.DoesNotContain("#DontSync", Screen(output, "longpress IMG_002.jpg"));
+            string selected = Screen(output, "longpress IMG_002.jpg");
+            Assert.Contains("1 " + CommonStrings.photo_selected, selected);
+            Assert.DoesNotContain("#DontSync", selected);
         }
 
         // J49: "back up now" with no folder chosen is refused with a message; once a folder is chosen its photos go up

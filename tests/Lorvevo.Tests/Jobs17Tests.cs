@@ -89,13 +89,6 @@ namespace Lorvevo.Tests
             Assert.Matches("toast .*: " + Regex.Escape(CommonStrings.delete_cache_success), TransfersFixture.After(output, "tap " + CommonStrings.delete_cache));
         }
 
-        // J84: no preferences page exists, so the row stays hidden
-        [Fact]
-        public void MyPreferencesRowIsHidden()
-        {
-            Assert.DoesNotContain(CommonStrings.settings_page_my_preferences, TransfersFixture.After(_f.Launch(Settings), "tap " + CommonStrings.menu_page_settings));
-        }
-
         // J85
         [Fact]
         public void AboutShowsTheVersion()

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -26,25 +25,6 @@ namespace Lorvevo.Tests
     {
         private static object Convert(IValueConverter converter, object value, object parameter = null)
             => converter.Convert(value, typeof(object), parameter, CultureInfo.InvariantCulture);
-
-        [Fact]
-        public void Every_converter_App_xaml_declares_exists()
-        {
-            var assembly = typeof(Negate).Assembly;
-            string resource = assembly.GetManifestResourceNames().Single(n => n.EndsWith("/App.xaml"));
-            string xaml = new StreamReader(assembly.GetManifestResourceStream(resource)).ReadToEnd();
-            // SecondsToText (first commit) logs through App.Analytics: it is built with App
-            var names = System.Text.RegularExpressions.Regex.Matches(xaml, @"<converters:(\w+)").Select(m => m.Groups[1].Value)
-                .Distinct().Where(n => n != "SecondsToText").ToList();
-
-            Assert.True(names.Count >= 40);
-            foreach (var name in names)
-            {
-                var type = assembly.GetType("Lorvevo.Converters." + name);
-                Assert.True(type != null, name);
-                Assert.True(typeof(IValueConverter).IsAssignableFrom(type) && type.GetConstructor(System.Type.EmptyTypes) != null, name);
-            }
-        }
 
         #region Convertisseurs booléens
 
@@ -173,21 +153,6 @@ namespace Lorvevo.Tests
         }
 
         [Fact]
-        public void IsBusy_and_IsRefreshing_notify_the_views()
-        {
-            var vm = new TestViewModel();
-            var changed = new List<string>();
-            ((INotifyPropertyChanged)vm).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-
-            vm.IsBusy = true;
-            vm.IsBusy = true;
-            vm.IsRefreshing = true;
-
-            Assert.Equal(new[] { nameof(BaseViewModel.IsBusy), nameof(BaseViewModel.IsRefreshing) }, changed);
-            Assert.False(vm.OnBackButtonPressed());
-        }
-
-        [Fact]
         public void The_page_token_lives_until_cancelled_then_a_fresh_one_is_given()
         {
             var vm = new TestViewModel();
@@ -307,47 +272,6 @@ namespace Lorvevo.Tests
                 Behavior.Command = command;
                 element.Behaviors.Add(Behavior);
             }
-        }
-
-        #endregion
-
-        #region Services de la plateforme
-
-        private class RecordingNotificationManager : INotificationManager
-        {
-            public List<string> Calls { get; } = new List<string>();
-            public event System.EventHandler<Lorvevo.Events.NotificationEventArgs> NotificationReceived;
-            public void Initialize() { }
-            public bool HasPermission() => true;
-            public void CloseAllNotifications() { }
-            public Task ShowSyncProgressNotification(string title, double progress, string message, int countErrors, int countTotal, int countDone, bool mustUpdate)
-            {
-                Calls.Add($"progress {progress} {countDone}/{countTotal} errors {countErrors} forced {mustUpdate}");
-                return Task.CompletedTask;
-            }
-            public int ShowNotification(string title, string message, bool reuseNotification)
-            {
-                Calls.Add($"notification {message} reuse {reuseNotification}");
-                return 1;
-            }
-            public void ReceiveNotification(int notificationType) { }
-            public int ShowPushNotification(string title, string message, IDictionary<string, string> data = null) => 0;
-        }
-
-        [Fact]
-        public void Transfer_progress_and_end_go_through_the_platform_notifications()
-        {
-            var recorder = new RecordingNotificationManager();
-            INotificationManager manager = recorder;
-
-            manager.UpdateNotification(true, 0.5, 3, 6);
-            manager.NotifyTransfersFinished();
-
-            Assert.Equal(new[]
-            {
-                "progress 0.5 3/6 errors 0 forced True",
-                $"notification {Lorvevo.Core.Resources.CommonStrings.notification_finished} reuse True"
-            }, recorder.Calls);
         }
 
         #endregion

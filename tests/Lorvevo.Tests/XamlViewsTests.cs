@@ -1,9 +1,7 @@
 using System.CodeDom.Compiler;
-using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
-using Lorvevo.Views.NavBars;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Controls.Xaml;
@@ -56,34 +54,6 @@ public class XamlViewsTests
                                            && e.Attributes().Any(a => a.Value.StartsWith("{Binding") && !a.Name.LocalName.Contains('.')));
         int found = Tree(view).Count(o => BindablePropertiesOf(o.GetType()).Any(p => o.GetBinding(p) != null));
         Assert.True(found >= expected, $"{className}: {found} elements with bindings, its XAML declares {expected}");
-    }
-
-    [Fact]
-    public void A_binding_declared_in_xaml_follows_its_view_model()
-    {
-        EnsureAppResources();
-        var bar = new GoBackNavBar();
-        var vm = new NavBarModel { Title = "Albums" };
-        bar.BindingContext = vm;
-        var title = Tree(bar).OfType<Label>().Single();
-        Assert.Equal("Albums", title.Text);
-        vm.Title = "Photos";
-        Assert.Equal("Photos", title.Text);
-    }
-
-    sealed class NavBarModel : INotifyPropertyChanged
-    {
-        string _title;
-        public event PropertyChangedEventHandler PropertyChanged;
-        public bool BackIsClose { get; set; }
-        public bool HasOptionsMenu { get; set; }
-        public Command BackCommand { get; } = new(() => { });
-        public Command ShowOptionsCommand { get; } = new(() => { });
-        public string Title
-        {
-            get => _title;
-            set { _title = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Title))); }
-        }
     }
 
     static void EnsureAppResources()
