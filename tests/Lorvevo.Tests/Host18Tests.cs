@@ -4,23 +4,18 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Lorvevo.Core.Resources;
-using Lorvevo.Server;
 using Xunit;
 
 namespace Lorvevo.Tests
 {
     /// <summary>The app's Android host code (issue 18) on the phone stand-in: runtime permissions and toasts.</summary>
-    public sealed class Host18Fixture : IDisposable
+    public sealed class Host18Fixture : JobsServerFixture
     {
-        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "lorvevo-host18-" + Guid.NewGuid().ToString("N"));
-        public LorvevoServer Server { get; }
         public const string Email = "host18@example.org";
 
-        public Host18Fixture()
+        public Host18Fixture() : base("host18")
         {
-            Server = LorvevoServer.Start(0, Path.Combine(Dir, "server"));
-            var body = new StringContent("{\"email\":\"" + Email + "\",\"password\":\"secret-1\",\"newsletter\":false,\"langCode\":\"en\"}", Encoding.UTF8, "application/json");
-            Assert.True(new HttpClient().PostAsync(Server.BaseUrl + "/api/v1/auth/register", body).Result.IsSuccessStatusCode);
+            Send(HttpMethod.Post, "auth/register", new { email = Email, password = "secret-1", newsletter = false, langCode = "en" });
         }
 
         /// <summary>Signs in on a new phone (device settings as environment variables), types the commands, quits; returns the output.</summary>
@@ -40,12 +35,6 @@ namespace Lorvevo.Tests
                 tap {CommonStrings.sync_settings_skip}
                 ";
             return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (login + commands).Split('\n'), device).Output;
-        }
-
-        public void Dispose()
-        {
-            Server.Dispose();
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
 

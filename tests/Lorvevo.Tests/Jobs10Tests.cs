@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using Lorvevo.Core.Resources;
-using Lorvevo.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Lorvevo.Tests.LauncherOutput;
@@ -16,16 +14,12 @@ namespace Lorvevo.Tests
     /// <summary>The server stand-in for the My Space and album jobs. Each test gets its own space (a new member with the folders
     /// Trips > Italy and Work, the albums Holidays (4 photos, 1 video), Family, and Rome in Trips) and a phone whose camera
     /// holds three photos; bob shares his folder Garden and his album Ski (not Private) with every member.</summary>
-    public sealed class SpaceFixture : IDisposable
+    public sealed class SpaceFixture : JobsServerFixture
     {
-        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "lorvevo-jobs10-" + Guid.NewGuid().ToString("N"));
-        public LorvevoServer Server { get; }
-        private readonly HttpClient _http = new HttpClient();
         private readonly string _bob;
 
-        public SpaceFixture()
+        public SpaceFixture() : base("jobs10")
         {
-            Server = LorvevoServer.Start(0, Path.Combine(Dir, "server"));
             Send(HttpMethod.Post, "auth/register", new { email = "bob@example.org", password = "bob-pass1", newsletter = false, langCode = "en" });
             _bob = (string)Send(HttpMethod.Post, "auth/login", new { login = "bob@example.org", password = "bob-pass1" })["sessionid"];
             string garden = (string)Send(HttpMethod.Post, "folders/root/folders", new { label = "Garden" }, _bob)["folderid"];
@@ -58,31 +52,6 @@ namespace Lorvevo.Tests
             return email;
         }
 
-        private void Upload(string sid, string album, string name, byte[] content)
-        {
-            var init = Send(HttpMethod.Post, $"uploads?albumid={album}&filename={name}&size={content.Length}", null, sid);
-            var put = new HttpRequestMessage(HttpMethod.Put, (string)init["serviceURLForUpload"]) { Content = new ByteArrayContent(content) };
-            put.Content.Headers.ContentRange = new ContentRangeHeaderValue(0, content.Length - 1, content.Length);
-            put.Headers.Add("X-Lorvevo-Session", sid);
-            string fileId = (string)JObject.Parse(Check(_http.Send(put), "upload"))["fileid"];
-            Send(HttpMethod.Post, $"albums/{album}/files", new { uploadid = fileId, filename = name, synchronous = true }, sid);
-        }
-
-        public JObject Send(HttpMethod method, string path, object body, string sid = null)
-        {
-            var request = new HttpRequestMessage(method, $"{Server.BaseUrl}/api/v1/{path}");
-            if (body != null) request.Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-            if (sid != null) request.Headers.Add("X-Lorvevo-Session", sid);
-            string text = Check(_http.Send(request), path);
-            return text.Length == 0 ? null : JObject.Parse(text);
-        }
-
-        private static string Check(HttpResponseMessage response, string what)
-        {
-            Assert.True(response.IsSuccessStatusCode, what + ": " + response.StatusCode);
-            return response.Content.ReadAsStringAsync().Result;
-        }
-
         /// <summary>Starts the app on a phone (data folder; a new one unless given), signs in when asked, types the commands,
         /// quits; returns what the launcher printed.</summary>
         public string Launch(string email, string commands, string phone = null)
@@ -102,12 +71,6 @@ namespace Lorvevo.Tests
                 tap {CommonStrings.sync_settings_skip}
                 ";
             return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (login + commands).Split('\n')).Output;
-        }
-
-        public void Dispose()
-        {
-            Server.Dispose();
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
 

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using Lorvevo.Core.Resources;
-using Lorvevo.Server;
-using Newtonsoft.Json.Linq;
 using Xunit;
 using static Lorvevo.Tests.LauncherOutput;
 
@@ -16,15 +13,11 @@ namespace Lorvevo.Tests
     /// <summary>The server stand-in for the full-screen viewer jobs. Each test gets its own member whose album Holidays holds
     /// beach.jpg (caption, comment, keyword Beach), sea.jpg, sunset.jpg and a 6-second clip.mp4 (keyword Summer unused), and a
     /// phone whose device album Holidays holds two photos; cast devices are listed in the device's cast_devices.txt.</summary>
-    public sealed class ViewerFixture : IDisposable
+    public sealed class ViewerFixture : JobsServerFixture
     {
-        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "lorvevo-jobs11-" + Guid.NewGuid().ToString("N"));
-        public LorvevoServer Server { get; }
-        private readonly HttpClient _http = new HttpClient();
 
-        public ViewerFixture()
+        public ViewerFixture() : base("jobs11")
         {
-            Server = LorvevoServer.Start(0, Path.Combine(Dir, "server"));
         }
 
         /// <summary>A new member with the album Holidays; returns their email (password "secret-1").</summary>
@@ -59,31 +52,6 @@ namespace Lorvevo.Tests
                 .Concat(Box("moov", Box("mvhd", mvhd).Concat(Box("trak", Box("tkhd", tkhd))).ToArray())).ToArray();
         }
 
-        public string Upload(string sid, string album, string name, byte[] content)
-        {
-            var init = Send(HttpMethod.Post, $"uploads?albumid={album}&filename={name}&size={content.Length}", null, sid);
-            var put = new HttpRequestMessage(HttpMethod.Put, (string)init["serviceURLForUpload"]) { Content = new ByteArrayContent(content) };
-            put.Content.Headers.ContentRange = new ContentRangeHeaderValue(0, content.Length - 1, content.Length);
-            put.Headers.Add("X-Lorvevo-Session", sid);
-            string fileId = (string)JObject.Parse(Check(_http.Send(put), "upload"))["fileid"];
-            return (string)Send(HttpMethod.Post, $"albums/{album}/files", new { uploadid = fileId, filename = name }, sid)["fileid"];
-        }
-
-        public JObject Send(HttpMethod method, string path, object body, string sid = null)
-        {
-            var request = new HttpRequestMessage(method, $"{Server.BaseUrl}/api/v1/{path}");
-            if (body != null) request.Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-            if (sid != null) request.Headers.Add("X-Lorvevo-Session", sid);
-            string text = Check(_http.Send(request), path);
-            return text.Length == 0 ? null : JObject.Parse(text);
-        }
-
-        private static string Check(HttpResponseMessage response, string what)
-        {
-            Assert.True(response.IsSuccessStatusCode, what + ": " + response.StatusCode);
-            return response.Content.ReadAsStringAsync().Result;
-        }
-
         /// <summary>Starts the app on a new phone, signs in, opens My space > Holidays, types the commands, quits; returns what
         /// the launcher printed and the phone's device folder.</summary>
         public (string Output, string Device) Launch(string email, string commands, params string[] castDevices)
@@ -112,12 +80,6 @@ namespace Lorvevo.Tests
                 tap Holidays
                 ";
             return (LauncherProcess.Run(["--data", phone, "--device", device, "--server", Server.BaseUrl], (login + commands).Split('\n'), timeout: TimeSpan.FromMinutes(4)).Output, device);
-        }
-
-        public void Dispose()
-        {
-            Server.Dispose();
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
 

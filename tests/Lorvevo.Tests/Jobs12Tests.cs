@@ -2,11 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
 using Lorvevo.Core.Resources;
-using Lorvevo.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -14,20 +12,16 @@ namespace Lorvevo.Tests
 {
     /// <summary>The server stand-in with members (gina, and others on demand) whose album "Holidays" already holds the bytes of
     /// the phone's IMG_002; each launch gets a new phone: a data folder and a device with DCIM/Camera (3 photos) and DCIM/Screenshots (2).</summary>
-    public sealed class GalleryFixture : IDisposable
+    public sealed class GalleryFixture : JobsServerFixture
     {
         public const string Email = "gina@example.org";
         public const string Password = "gina-pass";
-        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "lorvevo-gallery-" + Guid.NewGuid().ToString("N"));
-        public LorvevoServer Server { get; }
         public string Session { get; }
-        private readonly HttpClient _http = new HttpClient();
 
         public static byte[] Photo(string name) => Encoding.UTF8.GetBytes("photo " + name + new string('.', 300));
 
-        public GalleryFixture()
+        public GalleryFixture() : base("gallery")
         {
-            Server = LorvevoServer.Start(0, Path.Combine(Dir, "server"));
             Session = NewMember(Email);
         }
 
@@ -41,32 +35,8 @@ namespace Lorvevo.Tests
         }
 
         /// <summary>Puts the bytes of the phone's photo into a new album of the member's space.</summary>
-        public void Upload(string session, string albumName, string name)
-        {
-            string album = (string)Send(HttpMethod.Post, "albums", new { label = albumName }, session)["albumid"];
-            byte[] content = Photo(name);
-            var init = Send(HttpMethod.Post, $"uploads?albumid={album}&filename={name}&size={content.Length}", null, session);
-            var put = new HttpRequestMessage(HttpMethod.Put, (string)init["serviceURLForUpload"]) { Content = new ByteArrayContent(content) };
-            put.Content.Headers.ContentRange = new ContentRangeHeaderValue(0, content.Length - 1, content.Length);
-            put.Headers.Add("X-Lorvevo-Session", session);
-            string fileId = (string)JObject.Parse(Check(_http.Send(put), "upload"))["fileid"];
-            Send(HttpMethod.Post, $"albums/{album}/files", new { uploadid = fileId, filename = name, synchronous = true }, session);
-        }
-
-        public JObject Send(HttpMethod method, string path, object body, string sid = null)
-        {
-            var request = new HttpRequestMessage(method, $"{Server.BaseUrl}/api/v1/{path}");
-            if (body != null) request.Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-            if (sid != null) request.Headers.Add("X-Lorvevo-Session", sid);
-            string text = Check(_http.Send(request), path);
-            return text.Length == 0 ? null : JObject.Parse(text);
-        }
-
-        private static string Check(HttpResponseMessage response, string what)
-        {
-            Assert.True(response.IsSuccessStatusCode, what + ": " + response.StatusCode);
-            return response.Content.ReadAsStringAsync().Result;
-        }
+        public void Upload(string session, string albumName, string name) =>
+            Upload(session, (string)Send(HttpMethod.Post, "albums", new { label = albumName }, session)["albumid"], name, Photo(name));
 
         /// <summary>Names of the files in the member's space (all albums).</summary>
         public string[] ServerFiles(string session = null) => ((JArray)Send(HttpMethod.Get, "files", null, session ?? Session)["list"]).Select(f => (string)f["name"]).ToArray();
@@ -89,12 +59,6 @@ namespace Lorvevo.Tests
                 {firstUse ?? "tap " + CommonStrings.sync_settings_skip}
                 ";
             return (LauncherProcess.Run(["--data", phone, "--device", device, "--server", Server.BaseUrl], (login + commands).Split('\n')).Output, device);
-        }
-
-        public void Dispose()
-        {
-            Server.Dispose();
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
 

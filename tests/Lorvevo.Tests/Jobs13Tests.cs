@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
 using Lorvevo.Core.Resources;
-using Lorvevo.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Lorvevo.Tests.LauncherOutput;
@@ -15,13 +13,10 @@ namespace Lorvevo.Tests
     /// <summary>The server stand-in for the sharing and contacts jobs. Each test gets its own space: the albums Summer and Winter,
     /// the folder Holidays, the contacts Alice, Bob and Carol, the group Family (Alice, Bob); its phone's address book
     /// holds Dan and Eve, and Frank whose e-mail is not valid.</summary>
-    public sealed class ContactsFixture : IDisposable
+    public sealed class ContactsFixture : JobsServerFixture
     {
-        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "lorvevo-jobs13-" + Guid.NewGuid().ToString("N"));
-        public LorvevoServer Server { get; }
-        private readonly HttpClient _http = new HttpClient();
 
-        public ContactsFixture() => Server = LorvevoServer.Start(0, Path.Combine(Dir, "server"));
+        public ContactsFixture() : base("jobs13") { }
 
         /// <summary>A member's space and the ids of what it holds (Summer, Winter, Holidays, Alice, Bob, Carol, Family, session).</summary>
         public Dictionary<string, string> NewSpace()
@@ -49,17 +44,6 @@ namespace Lorvevo.Tests
 
         public string[] Outbox() => File.Exists(Server.OutboxPath) ? File.ReadAllLines(Server.OutboxPath) : Array.Empty<string>();
 
-        public JObject Send(HttpMethod method, string path, object body, string sid = null)
-        {
-            var request = new HttpRequestMessage(method, $"{Server.BaseUrl}/api/v1/{path}");
-            if (body != null) request.Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-            if (sid != null) request.Headers.Add("X-Lorvevo-Session", sid);
-            var response = _http.Send(request);
-            string text = response.Content.ReadAsStringAsync().Result;
-            Assert.True(response.IsSuccessStatusCode, path + ": " + response.StatusCode + " " + text);
-            return text.Length == 0 ? null : JObject.Parse(text);
-        }
-
         /// <summary>Starts the app on a new phone, signs the member in, types the commands, quits; returns what the launcher printed.</summary>
         public string Launch(Dictionary<string, string> s, string commands)
         {
@@ -77,12 +61,6 @@ namespace Lorvevo.Tests
                 tap {CommonStrings.sync_settings_skip}
                 ";
             return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (login + commands).Split('\n')).Output;
-        }
-
-        public void Dispose()
-        {
-            Server.Dispose();
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
 

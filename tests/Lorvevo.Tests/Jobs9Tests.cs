@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
 using Lorvevo.Core.Resources;
-using Lorvevo.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -12,15 +10,11 @@ namespace Lorvevo.Tests
 {
     /// <summary>The server stand-in with two members (alice: two albums, one shared with her contact carol; bob) for the
     /// access and account jobs, which run the app from its start through the launcher, each on a fresh phone.</summary>
-    public sealed class AccessFixture : IDisposable
+    public sealed class AccessFixture : JobsServerFixture
     {
-        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "lorvevo-jobs9-" + Guid.NewGuid().ToString("N"));
-        public LorvevoServer Server { get; }
-        private readonly HttpClient _http = new HttpClient();
 
-        public AccessFixture()
+        public AccessFixture() : base("jobs9")
         {
-            Server = LorvevoServer.Start(0, Path.Combine(Dir, "server"));
             Post("auth/register", new { email = "alice@example.org", password = "alice-pass", newsletter = false, langCode = "en" });
             Post("auth/register", new { email = "bob@example.org", password = "bob-pass1", newsletter = false, langCode = "en" });
             string sid = (string)Post("auth/login", new { login = "alice@example.org", password = "alice-pass" })["sessionid"];
@@ -32,30 +26,12 @@ namespace Lorvevo.Tests
 
         public JObject Post(string path, object body, string sid = null) => Send(HttpMethod.Post, path, body, sid);
 
-        private JObject Send(HttpMethod method, string path, object body, string sid)
-        {
-            var request = new HttpRequestMessage(method, $"{Server.BaseUrl}/api/v1/{path}")
-            {
-                Content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json")
-            };
-            if (sid != null) request.Headers.Add("X-Lorvevo-Session", sid);
-            var response = _http.Send(request);
-            Assert.True(response.IsSuccessStatusCode, path + ": " + response.StatusCode);
-            return JObject.Parse(response.Content.ReadAsStringAsync().Result);
-        }
-
         /// <summary>Starts the app on a new phone (data folder), types the commands, quits; returns what the launcher printed.</summary>
         public (string Output, int ExitCode) Launch(string commands, string remoteConfig = null)
         {
             var run = LauncherProcess.Run(["--data", Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N")), "--server", Server.BaseUrl], commands.Split('\n'),
                 [("LORVEVO_REMOTE_CONFIG", remoteConfig ?? "")]);
             return (run.Output, run.ExitCode);
-        }
-
-        public void Dispose()
-        {
-            Server.Dispose();
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
 
