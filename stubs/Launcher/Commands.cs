@@ -1,5 +1,5 @@
 // Part of the launcher that stands in for the phone (Android host): the user's fingers and keyboard.
-// One command a line (tap, longpress, type, pick, swipe, tab, back, show, wait, network, notification, alarms, work, quit);
+// One command a line (tap, longpress, type, pick, swipe, pull, scroll, tab, back, show, wait, network, notification, alarms, work, quit);
 // each acts on the screen as a touch would, lets the UI thread run until the app is idle, and answers with the new screen.
 using System.Reflection;
 using Microsoft.Maui.Controls;
@@ -9,7 +9,7 @@ namespace Lorvevo.Launcher
 {
     public class Commands
     {
-        public const string Help = "commands: tap <text|name> | longpress <text|name> | type <entry text|placeholder|name> = <text> | pick <row> | swipe left|right | tab <title> | back | show | wait <seconds> | network wifi|mobile|none | notification <number> [button id] | alarms | work | quit";
+        public const string Help = "commands: tap <text|name> | longpress <text|name> | type <entry text|placeholder|name> = <text> | pick <row> | swipe left|right | pull | scroll | tab <title> | back | show | wait <seconds> | network wifi|mobile|none | notification <number> [button id] | alarms | work | quit";
 
         /// <summary>How long the UI thread must stay without work before the screen is read (async continuations, HTTP answers).</summary>
         public int QuietMs { get; set; } = 200;
@@ -52,6 +52,8 @@ namespace Lorvevo.Launcher
                     "type" => TypeText(screen, arg),
                     "pick" => Pick(screen, arg),
                     "swipe" => Swipe(screen, arg),
+                    "pull" => Pull(screen),
+                    "scroll" => Scroll(screen),
                     "tab" => Tab(screen, arg),
                     "back" => Back() ? null : "(back: nothing to go back to)",
                     "show" => null,
@@ -227,6 +229,25 @@ namespace Lorvevo.Launcher
             var carousel = screen.Page == null ? null : Descendants(screen.Page).OfType<CarouselView>().FirstOrDefault();
             if (carousel == null) return "(nothing to swipe)";
             carousel.SendSwipe(arg.StartsWith("r", StringComparison.OrdinalIgnoreCase) ? -1 : 1);
+            return null;
+        }
+
+        /// <summary>A pull down on the first list that refreshes so: a RefreshView, or a ListView with pull to refresh.</summary>
+        static string Pull(Screen screen)
+        {
+            switch (screen.Page == null ? null : Descendants(screen.Page).FirstOrDefault(x => x is RefreshView { IsEnabled: true } or ListView { IsPullToRefreshEnabled: true }))
+            {
+                case RefreshView rv: rv.SendRefresh(); return null;
+                case ListView lv: lv.BeginRefresh(); return null;
+            }
+            return "(nothing to pull on this screen)";
+        }
+
+        /// <summary>The first list is scrolled to its end: each of its rows appears in turn, the last one last.</summary>
+        static string Scroll(Screen screen)
+        {
+            if ((screen.Page == null ? null : Descendants(screen.Page).OfType<ListView>().FirstOrDefault()) is not { } list) return "(no list to scroll)";
+            foreach (var item in list.ItemsSource?.Cast<object>().ToList() ?? []) list.SendItemAppearing(item);
             return null;
         }
 

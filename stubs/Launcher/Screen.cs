@@ -98,7 +98,7 @@ namespace Lorvevo.Launcher
                     Elements.Add((e, input.Placeholder));
                     return;
                 case Switch sw:
-                    Add(e, Name(e), depth, "switch" + Tag(e) + ": " + (sw.IsToggled ? "on" : "off"));
+                    Add(e, Name(e) ?? Beside(sw)?.Text, depth, "switch" + Tag(e) + ": " + (sw.IsToggled ? "on" : "off"));
                     return;
                 case ActivityIndicator ai:
                     if (ai.IsRunning) Line(depth, "(busy)");
@@ -156,6 +156,9 @@ namespace Lorvevo.Launcher
             var lines = inner.Text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             Line(depth, number + ". " + (lines.Length == 0 ? "(row)" : string.Join(" | ", lines)));
         }
+
+        /// <summary>The label in the same grid row as a switch: the text a user knows an unnamed switch by.</summary>
+        static Label Beside(View v) => v.Parent is Grid g ? g.Children.OfType<Label>().FirstOrDefault(l => l.IsVisible && Grid.GetRow(l) == Grid.GetRow(v)) : null;
 
         /// <summary>The visible image a transparent button is laid over in its grid cell (the icon the user sees and touches).</summary>
         static Image Covered(Button b)

@@ -323,6 +323,21 @@ namespace Lorvevo.Tests
             Assert.Matches("hotel.jpg .*dinner.jpg .*boat.mp4", Line(album, "2. "));
         }
 
+        // J21: an album of more than 100 files loads the rest when its last row appears
+        [Fact]
+        public void LongAlbumScrolledToItsEndShowsItsLastFile()
+        {
+            string email = $"u{Guid.NewGuid():N}@example.org";
+            _f.Send(HttpMethod.Post, "auth/register", new { email, password = "secret-1", newsletter = false, langCode = "en" });
+            string sid = (string)_f.Send(HttpMethod.Post, "auth/login", new { login = email, password = "secret-1" })["sessionid"];
+            string big = (string)_f.Send(HttpMethod.Post, "albums", new { label = "Big" }, sid)["albumid"];
+            for (int i = 1; i <= 101; i++)
+                _f.Upload(sid, big, $"p{i:000}.jpg", Encoding.UTF8.GetBytes("photo " + i));
+            var output = _f.Launch(email, "tap Big\nscroll");
+            Assert.DoesNotContain("p101.jpg", After(output, "tap Big"));
+            Assert.Contains("p101.jpg", After(output, "scroll"));
+        }
+
         // J22
         [Fact]
         public void SortAlbumMediaByName()

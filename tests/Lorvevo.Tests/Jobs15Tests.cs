@@ -62,7 +62,9 @@ namespace Lorvevo.Tests
         public void FirstUse_Skip_BacksUpNothing()
         {
             var (output, _) = _f.Launch($"{Gallery}");
-            Assert.Contains("MySpacePage", Screen(output, "tap " + CommonStrings.sync_settings_skip));
+            string space = Screen(output, "tap " + CommonStrings.sync_settings_skip);
+            Assert.Contains("MySpacePage", space);
+            Assert.Contains(CommonStrings.sync_deactivated, space);
             Assert.Contains(CommonStrings.sync_deactivated, Screen(output, "wait 2"));
             Assert.DoesNotContain("SyncFoldersTask_droid", output);
         }
@@ -99,6 +101,48 @@ namespace Lorvevo.Tests
             Assert.Contains("switch #SyncModeSwitch: on", again);
             Assert.Contains("switch #Screenshots: on", again);
             Assert.Contains("switch #Camera: off", again);
+        }
+
+        // J68: with backup on, My Space's bar says so and counts the files in the space; its button opens the backup settings
+        [Fact]
+        public void MySpaceStatusBar_ShowsTheBackupOn()
+        {
+            var (email, _) = Member();
+            var (output, _) = _f.Launch(BackupBar, StartBackup, email);
+            string space = Screen(output, "wait 3");
+            Assert.Contains("MySpacePage", space);
+            Assert.Contains("switch: on", space);
+            Assert.Contains("3 " + CommonStrings.gallery_analysis_found_lorvevo, space);
+            Assert.Contains("switch #SyncModeSwitch: on", Screen(output, BackupBar));
+        }
+
+        // J65: with "Also back up files already in my space" off, the photo whose bytes are in Holidays is not uploaded again
+        // (on, as by default, it is: FirstUse_StartBackup_UploadsTheChosenFolder)
+        [Fact]
+        public void AvoidRepeatedFiles_PhotoAlreadyInTheSpaceStaysOnThePhone()
+        {
+            var (email, session) = Member();
+            var (output, _) = _f.Launch("", $"tap {CommonStrings.sync_settings_allow_repeated}\n{StartBackup}", email);
+            Assert.Contains("switch: off", Screen(output, "tap " + CommonStrings.sync_settings_allow_repeated));
+            Assert.Equal(1, OnServer(session, "IMG_001.jpg"));
+            Assert.Equal(1, OnServer(session, "IMG_002.jpg"));
+        }
+
+        // J11 and J43: the folder that the background backup makes after My Space was shown appears there with a pull
+        [Fact]
+        public void MySpace_PullToRefresh_ShowsTheBackupFolder()
+        {
+            var (email, _) = Member();
+            var (output, _) = _f.Launch($@"{Gallery}
+                {BackupBar}
+                tap SyncModeSwitch
+                tap Camera
+                tap {CommonStrings.validate}
+                work
+                tab {CommonStrings.bottom_bar_my_space}
+                pull", null, email);
+            Assert.DoesNotContain("Outbox", Screen(output, "tab " + CommonStrings.bottom_bar_my_space));
+            Assert.Contains("Outbox", Screen(output, "pull"));
         }
 
         // J66: photos only, sorted by year and month; kept when the folder is opened again (its backup already on)

@@ -999,7 +999,7 @@ namespace Lorvevo.ViewModels
             }
         }
 
-        public MySpaceViewModel()
+        public MySpaceViewModel() : base(true)
         {
             DeleteFolderCommand = new Command(async () => await OnDeleteFolder(false));
             RemoveFolderOnlyCommand = new Command(async () => await OnDeleteFolder(true));
