@@ -15,7 +15,7 @@ namespace Lorvevo.Tests
 
         public Host18Fixture() : base("host18")
         {
-            Send(HttpMethod.Post, "auth/register", new { email = Email, password = "secret-1", newsletter = false, langCode = "en" });
+            Register(Email, "secret-1");
         }
 
         /// <summary>Signs in on a new phone (device settings as environment variables), types the commands, quits; returns the output.</summary>
@@ -24,17 +24,7 @@ namespace Lorvevo.Tests
             string phone = Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N"));
             string camera = Directory.CreateDirectory(Path.Combine(phone + "-device", "DCIM", "Camera")).FullName;
             File.WriteAllBytes(Path.Combine(camera, "IMG_001.jpg"), Encoding.UTF8.GetBytes(new string('a', 500)));
-            string login = $@"swipe left
-                swipe left
-                tap {CommonStrings.on_boarding_got_it}
-                tap {CommonStrings.login_sign_in}
-                tap {CommonStrings.login_my_account}
-                type {CommonStrings.login_email} = {Email}
-                type {CommonStrings.login_password} = secret-1
-                tap {CommonStrings.login_sign_in}
-                tap {CommonStrings.sync_settings_skip}
-                ";
-            return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (login + commands).Split('\n'), device).Output;
+            return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (SignIn(Email, "secret-1") + commands).Split('\n'), device).Output;
         }
     }
 

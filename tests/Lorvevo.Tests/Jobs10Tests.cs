@@ -20,8 +20,7 @@ namespace Lorvevo.Tests
 
         public SpaceFixture() : base("jobs10")
         {
-            Send(HttpMethod.Post, "auth/register", new { email = "bob@example.org", password = "bob-pass1", newsletter = false, langCode = "en" });
-            _bob = (string)Send(HttpMethod.Post, "auth/login", new { login = "bob@example.org", password = "bob-pass1" })["sessionid"];
+            _bob = Register("bob@example.org", "bob-pass1");
             string garden = (string)Send(HttpMethod.Post, "folders/root/folders", new { label = "Garden" }, _bob)["folderid"];
             Send(HttpMethod.Post, "albums", new { label = "Roses", folderid = garden }, _bob);
             Send(HttpMethod.Post, "albums", new { label = "Ski" }, _bob);
@@ -32,8 +31,7 @@ namespace Lorvevo.Tests
         public string NewSpace()
         {
             string email = $"u{Guid.NewGuid():N}@example.org";
-            Send(HttpMethod.Post, "auth/register", new { email, password = "secret-1", newsletter = false, langCode = "en" });
-            string sid = (string)Send(HttpMethod.Post, "auth/login", new { login = email, password = "secret-1" })["sessionid"];
+            string sid = Register(email, "secret-1");
             string trips = (string)Send(HttpMethod.Post, "folders/root/folders", new { label = "Trips" }, sid)["folderid"];
             Send(HttpMethod.Post, "folders/root/folders", new { label = "Work" }, sid);
             Send(HttpMethod.Post, $"folders/{trips}/folders", new { label = "Italy" }, sid);
@@ -60,16 +58,7 @@ namespace Lorvevo.Tests
             string camera = Directory.CreateDirectory(Path.Combine(phone + "-device", "DCIM", "Camera")).FullName;
             for (int i = 1; i <= 3; i++)
                 File.WriteAllBytes(Path.Combine(camera, $"IMG_00{i}.jpg"), Encoding.UTF8.GetBytes(new string((char)('a' + i), 500)));
-            string login = email == null ? "" : $@"swipe left
-                swipe left
-                tap {CommonStrings.on_boarding_got_it}
-                tap {CommonStrings.login_sign_in}
-                tap {CommonStrings.login_my_account}
-                type {CommonStrings.login_email} = {email}
-                type {CommonStrings.login_password} = secret-1
-                tap {CommonStrings.login_sign_in}
-                tap {CommonStrings.sync_settings_skip}
-                ";
+            string login = email == null ? "" : SignIn(email, "secret-1");
             return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (login + commands).Split('\n')).Output;
         }
     }
@@ -328,8 +317,7 @@ namespace Lorvevo.Tests
         public void LongAlbumScrolledToItsEndShowsItsLastFile()
         {
             string email = $"u{Guid.NewGuid():N}@example.org";
-            _f.Send(HttpMethod.Post, "auth/register", new { email, password = "secret-1", newsletter = false, langCode = "en" });
-            string sid = (string)_f.Send(HttpMethod.Post, "auth/login", new { login = email, password = "secret-1" })["sessionid"];
+            string sid = _f.Register(email, "secret-1");
             string big = (string)_f.Send(HttpMethod.Post, "albums", new { label = "Big" }, sid)["albumid"];
             for (int i = 1; i <= 101; i++)
                 _f.Upload(sid, big, $"p{i:000}.jpg", Encoding.UTF8.GetBytes("photo " + i));

@@ -24,8 +24,7 @@ namespace Lorvevo.Tests
         public string NewSpace()
         {
             string email = $"v{Guid.NewGuid():N}@example.org";
-            Send(HttpMethod.Post, "auth/register", new { email, password = "secret-1", newsletter = false, langCode = "en" });
-            string sid = (string)Send(HttpMethod.Post, "auth/login", new { login = email, password = "secret-1" })["sessionid"];
+            string sid = Register(email, "secret-1");
             string album = (string)Send(HttpMethod.Post, "albums", new { label = "Holidays" }, sid)["albumid"];
             var files = new[] { "beach.jpg", "sea.jpg", "sunset.jpg" }
                 .Select(name => Upload(sid, album, name, Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat(name, 40))))).ToList();
@@ -67,18 +66,7 @@ namespace Lorvevo.Tests
             }
             if (castDevices.Length > 0) File.WriteAllLines(Path.Combine(device, "cast_devices.txt"), castDevices);
 
-            string login = $@"swipe left
-                swipe left
-                tap {CommonStrings.on_boarding_got_it}
-                tap {CommonStrings.login_sign_in}
-                tap {CommonStrings.login_my_account}
-                type {CommonStrings.login_email} = {email}
-                type {CommonStrings.login_password} = secret-1
-                tap {CommonStrings.login_sign_in}
-                tap {CommonStrings.sync_settings_skip}
-                tab {CommonStrings.bottom_bar_my_space}
-                tap Holidays
-                ";
+            string login = SignIn(email, "secret-1") + $"tab {CommonStrings.bottom_bar_my_space}\ntap Holidays\n";
             return (LauncherProcess.Run(["--data", phone, "--device", device, "--server", Server.BaseUrl], (login + commands).Split('\n'), timeout: TimeSpan.FromMinutes(4)).Output, device);
         }
     }

@@ -28,8 +28,7 @@ namespace Lorvevo.Tests
         /// <summary>Registers a member whose album "Holidays" holds the bytes of the phone's IMG_002; returns its session.</summary>
         public string NewMember(string email)
         {
-            Send(HttpMethod.Post, "auth/register", new { email, password = Password, newsletter = false, langCode = "en" });
-            string session = (string)Send(HttpMethod.Post, "auth/login", new { login = email, password = Password })["sessionid"];
+            string session = Register(email, Password);
             Upload(session, "Holidays", "IMG_002.jpg");
             return session;
         }
@@ -48,17 +47,7 @@ namespace Lorvevo.Tests
             string phone = Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N")), device = phone + "-device";
             foreach (var (folder, name) in new[] { ("Camera", "IMG_001.jpg"), ("Camera", "IMG_002.jpg"), ("Camera", "IMG_003.jpg"), ("Screenshots", "shot_1.png"), ("Screenshots", "shot_2.png") })
                 File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(device, "DCIM", folder)).FullName, name), Photo(name));
-            string login = $@"swipe left
-                swipe left
-                tap {CommonStrings.on_boarding_got_it}
-                tap {CommonStrings.login_sign_in}
-                tap {CommonStrings.login_my_account}
-                type {CommonStrings.login_email} = {email}
-                type {CommonStrings.login_password} = {Password}
-                tap {CommonStrings.login_sign_in}
-                {firstUse ?? "tap " + CommonStrings.sync_settings_skip}
-                ";
-            return (LauncherProcess.Run(["--data", phone, "--device", device, "--server", Server.BaseUrl], (login + commands).Split('\n')).Output, device);
+            return (LauncherProcess.Run(["--data", phone, "--device", device, "--server", Server.BaseUrl], (SignIn(email, Password, firstUse) + commands).Split('\n')).Output, device);
         }
     }
 

@@ -22,8 +22,7 @@ namespace Lorvevo.Tests
         public Dictionary<string, string> NewSpace()
         {
             string email = $"u{Guid.NewGuid():N}@example.org";
-            Send(HttpMethod.Post, "auth/register", new { email, password = "secret-1", newsletter = false, langCode = "en" });
-            string sid = (string)Send(HttpMethod.Post, "auth/login", new { login = email, password = "secret-1" })["sessionid"];
+            string sid = Register(email, "secret-1");
             var ids = new Dictionary<string, string> { ["email"] = email, ["session"] = sid };
             ids["Summer"] = (string)Send(HttpMethod.Post, "albums", new { label = "Summer" }, sid)["albumid"];
             ids["Winter"] = (string)Send(HttpMethod.Post, "albums", new { label = "Winter" }, sid)["albumid"];
@@ -50,17 +49,7 @@ namespace Lorvevo.Tests
             string phone = Path.Combine(Dir, "phone-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(phone + "-device");
             File.WriteAllText(Path.Combine(phone + "-device", "contacts.txt"), "Dan;Moreau;dan@example.org;0600000001\nEve;Lambert;eve@example.org\nFrank;Roux;not-an-email\n");
-            string login = $@"swipe left
-                swipe left
-                tap {CommonStrings.on_boarding_got_it}
-                tap {CommonStrings.login_sign_in}
-                tap {CommonStrings.login_my_account}
-                type {CommonStrings.login_email} = {s["email"]}
-                type {CommonStrings.login_password} = secret-1
-                tap {CommonStrings.login_sign_in}
-                tap {CommonStrings.sync_settings_skip}
-                ";
-            return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (login + commands).Split('\n')).Output;
+            return LauncherProcess.Run(["--data", phone, "--device", phone + "-device", "--server", Server.BaseUrl], (SignIn(s["email"], "secret-1") + commands).Split('\n')).Output;
         }
     }
 

@@ -1,6 +1,7 @@
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using Lorvevo.Core.Resources;
 using Lorvevo.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -30,6 +31,26 @@ public abstract class JobsServerFixture : IDisposable
         if (sid != null) request.Headers.Add("X-Lorvevo-Session", sid);
         return Check(_http.Send(request), path);
     }
+
+    /// <summary>Registers a member and signs them in through the API; returns the session id.</summary>
+    public string Register(string email, string password)
+    {
+        Send(HttpMethod.Post, "auth/register", new { email, password, newsletter = false, langCode = "en" });
+        return (string)Send(HttpMethod.Post, "auth/login", new { login = email, password })["sessionid"];
+    }
+
+    /// <summary>The commands with which a member signs in on a new phone, past the onboarding, and answers the first-use
+    /// backup screen with <paramref name="firstUse"/> (Skip unless given).</summary>
+    public static string SignIn(string email, string password, string firstUse = null) => $@"swipe left
+        swipe left
+        tap {CommonStrings.on_boarding_got_it}
+        tap {CommonStrings.login_sign_in}
+        tap {CommonStrings.login_my_account}
+        type {CommonStrings.login_email} = {email}
+        type {CommonStrings.login_password} = {password}
+        tap {CommonStrings.login_sign_in}
+        {firstUse ?? "tap " + CommonStrings.sync_settings_skip}
+        ";
 
     /// <summary>Uploads a file in one chunk and saves it into the album; returns the file's id.</summary>
     public string Upload(string sid, string album, string name, byte[] content)
