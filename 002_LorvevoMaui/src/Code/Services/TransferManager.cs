@@ -645,6 +645,10 @@ public partial class TransferManager : BindableBase
 		catch (Exception e)
 		{
 			Lorvevo.App.Analytics.LogException("DownloadPhoto", e);
+			if (!ct.IsCancellationRequested)
+			{
+				await SetTransferError<string>(download, null);
+			}
 			Console.WriteLine(e.ToString());
 		}
 	}
@@ -678,12 +682,11 @@ public partial class TransferManager : BindableBase
 			}
 			bool filePathFound = false;
 			int suffix = 1;
-			string[] nameParts = download.FileName.Split('.');
-			string fileName = nameParts[0];
-			string fileExt = nameParts[1];
+			string fileName = Path.GetFileNameWithoutExtension(download.FileName);
+			string fileExt = Path.GetExtension(download.FileName);
 			while (!filePathFound)
 			{
-				string filePathCandidate = $"{folder}/{fileName} ({suffix}).{fileExt}";
+				string filePathCandidate = $"{folder}/{fileName} ({suffix}){fileExt}";
 				if (!File.Exists(filePathCandidate))
 				{
 					filePathFound = true;
@@ -759,7 +762,7 @@ public partial class TransferManager : BindableBase
 				}
 				if (checkedFolderId == null || checkedAlbumId == null)
 				{
-					await SetAsFinished(upload);
+					await SetTransferError<string>(upload, null);
 					await NotifyIfTransfersFinished();
 					return;
 				}
@@ -871,6 +874,10 @@ public partial class TransferManager : BindableBase
 		catch (Exception e)
 		{
 			Lorvevo.App.Analytics.LogException("UploadPhoto", e);
+			if (!ct.IsCancellationRequested)
+			{
+				await SetTransferError<string>(upload, null);
+			}
 		}
 	}
 
