@@ -185,12 +185,13 @@ namespace Lorvevo.Tests
             Assert.Contains(mails, x => x.Contains("\"to\":\"carol@example.org\"") && x.Contains(update));
         }
 
-        // The selection and the invitation each need a recipient (the wait lets the first toast go: a toast is not repeated at once)
+        // The selection and the invitation each need a recipient (the wait lets the first toast go: a toast is not repeated at once);
+        // cancelling the invitation goes back past the rights and the selection to the sharing page
         [Fact]
         public void SharingNeedsARecipient()
         {
             var s = _f.NewSpace();
-            var output = _f.Launch(s, OpenSummer + "tap Share with contacts\ntap Continue\npick 2\ntap Continue\ntap Continue\ntap image cancel_circle_small_white.png\nwait 4\ntap Share\n");
+            var output = _f.Launch(s, OpenSummer + "tap Share with contacts\ntap Continue\npick 2\ntap Continue\ntap Continue\ntap image cancel_circle_small_white.png\nwait 4\ntap Share\ntap " + CommonStrings.cancel + "\n");
 
             string noSelection = After(output, "tap Continue");
             Assert.Contains(CommonStrings.share_contacts_no_selection, noSelection);
@@ -198,6 +199,7 @@ namespace Lorvevo.Tests
             string noRecipient = After(output, "tap Share");
             Assert.Contains(CommonStrings.share_contacts_no_selection, noRecipient);
             Assert.Contains("== ShareInvitationPage ==", noRecipient);
+            Assert.Contains("== ManageSharingPage ==", After(output, "tap " + CommonStrings.cancel));
             Assert.Empty(_f.List(s, $"albums/{s["Summer"]}/contacts"));
         }
 

@@ -515,7 +515,7 @@ namespace Lorvevo.ViewModels
                 {
                     var lengthStack = Navigation.NavigationStack.Count;
                     Navigation.RemovePage(Navigation.NavigationStack[lengthStack - 2]);
-                    Navigation.RemovePage(Navigation.NavigationStack[lengthStack - 2]);
+                    Navigation.RemovePage(Navigation.NavigationStack[lengthStack - 3]);
                 }
                 await Navigation.PopAsync();
             }
