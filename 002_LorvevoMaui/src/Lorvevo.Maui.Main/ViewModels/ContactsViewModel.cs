@@ -359,7 +359,7 @@ namespace Lorvevo.ViewModels
                 {
                     for (int i = filtered.Count - 1; i >= 0; i--)
                     {
-                        if ((filtered[i].Contact == null || ((filtered[i].Contact.FullName?.ToLower() ?? "").Contains(lowerSearchText) || (filtered[i].Contact.Email?.ToLower() ?? "").Contains(lowerSearchText) || (filtered[i].Contact.Login?.ToLower() ?? "").Contains(lowerSearchText))) && ((filtered[i].Access == null || filtered[i].Access.SpaceName.ToLower().Contains(lowerSearchText) || filtered[i].Access.Email.ToLower().Contains(lowerSearchText)) && (filtered[i].Group == null || filtered[i].Group.Label.ToLower().Contains(lowerSearchText))))
+                        if ((filtered[i].Contact == null || ((filtered[i].Contact.FullName?.ToLower() ?? "").Contains(lowerSearchText) || (filtered[i].Contact.Email?.ToLower() ?? "").Contains(lowerSearchText) || (filtered[i].Contact.Login?.ToLower() ?? "").Contains(lowerSearchText))) && ((filtered[i].Access == null || filtered[i].Access.SpaceName.ToLower().Contains(lowerSearchText) || (filtered[i].Access.Email?.ToLower() ?? "").Contains(lowerSearchText)) && (filtered[i].Group == null || filtered[i].Group.Label.ToLower().Contains(lowerSearchText))))
                         {
                             continue;
                         }
