@@ -220,7 +220,7 @@ public partial class MySpaceAlbumViewModel:BaseViewModel
                 {
                     List<AlbumFile> filteredList = albumFilesResult.Result.List.Where((x) => x.LorvevoType.Equals("image") || x.LorvevoType.Equals("raw") || x.LorvevoType.Equals("video")).ToList();
                     var photosRows = new List<AlbumPhotosRow>();
-                    if (_guestSession == null || _album.AccessRules.Upload)
+                    if (CanUploadFiles)
                     {
                         photosRows.Add(new AlbumPhotosRow(null, null, null));
                     }
@@ -229,9 +229,11 @@ public partial class MySpaceAlbumViewModel:BaseViewModel
                     _nextRequestOffset = albumFilesResult.Result.PageCount;
                     if (!forceRefresh && HasMoreToRequest)
                     {
-                        while (HasMoreToRequest && photosRows.Count < AlbumPhotos.Count)
+                        while (HasMoreToRequest && AlbumPhotos != null && photosRows.Count < AlbumPhotos.Count)
                         {
+                            int previousOffset = _nextRequestOffset;
                             await LoadMore(_nextRequestOffset, photosRows, false);
+                            if (_nextRequestOffset == previousOffset) break;
                         }
                     }
                     bool dataChanged = forceRefresh;
@@ -529,15 +531,23 @@ public partial class MySpaceAlbumViewModel:BaseViewModel
             {
                 MaxDegreeOfParallelism = 3
             };
+            int failedCount = 0;
             await Parallel.ForEachAsync(filesToPaste, parallelOptions, async (file, ct) =>
             {
                 if (ct.IsCancellationRequested) return;
-                await App.RestClient.CopyFileToAlbum(file.Name, file.FileId, originAlbumId, _album.Id, ct, originSession);
+                var copyResponse = await App.RestClient.CopyFileToAlbum(file.Name, file.FileId, originAlbumId, _album.Id, ct, originSession);
+                if (copyResponse == null || (int)copyResponse.StatusCode < 200 || (int)copyResponse.StatusCode >= 300)
+                {
+                    Interlocked.Increment(ref failedCount);
+                    return;
+                }
                 if (move)
                     await App.RestClient.DeleteFile(originAlbumId, file.FileId, ct);
                 return;
             });
-            if (filesToPaste.Count == 1)
+            if (failedCount > 0)
+                toaster?.ShowError(CommonStrings.copy_paste_error);
+            else if (filesToPaste.Count == 1)
                 toaster?.ShowSuccess(move ? CommonStrings.move_file_success : CommonStrings.copy_file_success, false);
             else if (move)
                 toaster?.ShowSuccess($"{filesToPaste.Count} {CommonStrings.move_files_success}", false);
@@ -877,7 +887,7 @@ public partial class MySpaceAlbumViewModel:BaseViewModel
         CancellationToken ct = GetCancellationToken();
         var response = await App.RestClient.GetAlbumFiles(_album.Id, SessionSettings.MediaSortingType, SessionSettings.MediaSortingDirection, offset, ct, _guestSession);
         if (ct.IsCancellationRequested) return;
-        if (response.StatusCode == HttpStatusCode.OK && response.Result != null)
+        if (response?.StatusCode == HttpStatusCode.OK && response.Result?.List != null)
         {
             List<AlbumFile> filteredList = response.Result.List.Where((x) => x.LorvevoType.Equals("image") || x.LorvevoType.Equals("raw") || x.LorvevoType.Equals("video")).ToList();
             AddRowsFromResult(albumPhotos, filteredList);
