@@ -430,7 +430,7 @@ public class CustomImageViewTransfer : ImageView
 
     protected override void OnDraw(Canvas canvas)
     {
-        var bitmap = ((BitmapDrawable)Drawable)?.Bitmap;
+        var bitmap = (Drawable as BitmapDrawable)?.Bitmap;
         if (bitmap is { IsRecycled: true })
         {
             App.Analytics.LogEvent("RecycledImage", new() { { "location", "TransfersListViewRenderer" } });
