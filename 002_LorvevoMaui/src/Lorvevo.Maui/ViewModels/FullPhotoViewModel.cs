@@ -1766,6 +1766,7 @@ namespace Lorvevo.ViewModels
             {
                 _audioPlayer?.Stop();
                 _ctsPresentation?.Cancel();
+                PlayingPresentation = false;
             }
         }
         
@@ -1773,7 +1774,7 @@ namespace Lorvevo.ViewModels
         {
             PlayingPresentation = true;
             ShowCaption = true;
-            var ctPresentation = GetCancellationToken();
+            var ctPresentation = _ctsPresentation!.Token;
 
             var startTime = DateTime.Now;
             _ = Task.Run(async () =>
@@ -1929,7 +1930,7 @@ namespace Lorvevo.ViewModels
                     {
                         return x.Item1.Label.ToLower().StartsWith(text.ToLower());
                     }
-                    return false;
+                    return string.IsNullOrEmpty(text);
                 }));
             }
             catch (Exception e)
