@@ -128,7 +128,7 @@ namespace Lorvevo.ViewModels
                     syncFolder.Name = album.Name;
                     await App.Database.SaveSyncFolder(syncFolder);
                 }
-                if (string.IsNullOrEmpty(App.CurrentUserPrefs.FastSyncId) || string.IsNullOrEmpty(syncFolder.FastSyncId))
+                if (string.IsNullOrEmpty(App.CurrentUserPrefs.FastSyncId) || string.IsNullOrEmpty(syncFolder?.FastSyncId))
                 {
                     isRepair = true;
                 }
@@ -161,7 +161,7 @@ namespace Lorvevo.ViewModels
                 SyncFolders.Add(downloadSyncFolder);
             }
 
-            if (albumCameraRoll != null)
+            if (albumCameraRoll != null && albumOutbox != null)
             {
                 var cameraName = App.CameraService.GetDeviceAlbumName(albumOutbox.Name);
                 var syncFolderCameraRoll = SyncFolders.Where(x => x.AlbumType == (int)SyncFolderType.CameraRoll).FirstOrDefault();
