@@ -70,7 +70,7 @@ namespace Lorvevo.Views.CustomViews
                     ]
                 };
                 _grid1.LongPressed += (sender, e) => LongPressAction?.Invoke(_album1);
-                _grid1.Tapped += (sender, e) => Command?.Execute(_album1);
+                _grid1.Tapped += (sender, e) => ((ICommand)GetValue(CommandProperty))?.Execute(_album1);
                 _img1 = new SvgCachedImage
                 {
                 };
@@ -118,7 +118,7 @@ namespace Lorvevo.Views.CustomViews
                     ]
                 };
                 _grid2.LongPressed += (sender, e) => LongPressAction?.Invoke(_album2);
-                _grid2.Tapped += (sender, e) => Command?.Execute(_album2);
+                _grid2.Tapped += (sender, e) => ((ICommand)GetValue(CommandProperty))?.Execute(_album2);
                 _img2 = new SvgCachedImage
                 {
                 };
@@ -166,7 +166,7 @@ namespace Lorvevo.Views.CustomViews
                     ]
                 };
                 _grid3.LongPressed += (sender, e) => LongPressAction?.Invoke(_album3);
-                _grid3.Tapped += (sender, e) => Command?.Execute(_album3);
+                _grid3.Tapped += (sender, e) => ((ICommand)GetValue(CommandProperty))?.Execute(_album3);
                 _img3 = new SvgCachedImage
                 {
                 };
