@@ -45,6 +45,7 @@ namespace Lorvevo.Maui.Droid.Services
             Android.Util.Log.Debug("SyncFoldersWorker", "** Media Reader 2");
             if (!permission)
             {
+                _allRead = true;
                 return null;
             }
             await _readingSem.WaitAsync();
@@ -198,6 +199,7 @@ namespace Lorvevo.Maui.Droid.Services
             }
             finally
             {
+                _allRead = true;
                 _readingSem.Release();
             }
 
