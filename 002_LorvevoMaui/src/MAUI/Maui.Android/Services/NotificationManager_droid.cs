@@ -183,7 +183,7 @@ namespace Lorvevo.Maui.Droid.Services
                 // Create intent
                 Intent notificationIntent = new Intent(Application.Context, typeof(MainActivity));
                 notificationIntent.PutExtra(TypeKey, (int)NotificationType.Transfer);
-                PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 0, notificationIntent,
+                PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, _messageId, notificationIntent,
                     OperatingSystem.IsAndroidVersionAtLeast(23) ? PendingIntentFlags.OneShot | PendingIntentFlags.Immutable : PendingIntentFlags.OneShot);
 
                 // Create builder
@@ -279,7 +279,7 @@ namespace Lorvevo.Maui.Droid.Services
                 // Create intent
                 Intent notificationIntent = new Intent(Application.Context, typeof(MainActivity));
                 notificationIntent.PutExtra(TypeKey, (int)NotificationType.PushReceived);
-                PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 0, notificationIntent,
+                PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, _messageId, notificationIntent,
                     OperatingSystem.IsAndroidVersionAtLeast(23) ? PendingIntentFlags.OneShot | PendingIntentFlags.Immutable : PendingIntentFlags.OneShot);
 
                 // Create builder
