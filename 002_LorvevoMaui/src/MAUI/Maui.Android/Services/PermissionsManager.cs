@@ -18,7 +18,8 @@ namespace Lorvevo.Maui.Droid.Services
 
         public static void SetPermissionResult(Permission[] grantsResult)
         {
-            tcsRequestPermission.SetResult(grantsResult[0] == Permission.Granted && grantsResult[1] == Permission.Granted);
+            tcsRequestPermission?.TrySetResult((grantsResult.Length > 1 && grantsResult[0] == Permission.Granted && grantsResult[1] == Permission.Granted)
+                || (grantsResult.Length > 2 && grantsResult[2] == Permission.Granted));
         }
 
         public bool HasMediaPermission()
