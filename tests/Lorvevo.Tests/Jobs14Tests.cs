@@ -120,7 +120,7 @@ namespace Lorvevo.Tests
             var s = _f.NewSpace();
             var output = _f.Launch(s, Contacts + Search + "Friends\npick 2\ntap " + CommonStrings.contact_group_option_edit + "\npick 1\npick 3\n"
                 + "type Enter a group name = \ntap Validate\ntype Enter a group name = Friends\ntype Name or email = kim@example.org\npick 1\ntap Validate\n"
-                + "tap ClearSearch\npick 7\ntap " + CommonStrings.contact_group_option_edit + "\npick 3\npick 4\ntap Validate\n");
+                + "tap ClearSearch\npick 7\ntap " + CommonStrings.contact_group_option_edit + "\npick 3\npick 4\npull\ntap Validate\n");
 
             Assert.Contains(CommonStrings.create_group_title, After(output, "tap " + CommonStrings.contact_group_option_edit));
             Assert.Contains(CommonStrings.create_group_no_name, After(output, "tap Validate"));

@@ -251,7 +251,7 @@ namespace Lorvevo.ViewModels
 
             await LoadContacts(true, false);
             List<GenericObject> selectedItems = new List<GenericObject>();
-            foreach (var item in _contacts)
+            foreach (var item in _contacts ?? new List<ContactAccess>())
             {
                 string name = item.Name;
                 if (string.IsNullOrEmpty(name))
@@ -299,7 +299,7 @@ namespace Lorvevo.ViewModels
 
                         if (keep && subList[i].Access != null)
                         {
-                            keep = subList[i].Access.SpaceName.ToLower().Contains(lowerFilter) || subList[i].Access.Email.ToLower().Contains(lowerFilter);
+                            keep = subList[i].Access.SpaceName.ToLower().Contains(lowerFilter) || (subList[i].Access.Email?.ToLower() ?? "").Contains(lowerFilter);
                         }
 
                         if (keep && subList[i].Group != null)
@@ -399,12 +399,6 @@ namespace Lorvevo.ViewModels
                 {
                     contacts.AddRange(talreraContacts.Where(x => !string.IsNullOrEmpty(x.Email)).Select(y => new ContactAccess(y, null, null)));
                 }
-
-                //Set toutes les checkbox sur false par defaut
-                contacts.ForEach(c =>
-                {
-                    if (c.Contact != null) c.Checked = SelectedItems?.Any(s => s.Id == c.Id) == true;
-                });
                 
                 foreach (var device in deviceContacts)
                 {
@@ -439,6 +433,12 @@ namespace Lorvevo.ViewModels
                     }
                 }
 
+                //Set toutes les checkbox sur false par defaut
+                contacts.ForEach(c =>
+                {
+                    c.Checked = SelectedItems?.Any(s => s.Id == c.Id) == true;
+                });
+
                 if (_group != null)
                 {
                     var result = await App.RestClient.GetContactsForGroup(_group.GroupId, ct);
@@ -462,7 +462,8 @@ namespace Lorvevo.ViewModels
                                 {
                                     if (ca.Contact.Email?.Equals(c.Email) ?? false)
                                     {
-                                        ca.Checked = true;
+                                        if (SelectedItems == null)
+                                            ca.Checked = true;
                                         break;
                                     }
                                 }
@@ -647,6 +648,7 @@ namespace Lorvevo.ViewModels
             {
                 a.Checked = total < ContactsFiltered.Count;
             }
+            SelectedItems = (_contacts ?? new List<ContactAccess>()).Where(x => x.Checked).Select(x => new GenericObject(x.Id, string.IsNullOrEmpty(x.Name) ? x.Email : x.Name, true)).ToList();
 
             OnPropertyChanged(nameof(ListHeaderText));
         }
