@@ -30,7 +30,8 @@ namespace Lorvevo.Maui.Droid.Services
             {
                 WindowManagerLayoutParams attrs = activity.Window.Attributes;
                 _originalFlags = attrs.Flags;
-                activity.Window.Attributes.Flags |= WindowManagerFlags.Fullscreen;
+                attrs.Flags |= WindowManagerFlags.Fullscreen;
+                activity.Window.Attributes = attrs;
                 activity.Window.SetStatusBarColor(Android.Graphics.Color.Black);
             }
         }
@@ -55,7 +56,9 @@ namespace Lorvevo.Maui.Droid.Services
             }
             else
             {
-                activity.Window.Attributes.Flags = _originalFlags;
+                WindowManagerLayoutParams attrs = activity.Window.Attributes;
+                attrs.Flags = _originalFlags;
+                activity.Window.Attributes = attrs;
                 activity.Window.SetStatusBarColor(Android.Graphics.Color.White);
             }
         }
