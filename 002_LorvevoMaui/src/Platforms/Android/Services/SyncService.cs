@@ -712,14 +712,14 @@ namespace Lorvevo.Services
                 if (completedTransfers == null || completedTransfers.Count == 0) return false;
 
                 var albumId = completedTransfers[0].AlbumId;
-                List<TransferItemExt> uploaded = null;
+                List<TransferItemExt> uploaded = new List<TransferItemExt>();
                 var albumMedias = new List<Media>();
 
                 foreach (var transfer in completedTransfers)
                 {
-                    if (!transfer.AlbumId.Equals(albumId))
+                    if (!string.Equals(transfer.AlbumId, albumId))
                     {
-                        uploaded = await RemovePhotosUploaded(ct, albumMedias, albumId, allowNetwork);
+                        uploaded.AddRange(await RemovePhotosUploaded(ct, albumMedias, albumId, allowNetwork) ?? new List<TransferItemExt>());
                         albumId = transfer.AlbumId;
                         albumMedias.Clear();
                     }
@@ -733,7 +733,7 @@ namespace Lorvevo.Services
 
                 if (albumMedias.Count > 0)
                 {
-                    uploaded = await RemovePhotosUploaded(ct, albumMedias, albumId, allowNetwork);
+                    uploaded.AddRange(await RemovePhotosUploaded(ct, albumMedias, albumId, allowNetwork) ?? new List<TransferItemExt>());
                 }
 
                 if (uploaded != null && uploaded.Count > 0)
