@@ -27,7 +27,7 @@ namespace Lorvevo.Views.CustomViews
 
         public Command Command
         {
-            get { return (Command)GetValue(CommandProperty); }
+            get { return GetValue(CommandProperty) as Command; }
             set { SetValue(CommandProperty, value); }
         }
         public static readonly BindableProperty CommandProperty =
@@ -53,7 +53,7 @@ namespace Lorvevo.Views.CustomViews
                     new RowDefinition { Height = new GridLength(LABELS_HEIGHT) },
                     new RowDefinition { Height = new GridLength(LABELS_HEIGHT) }
                 };
-                _grid1.Tapped += (sender, e) => { this.Command?.Execute(_folder1); };
+                _grid1.Tapped += (sender, e) => { (GetValue(CommandProperty) as ICommand)?.Execute(_folder1); };
                 _img1 = new SvgCachedImage();
                 _img1.Effects.Add(new RoundedCornersEffect() { Radius = 4 });
                 _grid1.Children.Add(_img1);
@@ -86,7 +86,7 @@ namespace Lorvevo.Views.CustomViews
                     new RowDefinition { Height = new GridLength(LABELS_HEIGHT) },
                     new RowDefinition { Height = new GridLength(LABELS_HEIGHT) }
                 };
-                _grid2.Tapped += (sender, e) => { this.Command?.Execute(_folder2); };
+                _grid2.Tapped += (sender, e) => { (GetValue(CommandProperty) as ICommand)?.Execute(_folder2); };
                 _img2 = new SvgCachedImage();
                 _img2.Effects.Add(new RoundedCornersEffect() { Radius = 4 });
                 _grid2.Children.Add(_img2);
@@ -119,7 +119,7 @@ namespace Lorvevo.Views.CustomViews
                     new RowDefinition { Height = new GridLength(LABELS_HEIGHT) },
                     new RowDefinition { Height = new GridLength(LABELS_HEIGHT) }
                 };
-                _grid3.Tapped += (sender, e) => { this.Command?.Execute(_folder3); };
+                _grid3.Tapped += (sender, e) => { (GetValue(CommandProperty) as ICommand)?.Execute(_folder3); };
                 _img3 = new SvgCachedImage();
                 _img3.Effects.Add(new RoundedCornersEffect() { Radius = 4 });
                 _grid3.Children.Add(_img3);
@@ -152,7 +152,7 @@ namespace Lorvevo.Views.CustomViews
                     new RowDefinition { Height = new GridLength(LABELS_HEIGHT) },
                     new RowDefinition { Height = new GridLength(LABELS_HEIGHT) }
                 };
-                _grid4.Tapped += (sender, e) => { this.Command?.Execute(_folder4); };
+                _grid4.Tapped += (sender, e) => { (GetValue(CommandProperty) as ICommand)?.Execute(_folder4); };
                 _img4 = new SvgCachedImage();
                 _img4.Effects.Add(new RoundedCornersEffect() { Radius = 4 });
                 _grid4.Children.Add(_img4);
