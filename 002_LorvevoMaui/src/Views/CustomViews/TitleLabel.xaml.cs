@@ -10,7 +10,11 @@ public partial class TitleLabel : StackLayout
                                                                                     defaultValue: string.Empty,
                                                                                     defaultBindingMode: BindingMode.TwoWay,
                                                                                     propertyChanged: TitleTextPropertyChanged);
-    public string Title { get; set; }
+    public string Title
+    {
+        get => (string)GetValue(TitleProperty);
+        set => SetValue(TitleProperty, value);
+    }
 
     private static void TitleTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
