@@ -24,9 +24,11 @@ namespace Lorvevo.Maui.Droid.Services
 
         public class LocalBinder : Binder
         {
+            internal ForegroundSyncService Service;
+
             public ForegroundSyncService GetService()
             {
-                return GetService();
+                return Service;
             }
         }
 
@@ -39,6 +41,7 @@ namespace Lorvevo.Maui.Droid.Services
         {
             base.OnCreate();
             logger = new Logger_droid(ApplicationContext);
+            ((LocalBinder)binder).Service = this;
         }
 
         // Lancé par l'alarme (sauvegarde complète) ou par la notification des transferts (extra ONLY_TRANSFERS)
