@@ -10,7 +10,7 @@ using System.Net;
 
 namespace Lorvevo
 {
-    // Aides de l'appli ; celles qui passent par App (services, permissions, contacts) sont dans UtilsMobile.2.cs
+    // Aides de l'appli ; celles qui passent par App (services, permissions, contacts) sont dans UtilsMobile.Permissions.cs
     public static partial class UtilsMobile
     {
         private const string FIRST_LAUNCH_EVER_KEY = "first_launch_ever";
