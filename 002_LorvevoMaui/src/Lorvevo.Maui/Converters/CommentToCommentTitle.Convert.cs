@@ -3,7 +3,7 @@ using System;
 
 namespace Lorvevo.Converters
 {
-    // "Prénom Nom, 12/03/2024 14:05" (date de création en millisecondes Unix)
+    // "Prénom Nom, 12/03/2024 14:05" (date de création en secondes Unix)
     public partial class CommentToCommentTitle
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
