@@ -77,7 +77,6 @@ namespace Lorvevo.Tests
 
         public Jobs10Tests(SpaceFixture fixture) => _f = fixture;
 
-        // J11
         [Fact]
         public void BrowseFoldersAlbumsAndBreadcrumb()
         {
@@ -98,7 +97,6 @@ namespace Lorvevo.Tests
             Assert.Contains("Holidays", After(output, "tap image home_primary.png"));
         }
 
-        // J12
         [Fact]
         public void SortFoldersByNameThenDescending()
         {
@@ -108,7 +106,6 @@ namespace Lorvevo.Tests
             Assert.Matches("Work .*Trips", Line(After(output, "tap " + CommonStrings.sort_by_descending), "Add a folder"));
         }
 
-        // J13
         [Fact]
         public void CreateFolderNeedsAName()
         {
@@ -121,7 +118,6 @@ namespace Lorvevo.Tests
             Assert.Matches("Trips .*Work .*Summer", Line(created, "Add a folder"));
         }
 
-        // J14
         [Fact]
         public void CreateAlbumWithPhotosFromTheDevice()
         {
@@ -152,7 +148,6 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("[x]", next);
         }
 
-        // J15
         [Fact]
         public void DeleteFolderWithItsContent()
         {
@@ -164,7 +159,7 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("Rome", root);
         }
 
-        // J15: the folder only; its albums and folders move up to the parent
+        // The folder only; its albums and folders move up to the parent
         [Fact]
         public void DeleteFolderOnlyKeepsItsAlbums()
         {
@@ -175,7 +170,6 @@ namespace Lorvevo.Tests
             Assert.Contains("Rome", root);
         }
 
-        // J16
         [Fact]
         public void AlbumLongPressMenu()
         {
@@ -205,7 +199,6 @@ namespace Lorvevo.Tests
             Assert.Contains("== MySpaceAlbumPage ==", After(output, "tap " + CommonStrings.my_space_album_options_open_album));
         }
 
-        // J17
         [Fact]
         public void PasteCopiedAlbumInAnotherFolder()
         {
@@ -239,7 +232,6 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("Family", root);
         }
 
-        // J18
         [Fact]
         public void ShareFolderOpensTheSharingPage()
         {
@@ -248,7 +240,6 @@ namespace Lorvevo.Tests
             Assert.Contains("ManageSharingPage", After(output, "tap " + CommonStrings.my_space_options_share_folder));
         }
 
-        // J19
         [Fact]
         public void TabHintsShowOneAfterTheOther()
         {
@@ -260,7 +251,6 @@ namespace Lorvevo.Tests
             Assert.Contains(CommonStrings.gallery_hint_space, After(second, "tab " + CommonStrings.bottom_bar_my_space));
         }
 
-        // J20
         [Fact]
         public void ContactSharedSpaceInGuestMode()
         {
@@ -278,7 +268,7 @@ namespace Lorvevo.Tests
             Assert.Contains("ContactsPage", After(output, "tap image cancel_white.png"));
         }
 
-        // J20: where bob's share lets the member add, an album created in bob's space goes there
+        // Where bob's share lets the member add, an album created in bob's space goes there
         [Fact]
         public void CreateAlbumInAContactsSharedFolder()
         {
@@ -299,7 +289,6 @@ namespace Lorvevo.Tests
             Assert.Contains("Pond", albums.Select(a => (string)a["label"]));
         }
 
-        // J21
         [Fact]
         public void OpenAlbumShowsItsPhotosAndCounts()
         {
@@ -312,7 +301,7 @@ namespace Lorvevo.Tests
             Assert.Matches("hotel.jpg .*dinner.jpg .*boat.mp4", Line(album, "2. "));
         }
 
-        // J21: an album of more than 100 files loads the rest when its last row appears
+        // An album of more than 100 files loads the rest when its last row appears
         [Fact]
         public void LongAlbumScrolledToItsEndShowsItsLastFile()
         {
@@ -326,7 +315,6 @@ namespace Lorvevo.Tests
             Assert.Contains("p101.jpg", After(output, "scroll"));
         }
 
-        // J22
         [Fact]
         public void SortAlbumMediaByName()
         {
@@ -336,7 +324,6 @@ namespace Lorvevo.Tests
             Assert.Matches("sunset.jpg .*hotel.jpg", Line(After(output, "tap " + CommonStrings.sort_by_descending), "1. "));
         }
 
-        // J23
         [Fact]
         public void MultiSelectByLongPressAndTaps()
         {
@@ -350,7 +337,6 @@ namespace Lorvevo.Tests
             Assert.Contains("0 " + CommonStrings.photos_selected, After(output, "tap " + CommonStrings.my_space_album_options_select));
         }
 
-        // J24
         [Fact]
         public void DeleteSelectedMedia()
         {
@@ -362,7 +348,6 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("beach.jpg", album);
         }
 
-        // J25
         [Fact]
         public void DownloadSelectedMediaToTheDevice()
         {
@@ -374,7 +359,6 @@ namespace Lorvevo.Tests
             Assert.Contains(downloaded, x => x.Contains(Path.DirectorySeparatorChar + "Lorvevo" + Path.DirectorySeparatorChar));
         }
 
-        // J26
         [Fact]
         public void CopySelectedFilesAndPasteThemElsewhere()
         {
@@ -399,7 +383,6 @@ namespace Lorvevo.Tests
             Assert.Contains("2 " + CommonStrings.my_space_photos + " - 1", After(output, "tap Holidays", 2));
         }
 
-        // J27
         [Fact]
         public void AddMediaFromTheDeviceToAnAlbum()
         {
@@ -413,7 +396,6 @@ namespace Lorvevo.Tests
             Assert.Contains("IMG_002.jpg", album);
         }
 
-        // J28
         [Fact]
         public void StartSlideshow()
         {
@@ -421,7 +403,6 @@ namespace Lorvevo.Tests
             Assert.Contains("== FullPhotoPage ==", After(output, "tap " + CommonStrings.my_space_album_options_start_presentation));
         }
 
-        // J29
         [Fact]
         public void OpenAlbumOnTheWeb()
         {
@@ -429,7 +410,6 @@ namespace Lorvevo.Tests
             Assert.Matches("OPEN https://private.photospace.example/users/[^/]+/albums/[0-9a-f-]+\\?sessionid=[0-9a-f-]+", After(output, "tap " + CommonStrings.my_space_album_options_open_web));
         }
 
-        // J30
         [Fact]
         public void CopyThenDeleteThisAlbum()
         {
@@ -454,7 +434,6 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("Holidays", trips);
         }
 
-        // J31
         [Fact]
         public void ShareThisAlbumOpensTheSharingPage()
         {

@@ -87,7 +87,6 @@ namespace Lorvevo.Tests
 
         private string Run(string commands, params string[] castDevices) => _f.Launch(_f.NewSpace(), commands, castDevices).Output;
 
-        // J32
         [Fact]
         public void ViewPhotosFullScreenSwipeTapAndClose()
         {
@@ -96,7 +95,7 @@ namespace Lorvevo.Tests
             Assert.Contains("== FullPhotoPage ==", opened);
             Assert.Contains("carousel: 3 of 4", opened);
             Assert.Contains("[#CloseButton]", opened);
-            // no cast device on the network: no cast button (J41)
+            // no cast device on the network: no cast button
             Assert.DoesNotContain("CastButton", opened);
             // (the login swipes left twice through the onboarding) the last media is a video: its player shows instead of a photo
             Assert.Contains("carousel: 4 of 4", After(output, "swipe left", 3));
@@ -108,7 +107,6 @@ namespace Lorvevo.Tests
             Assert.Contains("== MySpaceAlbumPage ==", After(output, "tap CloseButton"));
         }
 
-        // J33
         [Fact]
         public void PlayPauseAndMuteAVideo()
         {
@@ -124,7 +122,7 @@ namespace Lorvevo.Tests
             Assert.Contains("[#MuteButton]", After(output, "tap UnmuteButton"));
         }
 
-        // J33, a video first in its album: its controls show too
+        // A video first in its album: its controls show too
         [Fact]
         public void VideoOpenedAsTheFirstMediaHasItsControls()
         {
@@ -136,7 +134,6 @@ namespace Lorvevo.Tests
             Assert.Contains("[#PlayButton]", opened);
         }
 
-        // J34
         [Fact]
         public void DetailsShowNameDatesSizePathsCommentsAndKeywords()
         {
@@ -154,7 +151,6 @@ namespace Lorvevo.Tests
             Assert.Contains("[#ShowDetailsButton]", After(output, "tap HideDetailsButton"));
         }
 
-        // J35
         [Fact]
         public void EditTheCaptionThenHideCaptions()
         {
@@ -178,7 +174,7 @@ namespace Lorvevo.Tests
             Assert.Contains(CommonStrings.full_photo_show_caption, After(output, Options, 2));
         }
 
-        // J36, started from the options menu (which closes)
+        // Started from the options menu (which closes)
         [Fact]
         public void SlideshowAdvancesUntilStopped()
         {
@@ -194,7 +190,6 @@ namespace Lorvevo.Tests
             Assert.Contains(position, After(output, "wait 5", 2));
         }
 
-        // J37
         [Fact]
         public void AddAndDeleteComments()
         {
@@ -221,7 +216,6 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("What a view!", deleted);
         }
 
-        // J38
         [Fact]
         public void AddExistingAndNewKeywordsThenRemoveOne()
         {
@@ -255,7 +249,6 @@ namespace Lorvevo.Tests
             Assert.Contains("Golden hour", After(output, "tap " + CommonStrings.validate, 2));
         }
 
-        // J39
         [Fact]
         public void DownloadThenDeleteACloudPhoto()
         {
@@ -274,7 +267,7 @@ namespace Lorvevo.Tests
             Assert.Contains("carousel: 3 of 3", After(output, "swipe left", 3));
         }
 
-        // J39 (device media)
+        // Device media
         [Fact]
         public void DeleteADevicePhoto()
         {
@@ -289,7 +282,6 @@ namespace Lorvevo.Tests
             Assert.Equal(new[] { "IMG_0001.jpg" }, Directory.GetFiles(Path.Combine(device, "DCIM", "Holidays")).Select(Path.GetFileName));
         }
 
-        // J40
         [Fact]
         public void AlbumLinkOpensTheGalleryAlbum()
         {
@@ -299,7 +291,6 @@ namespace Lorvevo.Tests
             Assert.Contains("Holidays (2)", gallery);
         }
 
-        // J41
         [Fact]
         public void CastToADeviceThenStop()
         {
@@ -316,7 +307,6 @@ namespace Lorvevo.Tests
             Assert.Contains("(area #CastButton)", stopped);
         }
 
-        // J42
         [Fact]
         public void ViewerHelpOpensAndCloses()
         {

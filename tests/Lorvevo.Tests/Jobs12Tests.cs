@@ -85,7 +85,6 @@ namespace Lorvevo.Tests
             return nextPhoto < 0 ? row : row[..nextPhoto];
         }
 
-        // J43
         [Fact]
         public void BrowseDeviceAlbums_WithTheInCloudBadge()
         {
@@ -103,7 +102,7 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("shot_1.png", camera);
         }
 
-        // J43 after a relaunch: the start-up check marks a photo put into the space since the last run
+        // After a relaunch: the start-up check marks a photo put into the space since the last run
         [Fact]
         public void Relaunch_MarksPhotosBackedUpSinceTheLastRun()
         {
@@ -116,7 +115,6 @@ namespace Lorvevo.Tests
             Assert.Contains(CommonStrings.gallery_help_icon_cloud, PhotoRow(Screen(output, "wait 2"), "IMG_003.jpg"));
         }
 
-        // J45
         [Fact]
         public void LongPressStartsMultiSelect_TapsAddToIt_CancelEndsIt()
         {
@@ -129,7 +127,6 @@ namespace Lorvevo.Tests
             Assert.Contains("0 " + CommonStrings.photos_selected, Screen(output, "tap " + CommonStrings.gallery_options_select));
         }
 
-        // J46
         [Fact]
         public void ImportSelectedPhotos_IntoAnExistingAlbum()
         {
@@ -139,7 +136,7 @@ namespace Lorvevo.Tests
             Assert.Contains("shot_2.png", string.Join(",", _f.ServerFiles()));
         }
 
-        // J47 (and the confirm's cancel)
+        // With the confirm's cancel
         [Fact]
         public void DeletePhotosFromTheDevice_AfterConfirming()
         {
@@ -157,7 +154,6 @@ namespace Lorvevo.Tests
             Assert.False(File.Exists(Path.Combine(device, "DCIM", "Camera", "IMG_001.jpg")));
         }
 
-        // J48
         [Fact]
         public void ExcludePhotosFromBackup_ThenPutThemBack()
         {
@@ -181,7 +177,7 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("#DontSync", selected);
         }
 
-        // J49: "back up now" with no folder chosen is refused with a message; once a folder is chosen its photos go up
+        // "back up now" with no folder chosen is refused with a message; once a folder is chosen its photos go up
         [Fact]
         public void SyncNow_IsRefusedWithoutAFolder_ThenBacksUpTheChosenOne()
         {
@@ -196,7 +192,6 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("IMG_001.jpg", files);
         }
 
-        // J50
         [Fact]
         public void GalleryOptions_OpenBackupAndConnectionSettingsAndHelp()
         {

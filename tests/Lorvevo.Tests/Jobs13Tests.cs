@@ -69,7 +69,6 @@ namespace Lorvevo.Tests
 
         private static JObject Recipient(JArray list, string email) => (JObject)list.FirstOrDefault(x => (string)x["email"] == email);
 
-        // J51
         [Fact]
         public void SeeWhoAnAlbumOrFolderIsSharedWith()
         {
@@ -90,7 +89,7 @@ namespace Lorvevo.Tests
             Assert.Contains("1. Carol Petit | carol@example.org", holidays);
         }
 
-        // J52: contacts, a group and a phone contact, with the comments right; the invited contact can sign in as a guest
+        // Contacts, a group and a phone contact, with the comments right; the invited contact can sign in as a guest
         [Fact]
         public void ShareAnAlbumByInvitation()
         {
@@ -115,7 +114,7 @@ namespace Lorvevo.Tests
             Assert.NotNull(guest["sessionid"]);
         }
 
-        // J52: a folder, with an e-mail typed in the search
+        // A folder, with an e-mail typed in the search
         [Fact]
         public void ShareAFolderWithATypedEmail()
         {
@@ -128,7 +127,6 @@ namespace Lorvevo.Tests
             Assert.Contains(_f.Outbox(), x => x.Contains("\"to\":\"nina@example.org\"") && x.Contains("'Holidays' " + CommonStrings.share_invitation_folder_subject));
         }
 
-        // J53
         [Fact]
         public void ChangeARecipientsRights()
         {
@@ -143,7 +141,7 @@ namespace Lorvevo.Tests
             Assert.True((bool)rights["allowDownload"]);
         }
 
-        // J54: one recipient (after a cancelled confirmation), then everyone
+        // One recipient (after a cancelled confirmation), then everyone
         [Fact]
         public void RemoveOneRecipientThenEveryone()
         {
@@ -164,7 +162,7 @@ namespace Lorvevo.Tests
             Assert.Empty(_f.List(s, $"folders/{s["Holidays"]}/groups"));
         }
 
-        // J55: a message to one recipient (first with no subject), then an update alert to all
+        // A message to one recipient (first with no subject), then an update alert to all
         [Fact]
         public void MessageOneRecipientThenAlertAll()
         {

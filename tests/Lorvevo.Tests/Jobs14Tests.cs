@@ -12,7 +12,7 @@ namespace Lorvevo.Tests
     {
     }
 
-    /// <summary>The contacts tab (J56 to J63), on the spaces of ContactsFixture (Alice, Bob, Carol, the group Family; Dan, Eve and
+    /// <summary>The contacts tab, on the spaces of ContactsFixture (Alice, Bob, Carol, the group Family; Dan, Eve and
     /// Frank, whose e-mail is not valid, in the phone's address book).</summary>
     [Collection("Jobs14")]
     public class Jobs14Tests
@@ -26,7 +26,7 @@ namespace Lorvevo.Tests
         private string[] Emails(System.Collections.Generic.Dictionary<string, string> s, string path) =>
             _f.List(s, path).Select(x => (string)x["email"]).OrderBy(x => x).ToArray();
 
-        // J56: everyone, then one kind, the other order, a search
+        // Everyone, then one kind, the other order, a search
         [Fact]
         public void BrowseFilterSortAndSearch()
         {
@@ -48,7 +48,7 @@ namespace Lorvevo.Tests
             Assert.Contains("Alice Martin", found);
         }
 
-        // J57: a new contact from the search (once with its e-mail erased), then an edit
+        // A new contact from the search (once with its e-mail erased), then an edit
         [Fact]
         public void CreateThenEditAContact()
         {
@@ -67,7 +67,6 @@ namespace Lorvevo.Tests
             Assert.Equal("Durand-Roy", (string)contacts.First(x => (string)x["email"] == "bob@example.org")["lastname"]);
         }
 
-        // J58
         [Fact]
         public void DeleteAContact()
         {
@@ -82,7 +81,6 @@ namespace Lorvevo.Tests
             Assert.Equal(new[] { "alice@example.org", "bob@example.org" }, Emails(s, "contacts"));
         }
 
-        // J59
         [Fact]
         public void ImportOneDeviceContact()
         {
@@ -95,7 +93,7 @@ namespace Lorvevo.Tests
             Assert.Equal("Moreau", (string)dan["lastname"]);
         }
 
-        // J60: nothing selected first; then all but one, sorted by last name
+        // Nothing selected first; then all but one, sorted by last name
         [Fact]
         public void ImportDeviceContactsInBulk()
         {
@@ -113,7 +111,7 @@ namespace Lorvevo.Tests
             Assert.Equal(new[] { "alice@example.org", "bob@example.org", "carol@example.org", "eve@example.org" }, Emails(s, "contacts"));
         }
 
-        // J61: a group from the search (first without a name), members and a new one; then the edit of Family
+        // A group from the search (first without a name), members and a new one; then the edit of Family
         [Fact]
         public void CreateThenEditAGroup()
         {
@@ -135,7 +133,6 @@ namespace Lorvevo.Tests
             Assert.Equal(new[] { "alice@example.org", "carol@example.org" }, Emails(s, $"groups/{s["Family"]}/contacts"));
         }
 
-        // J62
         [Fact]
         public void DeleteAGroup()
         {
@@ -147,7 +144,7 @@ namespace Lorvevo.Tests
             Assert.Equal(3, _f.List(s, "contacts").Count);
         }
 
-        // J63: to a contact, then to a group
+        // To a contact, then to a group
         [Fact]
         public void SendAMessageToAContactAndToAGroup()
         {

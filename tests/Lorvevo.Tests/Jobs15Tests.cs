@@ -42,7 +42,7 @@ namespace Lorvevo.Tests
             return (email, _f.NewMember(email));
         }
 
-        // J64 (start) and J69: the chosen folder's photos go up once, into Outbox/<folder>
+        // Start backup: the chosen folder's photos go up once, into Outbox/<folder>
         [Fact]
         public void FirstUse_StartBackup_UploadsTheChosenFolder()
         {
@@ -57,7 +57,7 @@ namespace Lorvevo.Tests
             Assert.Equal(0, OnServer(session, "shot_1.png"));
         }
 
-        // J64 (skip): nothing is saved nor backed up
+        // Skip: nothing is saved nor backed up
         [Fact]
         public void FirstUse_Skip_BacksUpNothing()
         {
@@ -69,7 +69,7 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("SyncFoldersTask_droid", output);
         }
 
-        // J69: a second phone with the same photos finds them by checksum and uploads nothing again
+        // A second phone with the same photos finds them by checksum and uploads nothing again
         [Fact]
         public void SecondPhone_SkipsPhotosAlreadyBackedUp()
         {
@@ -82,7 +82,7 @@ namespace Lorvevo.Tests
             Assert.Contains(CommonStrings.gallery_help_icon_cloud, Screen(output, "wait 2"));
         }
 
-        // J65 and J68: turning backup on for a folder from the status bar; the bar then counts the files in the space
+        // Turning backup on for a folder from the status bar; the bar then counts the files in the space
         [Fact]
         public void BackupSettings_TurnOnWithAFolder_AndTheStatusBarFollows()
         {
@@ -103,7 +103,7 @@ namespace Lorvevo.Tests
             Assert.Contains("switch #Camera: off", again);
         }
 
-        // J68: with backup on, My Space's bar says so and counts the files in the space; its button opens the backup settings
+        // With backup on, My Space's bar says so and counts the files in the space; its button opens the backup settings
         [Fact]
         public void MySpaceStatusBar_ShowsTheBackupOn()
         {
@@ -116,7 +116,7 @@ namespace Lorvevo.Tests
             Assert.Contains("switch #SyncModeSwitch: on", Screen(output, BackupBar));
         }
 
-        // J65: with "Also back up files already in my space" off, the photo whose bytes are in Holidays is not uploaded again
+        // With "Also back up files already in my space" off, the photo whose bytes are in Holidays is not uploaded again
         // (on, as by default, it is: FirstUse_StartBackup_UploadsTheChosenFolder)
         [Fact]
         public void AvoidRepeatedFiles_PhotoAlreadyInTheSpaceStaysOnThePhone()
@@ -128,7 +128,7 @@ namespace Lorvevo.Tests
             Assert.Equal(1, OnServer(session, "IMG_002.jpg"));
         }
 
-        // J11 and J43: the folder that the background backup makes after My Space was shown appears there with a pull
+        // The folder that the background backup makes after My Space was shown appears there with a pull
         [Fact]
         public void MySpace_PullToRefresh_ShowsTheBackupFolder()
         {
@@ -145,7 +145,7 @@ namespace Lorvevo.Tests
             Assert.Contains("Outbox", Screen(output, "pull"));
         }
 
-        // J66: photos only, sorted by year and month; kept when the folder is opened again (its backup already on)
+        // Photos only, sorted by year and month; kept when the folder is opened again (its backup already on)
         [Fact]
         public void FolderSettings_PhotosOnlySortedByYearAndMonth()
         {
@@ -165,7 +165,7 @@ namespace Lorvevo.Tests
             Assert.Contains(CommonStrings.folder_sync_settings_year_month, reopened);
         }
 
-        // J67: weekly on Tuesday at 05:00 over any network; the background backup alarm follows
+        // Weekly on Tuesday at 05:00 over any network; the background backup alarm follows
         [Fact]
         public void ConnectionSettings_WeeklySchedule_SetsTheAlarm()
         {
@@ -191,7 +191,7 @@ namespace Lorvevo.Tests
             Assert.Equal(new TimeSpan(5, 0, 0), when.TimeOfDay);
         }
 
-        // J69, J71 and H8: the scheduled worker backs up the folder turned on; the backup alarm's foreground service then finds nothing new
+        // The scheduled worker backs up the folder turned on; the backup alarm's foreground service then finds nothing new
         [Fact]
         public void BackgroundBackup_TheWorkerThenTheAlarm()
         {
@@ -212,7 +212,7 @@ namespace Lorvevo.Tests
             Assert.Contains(CommonStrings.bg_sync_no_photos_found, alarm);
         }
 
-        // J70: the gallery analysis marks the device photo whose bytes are already in the space
+        // The gallery analysis marks the device photo whose bytes are already in the space
         [Fact]
         public void GalleryAnalysis_MarksPhotosAlreadyInTheSpace()
         {
@@ -223,7 +223,7 @@ namespace Lorvevo.Tests
             Assert.StartsWith("IMG_002.jpg | " + CommonStrings.gallery_help_icon_cloud, row);
         }
 
-        // The schedule rules behind the background backup alarm (J67, J69)
+        // The schedule rules behind the background backup alarm
         [Theory]
         [InlineData(PeriodicityEnum.DAILY, "2026-03-04 02:00", 0, 3, "2026-03-04 03:00")]
         [InlineData(PeriodicityEnum.DAILY, "2026-03-04 03:00", 0, 3, "2026-03-05 03:00")]

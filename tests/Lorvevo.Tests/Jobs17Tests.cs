@@ -22,7 +22,6 @@ namespace Lorvevo.Tests
 
         private static string Settings => Menu + $"\ntap {CommonStrings.menu_page_settings}";
 
-        // J78
         [Fact]
         public void MenuShowsProfileAndStorage()
         {
@@ -33,7 +32,6 @@ namespace Lorvevo.Tests
             Assert.Contains($"0{CommonStrings.gigabytes} {CommonStrings.of} 5{CommonStrings.gigabytes}", menu);
         }
 
-        // J79
         [Fact]
         public void MyAccountAndSubscriptionsOpenTheWebSiteWithTheSession()
         {
@@ -42,7 +40,6 @@ namespace Lorvevo.Tests
             Assert.Matches(@"OPEN https://www\.photoshare\.example/user-subscription\.php\?sessionid=[0-9a-f-]{36}", TransfersFixture.After(output, "tap " + CommonStrings.menu_page_my_subscriptions));
         }
 
-        // J80
         [Fact]
         public void GetMoreStorageOpensTheSubscriptions()
         {
@@ -50,7 +47,7 @@ namespace Lorvevo.Tests
             Assert.Contains("OPEN https://www.photoshare.example/user-subscription.php?sessionid=", TransfersFixture.After(output, "tap " + CommonStrings.menu_get_more));
         }
 
-        // J81: the hub, one of its web pages, and back to the menu
+        // The hub, one of its web pages, and back to the menu
         [Fact]
         public void SettingsHub()
         {
@@ -62,7 +59,7 @@ namespace Lorvevo.Tests
             Assert.Contains("MenuPage", output[output.LastIndexOf("> back")..]);
         }
 
-        // J82: the choice is kept, and without transfer notifications an upload shows none
+        // The choice is kept, and without transfer notifications an upload shows none
         [Fact]
         public void TransferNotificationsCanBeTurnedOff()
         {
@@ -80,7 +77,7 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain(CommonStrings.notification_started, TransfersFixture.After(output, "tap " + CommonStrings.validate));
         }
 
-        // J83: the hidden "Delete my account" row, in the same grid row, does not lie over it
+        // The hidden "Delete my account" row, in the same grid row, does not lie over it
         [Fact]
         public void DeleteCache()
         {
@@ -89,7 +86,6 @@ namespace Lorvevo.Tests
             Assert.Matches("toast .*: " + Regex.Escape(CommonStrings.delete_cache_success), TransfersFixture.After(output, "tap " + CommonStrings.delete_cache));
         }
 
-        // J85
         [Fact]
         public void AboutShowsTheVersion()
         {
@@ -98,7 +94,7 @@ namespace Lorvevo.Tests
             Assert.Matches(CommonStrings.release + @" \S+ \(\S+\)", about);
         }
 
-        // J86: empty fields and a wrong address are refused; the message reaches the server's outbox
+        // Empty fields and a wrong address are refused; the message reaches the server's outbox
         [Fact]
         public void ContactUsChecksTheFormThenSends()
         {
@@ -121,7 +117,7 @@ namespace Lorvevo.Tests
             Assert.Contains("Ann Lee <ann@example.org>", outbox);
         }
 
-        // J87: the Transfers options menu opens its help page, whose "Contact us" names it
+        // The Transfers options menu opens its help page, whose "Contact us" names it
         [Fact]
         public void HelpPageFromAnOptionsMenu()
         {

@@ -61,7 +61,6 @@ namespace Lorvevo.Tests
         // the first sign-in on a phone offers the backup settings (My space), skipped here
         private static string LoginAndSkip(string email, string password) => Login(email, password) + "\ntap " + CommonStrings.sync_settings_skip;
 
-        // J01
         [Fact]
         public void FirstLaunchShowsOnboardingThenLogin()
         {
@@ -71,7 +70,6 @@ namespace Lorvevo.Tests
             Assert.Contains("LoginPage", After(output, "tap " + CommonStrings.on_boarding_got_it));
         }
 
-        // J02
         [Fact]
         public void TermsAndPrivacyOpenInAWebPage()
         {
@@ -83,7 +81,6 @@ namespace Lorvevo.Tests
             Assert.Contains("web page: " + Links.privacy, After(output, "tap " + CommonStrings.login_privacy));
         }
 
-        // J03
         [Fact]
         public void RegisterThenSignInFromAccountCreated()
         {
@@ -103,7 +100,6 @@ namespace Lorvevo.Tests
             Assert.Contains("tabs:", After(output, "tap " + CommonStrings.sync_settings_skip));
         }
 
-        // J04
         [Fact]
         public void LogInWithEmailAndPassword()
         {
@@ -114,7 +110,6 @@ namespace Lorvevo.Tests
             Assert.Contains("Family", space);
         }
 
-        // J05
         [Fact]
         public void ForgotPasswordOpensTheWebSite()
         {
@@ -122,7 +117,6 @@ namespace Lorvevo.Tests
             Assert.Contains("OPEN " + Links.forgot_pass, output);
         }
 
-        // J06
         [Fact]
         public void LogInAsGuestByInvitation()
         {
@@ -140,7 +134,6 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain("Family", space);
         }
 
-        // J07
         [Fact]
         public void LogOutReturnsToLogin()
         {
@@ -148,7 +141,6 @@ namespace Lorvevo.Tests
             Assert.Contains("LoginPage", After(output, "tap " + CommonStrings.menu_page_logout));
         }
 
-        // J09
         [Fact]
         public void BackOnTheLoginPageAsksBeforeQuitting()
         {
@@ -176,7 +168,6 @@ namespace Lorvevo.Tests
             Assert.DoesNotContain(CommonStrings.confirm_exit, fromSettings);
         }
 
-        // J10
         [Fact]
         public void MaintenanceModeShowsAPopupThatClosesTheApp()
         {
