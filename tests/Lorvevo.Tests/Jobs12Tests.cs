@@ -130,10 +130,11 @@ namespace Lorvevo.Tests
         [Fact]
         public void ImportSelectedPhotos_IntoAnExistingAlbum()
         {
-            var (output, _) = _f.Launch($"{Gallery}\nlongpress shot_1.png\ntap shot_2.png\ntap {CommonStrings.gallery_import_photos}\nwait 1\ntap Holidays\ntap {CommonStrings.validate}\nwait 3");
+            string email = "i" + Guid.NewGuid().ToString("N")[..8] + "@example.org", session = _f.NewMember(email);
+            var (output, _) = _f.Launch($"{Gallery}\nlongpress shot_1.png\ntap shot_2.png\ntap {CommonStrings.gallery_import_photos}\nwait 1\ntap Holidays\ntap {CommonStrings.validate}\nwait 3", email: email);
             Assert.Contains("AlbumSelectionPage", Screen(output, "wait 1"));
             Assert.Contains("2 " + CommonStrings.photos_selected, Screen(output, "tap Holidays"));
-            Assert.Contains("shot_2.png", string.Join(",", _f.ServerFiles()));
+            Assert.Contains("shot_2.png", string.Join(",", _f.ServerFiles(session)));
         }
 
         // With the confirm's cancel
