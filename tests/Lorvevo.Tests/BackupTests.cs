@@ -9,22 +9,22 @@ using Xunit;
 
 namespace Lorvevo.Tests
 {
-    [CollectionDefinition("Jobs15", DisableParallelization = true)]
-    public class Jobs15Collection : ICollectionFixture<GalleryFixture>
+    [CollectionDefinition("Backup", DisableParallelization = true)]
+    public class BackupCollection : ICollectionFixture<GalleryFixture>
     {
     }
 
     /// <summary>Automatic backup of the phone's folders, from the first-use screen, the gallery's status bar and options,
     /// on a server where gina's "Holidays" album already holds the phone's IMG_002.</summary>
-    [Collection("Jobs15")]
-    public class Jobs15Tests
+    [Collection("Backup")]
+    public class BackupTests
     {
         private static readonly string Gallery = $"tab {CommonStrings.bottom_bar_my_gallery}\nwait 2";
         private const string BackupBar = "tap preferences_white.png";
         private static readonly string StartBackup = $"tap Camera\ntap {CommonStrings.sync_settings_start_sync}\nwait 3";
         private readonly GalleryFixture _f;
 
-        public Jobs15Tests(GalleryFixture fixture) => _f = fixture;
+        public BackupTests(GalleryFixture fixture) => _f = fixture;
 
         private static string Screen(string output, string command)
         {

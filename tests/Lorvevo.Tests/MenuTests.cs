@@ -5,18 +5,18 @@ using Xunit;
 
 namespace Lorvevo.Tests
 {
-    [CollectionDefinition("Jobs17", DisableParallelization = true)]
-    public class Jobs17Collection : ICollectionFixture<TransfersFixture>
+    [CollectionDefinition("Menu", DisableParallelization = true)]
+    public class MenuCollection : ICollectionFixture<TransfersFixture>
     {
     }
 
     /// <summary>Menu, settings and help, from the program's start through the launcher (TransfersFixture: ann and her space).</summary>
-    [Collection("Jobs17")]
-    public class Jobs17Tests
+    [Collection("Menu")]
+    public class MenuTests
     {
         private readonly TransfersFixture _f;
 
-        public Jobs17Tests(TransfersFixture fixture) => _f = fixture;
+        public MenuTests(TransfersFixture fixture) => _f = fixture;
 
         private static string Menu => TransfersFixture.Login + $"\ntab {CommonStrings.bottom_bar_menu}";
 

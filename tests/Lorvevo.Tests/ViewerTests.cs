@@ -71,19 +71,19 @@ namespace Lorvevo.Tests
         }
     }
 
-    [CollectionDefinition("Jobs11", DisableParallelization = true)]
-    public class Jobs11Collection : ICollectionFixture<ViewerFixture>
+    [CollectionDefinition("Viewer", DisableParallelization = true)]
+    public class ViewerCollection : ICollectionFixture<ViewerFixture>
     {
     }
 
-    [Collection("Jobs11")]
-    public class Jobs11Tests
+    [Collection("Viewer")]
+    public class ViewerTests
     {
         private const string Options = "tap OptionsButton";
         private const string Details = "tap ShowDetailsButton";
         private readonly ViewerFixture _f;
 
-        public Jobs11Tests(ViewerFixture fixture) => _f = fixture;
+        public ViewerTests(ViewerFixture fixture) => _f = fixture;
 
         private string Run(string commands, params string[] castDevices) => _f.Launch(_f.NewSpace(), commands, castDevices).Output;
 

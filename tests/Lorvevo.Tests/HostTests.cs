@@ -9,11 +9,11 @@ using Xunit;
 namespace Lorvevo.Tests
 {
     /// <summary>The app's Android host code (issue 18) on the phone stand-in: runtime permissions and toasts.</summary>
-    public sealed class Host18Fixture : JobsServerFixture
+    public sealed class HostFixture : JobsServerFixture
     {
         public const string Email = "host18@example.org";
 
-        public Host18Fixture() : base("host18")
+        public HostFixture() : base("host18")
         {
             Register(Email, "secret-1");
         }
@@ -28,15 +28,15 @@ namespace Lorvevo.Tests
         }
     }
 
-    [CollectionDefinition("Host18", DisableParallelization = true)]
-    public class Host18Collection : ICollectionFixture<Host18Fixture> { }
+    [CollectionDefinition("Host", DisableParallelization = true)]
+    public class HostCollection : ICollectionFixture<HostFixture> { }
 
-    [Collection("Host18")]
-    public class Host18Tests
+    [Collection("Host")]
+    public class HostTests
     {
-        private readonly Host18Fixture _f;
+        private readonly HostFixture _f;
 
-        public Host18Tests(Host18Fixture fixture) => _f = fixture;
+        public HostTests(HostFixture fixture) => _f = fixture;
 
         private static string After(string output, string command) => output[(output.LastIndexOf("> " + command, StringComparison.Ordinal) + 2)..];
 

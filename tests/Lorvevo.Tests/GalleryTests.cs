@@ -51,19 +51,19 @@ namespace Lorvevo.Tests
         }
     }
 
-    [CollectionDefinition("Jobs12", DisableParallelization = true)]
-    public class Jobs12Collection : ICollectionFixture<GalleryFixture>
+    [CollectionDefinition("Gallery", DisableParallelization = true)]
+    public class GalleryCollection : ICollectionFixture<GalleryFixture>
     {
     }
 
-    [Collection("Jobs12")]
-    public class Jobs12Tests
+    [Collection("Gallery")]
+    public class GalleryTests
     {
         private static readonly string Gallery = $"tab {CommonStrings.bottom_bar_my_gallery}\nwait 2";
         private const string Options = "tap GalleryOptions";
         private readonly GalleryFixture _f;
 
-        public Jobs12Tests(GalleryFixture fixture) => _f = fixture;
+        public GalleryTests(GalleryFixture fixture) => _f = fixture;
 
         private static string After(string output, string command) => output[(output.LastIndexOf("> " + command) + command.Length + 2)..];
 

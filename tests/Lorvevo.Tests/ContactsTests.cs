@@ -7,21 +7,21 @@ using static Lorvevo.Tests.LauncherOutput;
 
 namespace Lorvevo.Tests
 {
-    [CollectionDefinition("Jobs14", DisableParallelization = true)]
-    public class Jobs14Collection : ICollectionFixture<ContactsFixture>
+    [CollectionDefinition("Contacts", DisableParallelization = true)]
+    public class ContactsCollection : ICollectionFixture<ContactsFixture>
     {
     }
 
     /// <summary>The contacts tab, on the spaces of ContactsFixture (Alice, Bob, Carol, the group Family; Dan, Eve and
     /// Frank, whose e-mail is not valid, in the phone's address book).</summary>
-    [Collection("Jobs14")]
-    public class Jobs14Tests
+    [Collection("Contacts")]
+    public class ContactsTests
     {
         private const string Contacts = "tab Contacts\n";
         private const string Search = "tap image search.png\ntype Name or email = ";
         private readonly ContactsFixture _f;
 
-        public Jobs14Tests(ContactsFixture fixture) => _f = fixture;
+        public ContactsTests(ContactsFixture fixture) => _f = fixture;
 
         private string[] Emails(System.Collections.Generic.Dictionary<string, string> s, string path) =>
             _f.List(s, path).Select(x => (string)x["email"]).OrderBy(x => x).ToArray();

@@ -63,19 +63,19 @@ namespace Lorvevo.Tests
         }
     }
 
-    [CollectionDefinition("Jobs10", DisableParallelization = true)]
-    public class Jobs10Collection : ICollectionFixture<SpaceFixture>
+    [CollectionDefinition("MySpace", DisableParallelization = true)]
+    public class MySpaceCollection : ICollectionFixture<SpaceFixture>
     {
     }
 
-    [Collection("Jobs10")]
-    public class Jobs10Tests
+    [Collection("MySpace")]
+    public class MySpaceTests
     {
         private const string Menu = "tap image menu.png";
         private const string Back = "tap image back.png";
         private readonly SpaceFixture _f;
 
-        public Jobs10Tests(SpaceFixture fixture) => _f = fixture;
+        public MySpaceTests(SpaceFixture fixture) => _f = fixture;
 
         [Fact]
         public void BrowseFoldersAlbumsAndBreadcrumb()

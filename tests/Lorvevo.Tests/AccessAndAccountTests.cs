@@ -35,18 +35,18 @@ namespace Lorvevo.Tests
         }
     }
 
-    [CollectionDefinition("Jobs9")]
-    public class Jobs9Collection : ICollectionFixture<AccessFixture>
+    [CollectionDefinition("AccessAndAccount")]
+    public class AccessAndAccountCollection : ICollectionFixture<AccessFixture>
     {
     }
 
-    [Collection("Jobs9")]
-    public class Jobs9Tests
+    [Collection("AccessAndAccount")]
+    public class AccessAndAccountTests
     {
         private static readonly string Onboarded = "swipe left\nswipe left\ntap " + CommonStrings.on_boarding_got_it;
         private readonly AccessFixture _f;
 
-        public Jobs9Tests(AccessFixture fixture) => _f = fixture;
+        public AccessAndAccountTests(AccessFixture fixture) => _f = fixture;
 
         private static string After(string output, string command) => output[(output.LastIndexOf("> " + command) + command.Length + 2)..];
 

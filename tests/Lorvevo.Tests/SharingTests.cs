@@ -53,19 +53,19 @@ namespace Lorvevo.Tests
         }
     }
 
-    [CollectionDefinition("Jobs13", DisableParallelization = true)]
-    public class Jobs13Collection : ICollectionFixture<ContactsFixture>
+    [CollectionDefinition("Sharing", DisableParallelization = true)]
+    public class SharingCollection : ICollectionFixture<ContactsFixture>
     {
     }
 
-    [Collection("Jobs13")]
-    public class Jobs13Tests
+    [Collection("Sharing")]
+    public class SharingTests
     {
         private const string OpenSummer = "longpress Summer\ntap Share album\n";
         private const string OpenHolidays = "tap Holidays\ntap image menu.png\ntap Share folder\n";
         private readonly ContactsFixture _f;
 
-        public Jobs13Tests(ContactsFixture fixture) => _f = fixture;
+        public SharingTests(ContactsFixture fixture) => _f = fixture;
 
         private static JObject Recipient(JArray list, string email) => (JObject)list.FirstOrDefault(x => (string)x["email"] == email);
 
