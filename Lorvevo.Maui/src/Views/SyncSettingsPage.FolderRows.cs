@@ -6,7 +6,7 @@ namespace Lorvevo.Views;
 
 public partial class SyncSettingsPage : Base.BaseContentPage
 {
-	private sealed partial class dv
+	private sealed partial class FolderRowTemplate
 	{
 		internal object LoadDataTemplate()
 		{

@@ -9,10 +9,10 @@ public partial class SyncSettingsPage
 
 	private object LoadDataTemplate()
 	{
-		return new dv { parentValues = new object[] { this } }.LoadDataTemplate();
+		return new FolderRowTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 	}
 
-	private sealed partial class dv
+	private sealed partial class FolderRowTemplate
 	{
 		internal object[] parentValues;
 	}
