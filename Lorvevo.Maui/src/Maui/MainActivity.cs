@@ -150,7 +150,7 @@ namespace Lorvevo.Maui
         {
             try
             {
-                if (requestCode == 999137)
+                if (requestCode == PermissionsManager.REQUEST_CODE)
                 {
                     Lorvevo.Maui.Droid.Services.PermissionsManager.SetPermissionResult(grantResults);
                 }

@@ -781,7 +781,7 @@ public partial class TransferManager : BindableBase
 			InitUploadResponse resp = initUploadResponse.Result;
 			if (resp.Duplicate)
 			{
-				await FinishUploadAsDuplicate(upload, title: CommonStrings.transfer_manager_error_duplicate_title, message: CommonStrings.transfer_manager_error_duplicate_message, errorCode: 645);
+				await FinishUploadAsDuplicate(upload, title: CommonStrings.transfer_manager_error_duplicate_title, message: CommonStrings.transfer_manager_error_duplicate_message, errorCode: ERROR_CODE_DUPLICATE);
 				NotifyChanged();
 				await NotifyIfTransfersFinished();
 				return;
@@ -803,7 +803,7 @@ public partial class TransferManager : BindableBase
 			}
 			if (uploadFileResponse.Result.Duplicate)
 			{
-				await FinishUploadAsDuplicate(upload, title: CommonStrings.transfer_manager_error_duplicate_title, message: CommonStrings.transfer_manager_error_duplicate_message, errorCode: 645);
+				await FinishUploadAsDuplicate(upload, title: CommonStrings.transfer_manager_error_duplicate_title, message: CommonStrings.transfer_manager_error_duplicate_message, errorCode: ERROR_CODE_DUPLICATE);
 				NotifyChanged();
 				await NotifyIfTransfersFinished();
 				return;
