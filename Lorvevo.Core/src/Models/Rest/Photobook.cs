@@ -29,6 +29,6 @@ namespace Lorvevo.Models.Rest
         public Resources Resources { get; set; }
 
         [JsonProperty("product")]
-        public Resources Product { get; set; }
+        public Product Product { get; set; }
     }
 }
